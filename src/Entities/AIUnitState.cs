@@ -1,0 +1,27 @@
+using System;
+using CocosSharp;
+using Fenvivel.Entities.GameEntities;
+using Fenvivel.Entities.GameEntities.Civilizations;
+using Fenvivel.Utils;
+using Fenvivel.Utils.Pathfinder;
+
+namespace Fenvivel.Entities
+{
+	[Serializable]
+	public enum AIUnitState
+	{
+		None,
+		Explore,
+		FindNearestLand,
+		CarryOffUnit,
+		FoundCity,
+		Sentry,
+		ChooseProduction,
+		FindLocationForCity,
+		GoToWorkableTile,
+		WorkTile,
+		GoToNearestCity,
+		FindNearestLandToSettle,
+		AttackNearestEnemy
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+
+namespace Fenvivel.Entities
+{
+    /// <summary>
+    /// Void is 0 and is therefore the default value of a Blocks field.
+    /// </summary>
+    public enum  Blocks
+    {
+        Void,
+        Mountain,
+        GrassLand,
+        Stone,
+        Trunk,
+        Leafes,
+        Bounds,
+        Gold,
+        Plank,
+        Coal,
+        Iron,
+        Forest,
+        CobbleStone,
+        Background,
+        TreeSapling,
+        Water,
+        Desert,
+        Lava,
+        Coast,
+        Plains,
+        Tundra,
+        Polar,
+    }
+}

@@ -1,0 +1,15 @@
+namespace Fenvivel.Entities
+{
+	/// <summary>
+	/// Each direction is its own bit so they combine; All (15) sets all four.
+	/// </summary>
+	public enum Directions
+	{
+		None = 0,
+		Up = 1,
+		Down = 2,
+		Left = 4,
+		Right = 8,
+		All = 15
+	}
+}
