@@ -5,7 +5,6 @@ using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using Android.Widget;
 using Android.Gms.Ads;
 using CocosSharp;
 using Fenvivel.Utils;
@@ -79,7 +78,7 @@ namespace Fenvivel
             Point size = new Point();
             WindowManager.DefaultDisplay.GetSize(size);
             var layoutParams = new ViewGroup.LayoutParams(size.X, 100);
-            adView = (AdView)FindViewById(Resource.Id.ad_view);
+            adView = (AdView)FindViewById(Resource.Id.adView);
 
             AdRequest.Builder builder = new  AdRequest.Builder();
             mInterstitialAd = new InterstitialAd(this);
@@ -123,6 +122,7 @@ namespace Fenvivel
                 GameController.Initialize(gameView);
                 GameController.Run();
                 GameController.Scene.Initialize();
+                GameController.Scene.Schedule(UpdateAdVisibility);
             }
         }
 

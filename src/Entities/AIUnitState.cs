@@ -1,7 +1,6 @@
 using System;
 using CocosSharp;
 using Fenvivel.Entities.GameEntities;
-using Fenvivel.Entities.GameEntities.Civilizations;
 using Fenvivel.Utils;
 using Fenvivel.Utils.Pathfinder;
 

@@ -6,6 +6,7 @@ namespace Fenvivel.Entities
     public enum ActionTypes
     {
         Dig,
-        Place
+        Place,
+        Hit
     }
 }

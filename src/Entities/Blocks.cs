@@ -29,5 +29,16 @@ namespace Fenvivel.Entities
         Plains,
         Tundra,
         Polar,
+        // Used by StandardWorldGenerator and the side-view entities. Their Tiles.TempTiles
+        // templates copy the nearest block above.
+        Air,
+        Ash,
+        Cave,
+        DeepWater,
+        Grass,
+        Ice,
+        ProceduralGrass,
+        Sand,
+        SideWalk,
     }
 }

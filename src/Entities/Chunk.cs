@@ -1,9 +1,7 @@
 using CocosSharp;
-using Fenvivel.Blinky.Map;
 using Fenvivel.Entities.GameEntities;
 using Fenvivel.Shared.Entities;
-using Fenvivel.Shared.Entities.Collisions;
-using Fenvivel.UI;
+using Fenvivel.Shared.Entities.GameEntities;
 using Fenvivel.Utils;
 using Microsoft.Xna.Framework;
 using System;
@@ -125,7 +123,7 @@ namespace Fenvivel.Entities
             }
             // UI refresh happens only on a human player's turn, so AI turns reveal fog without
             // redrawing the minimap.
-            if (Utils.MC.Curr.World.CurrentCivTurn.PlayerType == PlayerTypeEnum.Human)
+            if (Utils.MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.Human)
             {
                 Utils.MC.Curr.World.PlayerUI.UpdateMiniMap(this);
                 Utils.MC.Curr.World.CurrentChunk.DrawCivBorders();

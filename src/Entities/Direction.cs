@@ -1,6 +1,5 @@
 using CocosSharp;
 using Fenvivel.Entities.GameEntities;
-using Fenvivel.Entities.GameEntities.Civilizations;
 using Fenvivel.Utils;
 using Fenvivel.Utils.Pathfinder;
 

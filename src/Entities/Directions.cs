@@ -6,6 +6,7 @@ namespace Fenvivel.Entities
 	public enum Directions
 	{
 		None = 0,
+		Stationary = None,
 		Up = 1,
 		Down = 2,
 		Left = 4,

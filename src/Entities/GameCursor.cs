@@ -67,7 +67,7 @@ namespace Fenvivel.Entities
             return false;
         }
 
-        internal override void Hit(UnitEntity enemy, GameEntity weapon, bool playHitSound = true)
+        internal override void Hit(UnitEntity enemy, GameEntity weapon = null, bool playHitSound = true)
         {
             base.Hit(enemy, weapon, playHitSound);
         }

@@ -9,7 +9,6 @@ namespace Fenvivel.Entities
     using Fenvivel.Entities.GameEntities;
     using Fenvivel.Entities.GameEntities.Tools;
     using Fenvivel.Shared.Entities.GameEntities.TerrainFeatures;
-    using Fenvivel.Shared.TerrainCalamities;
     using Fenvivel.Utils;
     using Fenvivel.Shared.Entities;
     using CocosSharp;
@@ -324,7 +323,7 @@ namespace Fenvivel.Entities
             this.OccupiedBy = citizen;
         }
 
-        internal virtual void Hit(UnitEntity enemy, GameEntity weapon, bool playHitSound = true)
+        internal virtual void Hit(UnitEntity enemy, GameEntity weapon = null, bool playHitSound = true)
         {
             if (playHitSound && !string.IsNullOrEmpty(this.hitSound))
                 MC.Curr.PlaySound(this.hitSound, MC.Curr.GetVolumeRelatedToPlayer(this.Node.Position));

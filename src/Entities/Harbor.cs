@@ -2,7 +2,6 @@ using System;
 using CocosSharp;
 using Fenvivel.ContentRuntime.Animations;
 using Fenvivel.Utils;
-using Fenvivel.ContentRuntime.Entity;
 using Fenvivel.Shared.Entities.GameEntities;
 using Fenvivel.Entities.GameEntities;
 

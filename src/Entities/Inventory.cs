@@ -294,7 +294,7 @@ namespace Fenvivel.Entities
                         InventoryItem item = Items[i];
                         // Every item under the touch is selected in turn, and items can be removed
                         // during the loop because SelectItem may drop or use them.
-                        if (item.DrawNode.BoundingBoxTransformedToWorld.Contains(touch.Location.X, touch.Location.Y))
+                        if (item.DrawNode.BoundingBoxTransformedToWorld.ContainsPoint(touch.Location.X, touch.Location.Y))
                         {
                             SelectItem(item);
                         }
@@ -341,9 +341,9 @@ namespace Fenvivel.Entities
         /// <summary>
         /// A count of 0 is treated as 1. Items stack by their runtime type name unless canStack is
         /// false. In that case a separate entry is added, and later lookups by type always hit the
-        /// first one.
+        /// first one. With autoSelect the stack added to becomes the selected one.
         /// </summary>
-        public InventoryItem AddItem(GameEntity item, int count = 1, int index = -1, bool canStack = true)
+        public InventoryItem AddItem(GameEntity item, int count = 1, int index = -1, bool canStack = true, bool autoSelect = false)
         {
             if (count == 0)
                 count = 1;
@@ -375,6 +375,9 @@ namespace Fenvivel.Entities
                 UpdateInventory(false, true);
                 ShowInventory();
             }
+
+            if (autoSelect)
+                SelectItem(current, false);
 
             return current;
         }

@@ -1,6 +1,4 @@
 using CocosSharp;
-using Fenvivel.GameEntities.Constructions;
-using Fenvivel.Manage;
 using Fenvivel.Utils;
 using System;
 using System.Collections.Generic;

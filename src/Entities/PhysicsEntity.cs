@@ -4,8 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using CocosSharp;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Audio;
 
 using Fenvivel.Utils;
 using Fenvivel;

@@ -4,7 +4,6 @@ using System.Linq;
 using CocosSharp;
 using Fenvivel;
 using Fenvivel.Entities.GameEntities;
-using Fenvivel.Entities.GameEntities.TerrainFeatures;
 using Fenvivel.Entities.GameEntities.Tools;
 using Fenvivel.Shared.Entities;
 using Fenvivel.Shared.Entities.GameEntities;
@@ -627,7 +626,7 @@ namespace Fenvivel.Entities
 			}
 		}
 
-		public void SetFluidFillLevel(float fillLevel, Tile top, bool set = true)
+		public void SetFluidFillLevel(float fillLevel, Tile top = null, bool set = true)
 		{
 
 			if (FilledState > 0.1f)
@@ -1712,7 +1711,7 @@ namespace Fenvivel.Entities
 		{
 			return base.GetHashCode();
 		}
-		internal bool HasSimilarNeighbour(bool includeBackgrounds, Tile excludedTile) //Se usa para los setBackground
+		internal bool HasSimilarNeighbour(bool includeBackgrounds = false, Tile excludedTile = null) //Se usa para los setBackground
 		{
 			foreach (var tile in MC.Curr.World.GetSurroundingTilesDiagonal(worldX, worldY))
 				if (tile != excludedTile)
@@ -1913,6 +1912,16 @@ namespace Fenvivel.Entities
 		public string SpriteFileName { get; set; }
 
 		public bool CanCreateBackgroundTile { get; set; }
+
+		/// <summary>
+		/// Terrain features (forest, jungle, ores, deer) take twice Feature as their z-order,
+		/// which puts them above land tiles (9999999) and below hills (999999989), roads, rivers
+		/// and mines (999999990).
+		/// </summary>
+		public enum TileZIndex
+		{
+			Feature = 10000000,
+		}
 
 		public Blocks TileType { get; set; }
 

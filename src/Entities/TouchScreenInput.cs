@@ -2,6 +2,7 @@ using CocosSharp;
 using Fenvivel.Entities;
 using Fenvivel.Entities.GameEntities;
 using Fenvivel.Entities.UI;
+using Fenvivel.Shared.Entities.GameEntities;
 using Fenvivel.Utils;
 using Microsoft.Xna.Framework;
 using System;
@@ -104,7 +105,7 @@ namespace Fenvivel.Entities
                 MC.Curr.World.Overlay.HideTerrainInfoPanel();
             }
 
-            if (MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.LocalHumanPlayer && !IsPanning)
+            if (MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.Human && !IsPanning)
             {
                 if (MC.Curr.World.PlayerCiv.SelectedUnit != null)
                 {
@@ -283,7 +284,7 @@ namespace Fenvivel.Entities
                     }
 
 
-                    if (MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.LocalHumanPlayer)
+                    if (MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.Human)
                     {
                         var selectedUnit = MC.Curr.World.PlayerCiv.SelectedUnit;
                         UnitEntity unitSelected = null;
@@ -293,7 +294,7 @@ namespace Fenvivel.Entities
                         var diffX = 99;
                         var diffY = 99;
 
-                        if (selectedUnit != null && selectedUnit.AssignedCivilization.PlayerType == PlayerType.LocalHumanPlayer)
+                        if (selectedUnit != null && selectedUnit.AssignedCivilization.PlayerType == PlayerType.Human)
                         {
                             // When a carrier is selected, its first carried unit is the one that
                             // may be unloaded.
@@ -342,7 +343,7 @@ namespace Fenvivel.Entities
                             // panning.
                             if (clickedOnTile.Entities.Any(u => u == MC.Curr.World.PlayerCiv.SelectedUnit) && !(MC.Curr.World.PlayerCiv.SelectedUnit is City))
                             {
-                                if (MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.LocalHumanPlayer)
+                                if (MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.Human)
                                 {
                                     path = GetPathToTile(MC.Curr.World.PlayerCiv.SelectedUnit, clickedOnTile,true);
                                     StartedShowingPath = true;
@@ -493,7 +494,7 @@ namespace Fenvivel.Entities
                             MC.Curr.World.CurrentChunk.PathfindingPreview.DrawLine(new CCPoint(Path[i - 1].X * 32, Path[i - 1].Y * 32), new CCPoint(Path[i].X * 32, Path[i].Y * 32), currentColor);
 
                         var tile = MC.Curr.World.GetTileAt(node.X, node.Y);
-                        var cost = tile.MovementCost;
+                        float cost = tile.MovementCost;
 
                         if (unit.IgnoresTerrainCost) cost = 1;
 
@@ -542,7 +543,7 @@ namespace Fenvivel.Entities
             if (MC.Curr.World.Overlay != null)
             {
                 // While a civ tab or an alert is open, every map touch is ignored.
-                if (MC.Curr.World.Overlay.CurrentCivTab != Fenvivel.Entities.UI.CivTabState.None || MC.Curr.World.Overlay.alertScreenSprite.Visible)
+                if (MC.Curr.World.Overlay.CurrentCivTab != Fenvivel.Shared.Entities.UI.CivMenuTabs.None || MC.Curr.World.Overlay.alertScreenSprite.Visible)
                 {
                     return false;
                 }
@@ -664,7 +665,7 @@ namespace Fenvivel.Entities
                 if (StartedShowingPath)
                 {
                     MC.Curr.World.Overlay.HideTerrainInfoPanel();
-                    if (MC.Curr.World.PlayerCiv.SelectedUnit != null && !(MC.Curr.World.PlayerCiv.SelectedUnit is City) && MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.LocalHumanPlayer)
+                    if (MC.Curr.World.PlayerCiv.SelectedUnit != null && !(MC.Curr.World.PlayerCiv.SelectedUnit is City) && MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.Human)
                     {
                         var cameraFocusLocation = new Location(touches[0].Location);
 

@@ -9,21 +9,17 @@ namespace Fenvivel.Entities
 	using CocosSharp;
 
 	using Microsoft.Xna.Framework;
-	using Microsoft.Xna.Framework.Input;
 
 	using Fenvivel;
 	using Fenvivel.ContentRuntime.Animations;
 	using Fenvivel.Entities.GameEntities;
 	using Fenvivel.Scenes;
 	using Fenvivel.Shared;
-	using Fenvivel.Shared.DTOs;
 	using Fenvivel.Shared.Entities;
 	using Fenvivel.Shared.Entities.GameEntities;
-	using Fenvivel.Shared.Game;
-	using Fenvivel.Shared.Utils.Game;
 	using Fenvivel.Utils;
+	using Fenvivel.Entities.UI;
 	using Fenvivel.Utils.Collisions;
-	using Fenvivel.Utils.Extensions;
 	using Fenvivel.Utils.Pathfinder;
 
 	[Serializable]
@@ -1765,7 +1761,7 @@ namespace Fenvivel.Entities
 				#endregion
 
 				#region Pathfinding
-				var controller = MC.Curr.Options.ControllerType == ControllerType.Dpad && this is GameCursor;
+				var controller = MC.Curr.Options.ControllerType == ControllerType.DPad && this is GameCursor;
 				if (!DesiredLocationSet() && !controller)
 					return;
 
@@ -1927,7 +1923,7 @@ namespace Fenvivel.Entities
 			return false;
 		}
 
-		internal override void Hit(UnitEntity attacker, GameEntity weapon, bool playHitSound = true)
+		internal override void Hit(UnitEntity attacker, GameEntity weapon = null, bool playHitSound = true)
 		{
 			// A unit without moves deals no damage; cities attack regardless of moves. The
 			// attacker's remaining moves are always spent.

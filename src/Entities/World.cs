@@ -5,16 +5,11 @@ using System.Reflection;
 using Fenvivel.Entities.GameEntities;
 using Fenvivel.Entities.UI;
 using Fenvivel.Utils;
-using Fenvivel.Utils.Effects;
 using Fenvivel.Shared.Entities;
 using Microsoft.Xna.Framework.Graphics;
 using Fenvivel.Entities.GameEntities.Tools;
 using CocosSharp;
 using Fenvivel.Shared.Entities.GameEntities;
-using Fenvivel.Utils.Helpers;
-using Fenvivel.Shared.Entities.Tasks;
-using Fenvivel.Shared.Handlers;
-using Fenvivel.Shared.Entities.Buildings;
 using Fenvivel;
 using Fenvivel.Shared.Entities.UI;
 using Fenvivel.Shared.Utils;
@@ -24,6 +19,9 @@ namespace Fenvivel.Entities
     [Serializable]
     public class World : IDisposable
     {
+        public const int Columns = GConst.ChunkWidth;
+        public const int Rows = GConst.ChunkHeight;
+        public const int TileSize = GConst.TileWidth;
         [NonSerialized]
         public PlayerUI PlayerUI;
         public float TimeHour;
@@ -548,7 +546,7 @@ namespace Fenvivel.Entities
         /// the pool hands back a node without Tag -1, that node is discarded and a fresh CCNode is
         /// made, so a node still in use is never shared.
         /// </summary>
-        public CCNode GetCCNode(CCNode parentNode, int zOrder = 0)
+        public CCNode GetCCNode(CCNode parentNode = null, int zOrder = 0)
         {
             if (ccNodePool == null)
                 lock (MC.Curr) { ccNodePool = new ObjectPool<CCNode>(() => new CCNode()); }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using CocosSharp;
 using Microsoft.Xna.Framework;
 using Fenvivel.Entities;
-using Fenvivel.Entities.Buildings;
 using Fenvivel.Entities.UI;
-using Fenvivel.Entities.UI.Windows;
 using Fenvivel.Utils.Pathfinder;
 
 namespace Fenvivel.Utils
@@ -89,10 +87,12 @@ namespace Fenvivel.Utils
 
 		public void LogException(Exception ex)
 		{
+			Android.Util.Log.Debug("Fenvivel", ex.Message + " " + ex.StackTrace);
 		}
 
 		public void ShowException(Exception ex)
 		{
+			LogException(ex);
 		}
 
 		public void ShowDebugText(string text)
@@ -169,7 +169,7 @@ namespace Fenvivel.Utils
 			return volume;
 		}
 
-		public List<Point> GetPathTo(Point startLocation, Point endLocation, bool canSwim, bool canWalk, UnitEntity unit)
+		public List<Point> GetPathTo(Point startLocation, Point endLocation, bool canSwim, bool canWalk = true, UnitEntity unit = null)
 		{
 			List<Point> walkedLocations = null;
 			var pathfinderMap = World.GetPathfindingmap(startLocation.X, canSwim, canWalk, unit);

@@ -1,12 +1,7 @@
 using CocosSharp;
-using Fenvivel.Base.Base.Interfaces;
 using Fenvivel.ContentRuntime;
 using Fenvivel.ContentRuntime.Animations;
 using Fenvivel.Entities;
-using Fenvivel.Entities.ParticleSystems;
-using Fenvivel.Layers;
-using Fenvivel.Resources;
-using Fenvivel.Serialization.Save;
 using Fenvivel.Utils;
 using System;
 

@@ -567,7 +567,7 @@ namespace Fenvivel.Entities.GameEntities
 
 			// Labels show only on seen tiles and are hidden while the city is selected, so the
 			// selection UI isn't covered.
-			if ((MC.Curr.World.PlayerCiv.FogOfWar[LocationX, LocationY] == FogOfWarState.Seen) &&
+			if ((MC.Curr.World.PlayerCiv.FogOfWar[LocationX, LocationY] == 2) &&
 				(this != MC.Curr.World.PlayerCiv.SelectedUnit))
 			{
 				cityPopulationLabel.Visible = true;
@@ -583,7 +583,7 @@ namespace Fenvivel.Entities.GameEntities
 		
 			}
 
-			if (AssignedCivilization != null && MC.Curr.World.PlayerCiv.FogOfWar[LocationX, LocationY] != FogOfWarState.Unseen)
+			if (AssignedCivilization != null && MC.Curr.World.PlayerCiv.FogOfWar[LocationX, LocationY] != 0)
 			{
 				var coLor = AssignedCivilization.CivColor;
 
@@ -760,7 +760,7 @@ namespace Fenvivel.Entities.GameEntities
 						if (!tile.IsBackground && tile.IsPassable)
 							gotoY += 1;
 						else
-							if (tile.IsBackground || tile.TileType == TileType.Blocks)
+							if (tile.IsBackground || !tile.IsPassable)
 							{
 								gotoY -= 1;
 								tile = MC.Curr.World.GetTileAt(gotoX, gotoY);

@@ -2,8 +2,6 @@ using CocosSharp;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Fenvivel.ContentRuntime.Animations;
-using Fenvivel.Data;
-using Fenvivel.Entities.GameEntities.Buildings;
 using Fenvivel.Utils;
 using System;
 

@@ -2,7 +2,6 @@ using System;
 using CocosSharp;
 using Fenvivel.ContentRuntime.Animations;
 using Fenvivel.Utils;
-using Fenvivel.HUD.Modules;
 using Microsoft.Xna.Framework;
 using Fenvivel.Scenes;
 

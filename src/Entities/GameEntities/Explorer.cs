@@ -1,12 +1,4 @@
 using CocosSharp;
-using Fenvivel.Engine.Scripting;
-using Fenvivel.GameEntities.Entities;
-using Fenvivel.Input;
-using Fenvivel.Items.Containers;
-using Fenvivel.Items.Resources;
-using Fenvivel.Move;
-using Fenvivel.Resource;
-using Fenvivel.Scripting;
 using Fenvivel.Utils;
 using System;
 using System.Xml.Serialization;

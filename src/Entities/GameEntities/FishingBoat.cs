@@ -2,7 +2,6 @@ using System;
 using Fenvivel.ContentRuntime.Animations;
 using CocosSharp;
 using Fenvivel.Utils;
-using Fenvivel.ContentRuntime.Entity;
 
 namespace Fenvivel.Entities.GameEntities
 {

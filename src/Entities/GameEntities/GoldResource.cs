@@ -1,8 +1,4 @@
 using Fenvivel.ContentRuntime.Animations;
-using Fenvivel.Entities.Items;
-using Fenvivel.Move;
-using Fenvivel.Items.Resources;
-using Fenvivel.Resource;
 using System;
 using System.Xml.Serialization;
 

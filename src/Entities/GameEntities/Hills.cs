@@ -2,7 +2,6 @@ namespace Fenvivel.Entities.GameEntities
 {
     using CocosSharp;
     using ContentRuntime.Animations;
-    using global::Fenvivel.Entities.GameEntities.CraftingRecepies;
     using Microsoft.Xna.Framework;
     using System;
     using Utils;

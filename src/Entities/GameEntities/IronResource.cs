@@ -1,7 +1,6 @@
 using CocosSharp;
 using Microsoft.Xna.Framework;
 using Fenvivel.ContentRuntime.Animations;
-using Fenvivel.Entities.GameEntities.Buildings;
 using Fenvivel.Utils;
 using System;
 

@@ -1,5 +1,3 @@
-using Fenvivel.Move;
-using Fenvivel.Items.Resources;
 using Fenvivel.Utils;
 using System;
 using System.Xml.Serialization;

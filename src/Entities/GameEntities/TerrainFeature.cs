@@ -1,8 +1,5 @@
 using CocosSharp;
 using Microsoft.Xna.Framework;
-using Fenvivel.Entities.RPGSystem;
-using Fenvivel.Entities.Terrain;
-using Fenvivel.Move;
 using Fenvivel.Shared.Entities.GameEntities.TerrainFeatures;
 using Fenvivel.Utils;
 using System;

@@ -1,6 +1,5 @@
 using CocosSharp;
 using Microsoft.Xna.Framework;
-using Fenvivel.Move;
 using Fenvivel.Utils;
 using System;
 using System.Collections.Generic;
@@ -50,7 +49,7 @@ namespace Fenvivel.Entities.UI
 
         public float FontSize { get; set; }
 
-        public Button(string caption, float width, float height, float fontSize, bool visible=true)
+        public Button(string caption, float width, float height, float fontSize = 22, bool visible=true)
         {
             FontSize = fontSize;
             Caption = caption;

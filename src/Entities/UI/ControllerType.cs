@@ -6,6 +6,7 @@ namespace Fenvivel.Entities.UI
     public enum ControllerType
     {
         DPad,
-        Standard
+        Standard,
+        NoPlannedExpansion
     }
 }

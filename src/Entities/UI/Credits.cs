@@ -2,8 +2,6 @@ using CocosSharp;
 using Fenvivel.Utils;
 using System;
 using Microsoft.Xna.Framework;
-using Fenvivel.Profile;
-using Fenvivel.Profile.GameProfile;
 
 namespace Fenvivel.Entities.UI
 {
@@ -54,7 +52,7 @@ namespace Fenvivel.Entities.UI
             lblMoreCredits.HorizontalAlignment = CCTextAlignment.Center;
             // The fixed width of 600 with word wrap keeps long lines inside the screen.
             lblMoreCredits.Dimensions = new CCSize(600, 360);
-            lblMoreCredits.LineBreak = CCLabelLineBreak.WordWrap;
+            lblMoreCredits.LineBreak = CCLabelLineBreak.Word;
             lblMoreCredits.Color = new CCColor3B(255, 255, 255);
             AddChild(lblMoreCredits, 0);
 

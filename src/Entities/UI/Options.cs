@@ -1,6 +1,5 @@
 using System;
 using CocosSharp;
-using Fenvivel.Entities.World;
 using Fenvivel.Shared.Entities.GameEntities;
 using Fenvivel.Utils;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CocosSharp;
-using Fenvivel.Entities.World;
 using Fenvivel.Shared.Entities.GameEntities;
 using Fenvivel.Utils;
 

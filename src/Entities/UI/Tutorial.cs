@@ -4,7 +4,6 @@ using System.Linq;
 using CocosSharp;
 using Fenvivel.Shared.Entities;
 using Fenvivel.Shared.Entities.GameEntities;
-using Fenvivel.Shared.Entities.GameEntities.Buildings;
 using Fenvivel.Utils;
 
 namespace Fenvivel.Entities.UI

@@ -1,14 +1,10 @@
 using System;
 using Microsoft.Xna.Framework;
 using Fenvivel.Entities;
-using Fenvivel.Entities.Maps;
 using Fenvivel.Entities.UI;
-using Fenvivel.Forms;
-using Fenvivel.Managers;
 using Fenvivel.Utils;
 using CocosSharp;
 using System.Xml.Serialization;
-using Ai;
 using Microsoft.Xna.Framework.Graphics;
 using Fenvivel.Entities.GameEntities;
 

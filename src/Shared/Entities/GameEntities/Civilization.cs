@@ -12,11 +12,6 @@ using System.Threading.Tasks;
 
 namespace Fenvivel.Shared.Entities.GameEntities
 {
-    public enum PlayerType
-    {
-        Human = 0, AI = 1
-    }
-
     [Serializable]
     public class Civilization : MunicipalUnit
     {
@@ -421,7 +416,7 @@ namespace Fenvivel.Shared.Entities.GameEntities
         /// reported pending work, another pass is scheduled about a second later; otherwise the
         /// turn is finished.
         /// </summary>
-        public void ProcessAI(UnitEntity unit)
+        public void ProcessAI(UnitEntity unit = null)
         {
             // This flag stays true for the rest of the pass, so the delayed callback below does
             // not start a second pass while this one is still running.

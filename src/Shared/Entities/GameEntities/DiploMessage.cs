@@ -1,4 +1,3 @@
-using Fenvivel.Entities.GameEntities.Civilizations;
 using System;
 
 namespace Fenvivel.Shared.Entities.GameEntities

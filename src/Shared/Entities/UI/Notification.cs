@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Fenvivel.Shared.Entities.GameEntities.Civilizations;
 using Fenvivel.Shared.Entities.GameEntities;
 using System;
-using Fenvivel.Entities.GameEntities.Civilizations;
 
 namespace Fenvivel.Shared.Entities.UI
 {

@@ -2172,7 +2172,7 @@ namespace Fenvivel.Shared.Entities.UI
 
             float initalYCoordinate = 0;
             int tilesX = 0;
-            foreach (var sr in currentCiv.StorageResources)
+            foreach (StorageResource sr in currentCiv.StorageResources)
             {
                 if (!sr.ShowYieldsInitialized)
                 {

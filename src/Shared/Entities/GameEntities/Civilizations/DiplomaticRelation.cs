@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using Fenvivel.Entities.GameEntities.Civilizations;
 using Fenvivel.Utils;
 using System;
 using System.Collections.Generic;
