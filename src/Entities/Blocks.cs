@@ -29,16 +29,18 @@ namespace Fenvivel.Entities
         Plains,
         Tundra,
         Polar,
-        // Used by StandardWorldGenerator and the side-view entities. Their Tiles.TempTiles
-        // templates copy the nearest block above.
+        // Used by the side-view entities. Their Tiles.TempTiles templates copy the nearest block
+        // above.
         Air,
-        Ash,
         Cave,
-        DeepWater,
-        Grass,
-        Ice,
         ProceduralGrass,
-        Sand,
-        SideWalk,
+        // StandardWorldGenerator names the map's blocks by another list: each of these is the
+        // block above under the generator's name.
+        Grass = Coast,
+        Sand = GrassLand,
+        SideWalk = Plains,
+        Ash = Tundra,
+        Ice = Polar,
+        DeepWater = Bounds,
     }
 }

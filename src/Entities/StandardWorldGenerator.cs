@@ -33,8 +33,6 @@ namespace Fenvivel.Entities
         public void GenerateProceduralWorld()
         {
             GenerateOcean();
-            // Lands runs on an all-Water map after GenerateOcean, so its first loop only acts on
-            // Grass cells and leaves an ocean-only map unchanged.
             GenerateLands();
            
             GenerateLakes();
@@ -156,7 +154,7 @@ namespace Fenvivel.Entities
             {
                 for (int j = 0; j < World.Rows; j++)
                 {
-                    var blockType = Blocks.Water;
+                    var blockType = Blocks.Grass;
                     chunk.Map[j * World.Columns + i] = (byte)blockType;
                 }
             }

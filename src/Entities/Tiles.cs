@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CocosSharp;
 using Fenvivel.Shared.Entities.GameEntities;
 using Microsoft.Xna.Framework;
@@ -49,15 +50,15 @@ namespace Fenvivel.Entities
         private static readonly Dictionary<CCTexture2D, Color[]> texturePixels = new Dictionary<CCTexture2D, Color[]>();
 
         /// <summary>
-        /// Indexed by a Blocks value (the byte stored in a chunk map). The Blocks values run from
-        /// 0 without gaps, so the list index of each template is its value.
+        /// Indexed by a Blocks value (the byte stored in a chunk map). The distinct Blocks values
+        /// run from 0 without gaps, so the list index of each template is its value.
         /// </summary>
         public List<Tile> TempTiles;
 
         private Tiles()
         {
             TempTiles = new List<Tile>();
-            foreach (Blocks block in Enum.GetValues(typeof(Blocks)))
+            foreach (Blocks block in Enum.GetValues(typeof(Blocks)).Cast<Blocks>().Distinct())
             {
                 var tile = new Tile();
                 tile.Initialize(GetTemplateBlock(block));
@@ -83,11 +84,9 @@ namespace Fenvivel.Entities
         }
 
         /// <summary>
-        /// Tile.Initialize only knows the original blocks, so the blocks added for the world
-        /// generator and the side-view entities are set up as the nearest of those: Air and
-        /// ProceduralGrass are open space like Void, Cave is the dug-out backdrop, Grass and Sand
-        /// are the generator's main land, SideWalk its inner land band, Ash its tundra band, Ice
-        /// its polar caps and DeepWater its map border.
+        /// Tile.Initialize only knows the original blocks, so the blocks added for the side-view
+        /// entities are set up as the nearest of those: Air and ProceduralGrass are open space
+        /// like Void, Cave is the dug-out backdrop.
         /// </summary>
         private static Blocks GetTemplateBlock(Blocks block)
         {
@@ -98,17 +97,6 @@ namespace Fenvivel.Entities
                     return Blocks.Void;
                 case Blocks.Cave:
                     return Blocks.Background;
-                case Blocks.Grass:
-                case Blocks.Sand:
-                    return Blocks.GrassLand;
-                case Blocks.SideWalk:
-                    return Blocks.Plains;
-                case Blocks.Ash:
-                    return Blocks.Tundra;
-                case Blocks.Ice:
-                    return Blocks.Polar;
-                case Blocks.DeepWater:
-                    return Blocks.Bounds;
                 default:
                     return block;
             }
