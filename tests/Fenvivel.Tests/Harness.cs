@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CocosSharp;
 using Host;
 using Xunit;
 
@@ -31,6 +32,37 @@ namespace Fenvivel.Tests
         }
 
         public string Output => output.ToString();
+
+        /// <summary>
+        /// Taps 开始新游戏, the leader head of the civilization at civIndex (none if negative),
+        /// then 开始, and runs a second of frames: the world is built and the civilizations spawn.
+        /// </summary>
+        public void StartNewGame(int civIndex = -1)
+        {
+            Game.Tap(300, 160);
+            if (civIndex >= 0)
+                Game.Tap(168 + 54 * civIndex, 198);
+            Game.Tap(405, 58);
+            Game.Wait(1);
+        }
+
+        /// <summary>The design point (600x360, origin bottom left) at which a node shows.</summary>
+        public static CCPoint DesignPoint(CCNode node)
+        {
+            CCNode layer = node;
+            while (!(layer is CCLayer))
+                layer = layer.Parent;
+            CCCamera camera = layer.Camera;
+            CCPoint world = node.PositionWorldspace;
+            float zoom = (camera.CenterInWorldspace.Z - camera.TargetInWorldspace.Z) / 400;
+            return new CCPoint((world.X - camera.TargetInWorldspace.X) / zoom + 300, (world.Y - camera.TargetInWorldspace.Y) / zoom + 180);
+        }
+
+        public void TapNode(CCNode node)
+        {
+            CCPoint p = DesignPoint(node);
+            Game.Tap(p.X, p.Y);
+        }
 
         public void Dispose()
         {
