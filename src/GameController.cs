@@ -67,6 +67,18 @@ namespace Fenvivel
 			GameView.Director.RunWithScene(Scene);
 		}
 
+		/// <summary>
+		/// The surrogates a save is written and read with.
+		/// </summary>
+		static SurrogateSelector Surrogates()
+		{
+			SurrogateSelector myss = new SurrogateSelector ();
+			myss.AddSurrogate (typeof(CCNode), new StreamingContext (StreamingContextStates.All), new CCNodeSurrogate());
+			myss.AddSurrogate (typeof(Type), new StreamingContext (StreamingContextStates.All), new TypeSurrogate());
+			myss.AddSurrogate (typeof(Type).GetType(), new StreamingContext (StreamingContextStates.All), new TypeSurrogate());
+			return myss;
+		}
+
 		public static void SaveObject(object obj, string filename)
 		{
 			if (obj == null)
@@ -76,8 +88,7 @@ namespace Fenvivel
 
 			string filePath = Path.Combine (documentsPath, filename);
 
-			SurrogateSelector myss = new SurrogateSelector ();
-			myss.AddSurrogate (typeof(CCNode), new StreamingContext (StreamingContextStates.All), new CCNodeSurrogate());
+			SurrogateSelector myss = Surrogates ();
 
 			IFormatter formatter = new BinaryFormatter ();
 			((BinaryFormatter)formatter).SurrogateSelector = myss;
@@ -114,6 +125,7 @@ namespace Fenvivel
 				try {
 					using (Stream input = File.OpenRead (filePath)) {
 						var bnf = new  BinaryFormatter ();
+						bnf.SurrogateSelector = Surrogates ();
 
 						return bnf.Deserialize (input);
 					}
@@ -128,6 +140,7 @@ namespace Fenvivel
 					
 						using (Stream input = File.OpenRead (filePath)) {
 							var bnf = new  BinaryFormatter ();
+							bnf.SurrogateSelector = Surrogates ();
 							
 							return bnf.Deserialize (input);
 						}

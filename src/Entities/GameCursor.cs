@@ -249,6 +249,9 @@ namespace Fenvivel.Entities
 
         internal void Save()
         {
+            // The node is not saved, so its tile goes into the location fields that Reload reads.
+            locationX = LocationX;
+            locationY = LocationY;
         }
 
         internal void UnEquip()

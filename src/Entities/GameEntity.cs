@@ -370,14 +370,17 @@ namespace Fenvivel.Entities
         private void CityCapture(UnitEntity attacker)
         {
             var city = this as City;
-            // This civilization is conquered when this city is its last one. The check runs before
-            // ChangeOwner, while the count still includes this city.
-            if (city.AssignedCivilization.Cities.Count() == 1)
-            {
-                city.AssignedCivilization.CivilizationConqueredBy(attacker.AssignedCivilization);
-            }
-
+            var loser = city.AssignedCivilization;
+            // The city passes from the loser's units to the attacker's, and the loser is conquered
+            // when it was its last city.
+            loser.Units.Remove(city);
+            attacker.AssignedCivilization.Units.Add(city);
             city.ChangeOwner(attacker.AssignedCivilization);
+
+            if (loser.Cities.Count() == 0)
+            {
+                loser.CivilizationConqueredBy(attacker.AssignedCivilization);
+            }
 
             // The captured city comes back at a quarter of its initial HP, for example 5 / 4 =
             // 1.25.

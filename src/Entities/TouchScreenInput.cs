@@ -190,6 +190,12 @@ namespace Fenvivel.Entities
                             MC.Curr.PlaySound("seasailing", .5f);
                         }
                     }
+                    else if (tappedUnit == selectedUnit && StartedShowingPath)
+                    {
+                        // A touch on the already selected unit always starts a path drag, so the
+                        // tap that ends on its own tile deselects it here.
+                        selectedUnit.UnSelect();
+                    }
                     else
                     {
                         SelectUnit(selectedUnit, tappedUnit);
@@ -386,7 +392,7 @@ namespace Fenvivel.Entities
                             else
                             {
                                 // Tapping the already selected unit deselects it, unless that tap
-                                // just started a path drag.
+                                // just started a path drag (then the release deselects it).
                                 if (selectedUnit != null && !StartedShowingPath)
                                 {
                                     ClearPathToTile();

@@ -86,6 +86,7 @@ namespace Fenvivel.Entities
 		[NonSerialized]
 		CCPoint PreviousPosition;
 
+		[field: NonSerialized]
 		public event FindPathHandler LookForDestination;
 		protected virtual void OnFindPath(EventArgs e)
 		{
@@ -1929,6 +1930,8 @@ namespace Fenvivel.Entities
 			// attacker's remaining moves are always spent.
 			if (attacker.MovesLeft > 0 || attacker is City)
 			{
+				if (playHitSound && !string.IsNullOrEmpty(this.hitSound))
+					MC.Curr.PlaySound(this.hitSound, MC.Curr.GetVolumeRelatedToPlayer(this.Node.Position));
 				attacker.SubstractMoves(attacker.MovesLeft);
 				// Damage is attacker strength over defender strength times the tile defense
 				// multiplier, times a random 5 to 10. Example: strength 2 against strength 1 on a

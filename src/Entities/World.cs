@@ -459,8 +459,8 @@ namespace Fenvivel.Entities
                     }
                 }
 
-                // A unit that cannot walk, such as a ship, may enter only Coast tiles. Every other
-                // tile is blocked, including water, since only Coast passes this check.
+                // A unit that cannot walk, such as a ship, may enter only water tiles, coast or
+                // sea. Every land tile is blocked.
                 if (!canWalk)
                 {
                     for (int y = 0; y < Consts.MapH; y++)
@@ -470,7 +470,7 @@ namespace Fenvivel.Entities
                             var tile = MC.Curr.World.GetTileAt(x, y);
 
                             if (tile != null)
-                                if (tile.TileType != Blocks.Coast)
+                                if (!tile.IsWater)
                                     newMap[x, y] = 100000000;
                         }
                     }
@@ -2390,13 +2390,13 @@ namespace Fenvivel.Entities
         }
 
         /// <summary>
-        /// A tile is too close if either axis is within the minimum distance of another spawn, not
-        /// only if both are. This makes the rule stricter than a box check.
+        /// A tile is too close if both axes are within the minimum distance of another spawn, that
+        /// is inside the box around it.
         /// </summary>
         private bool IsAtMinimalDistanceFromOtherCiv(List<Civilization> spawnedCivs, Tile tile, int minimalDistance)
         {
             foreach (var sp in spawnedCivs)
-                if (Math.Abs(sp.SpawnedTile.LocalX - tile.LocalX) < minimalDistance || Math.Abs(sp.SpawnedTile.LocalY - tile.LocalY) < minimalDistance)
+                if (Math.Abs(sp.SpawnedTile.LocalX - tile.LocalX) < minimalDistance && Math.Abs(sp.SpawnedTile.LocalY - tile.LocalY) < minimalDistance)
                     return false;
 
             return true;

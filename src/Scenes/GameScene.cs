@@ -137,7 +137,6 @@ namespace Fenvivel.Scenes
                     this.DrawBackdrop.Visible = false;
                     this.DrawBackdropFullScreen.Visible = true;
                     this.Menu.Visible = false;
-                    menuLayer.AddChild(credits);
                     credits.Show();
                 });
                 this.creditsMenuItem.PositionY = -125;
@@ -202,6 +201,7 @@ namespace Fenvivel.Scenes
                 else startOptions.Initialize();
                 startOptions.Menu = Menu;
                 menuLayer.AddChild(startOptions.Node);
+                menuLayer.AddChild(credits);
 
                 MC.Curr.PlayMusic("sb_jade.mp3", 1f, true);
 

@@ -5,6 +5,7 @@
 // to the scene's listeners, and DescribeScreen tells what the screen shows.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Android.Views;
 
@@ -156,7 +157,7 @@ namespace CocosSharp
         // The touch as the listener's node sees it.
         CCTouch MakeTouch(CCNode node, CCPoint screen, CCPoint previousScreen)
         {
-            return new CCTouch(screen, previousScreen, ScreenToWorld(node, screen), ScreenToWorld(node, previousScreen));
+            return new CCTouch(screen, previousScreen, point => ScreenToWorld(node, point));
         }
 
         // One-by-one listeners are served first, topmost first; a swallowing one that claimed the
@@ -169,6 +170,9 @@ namespace CocosSharp
             var listeners = new List<CCEventListener>();
             CollectListeners(scene, listeners);
             listeners.Reverse();
+            // A node added to a second parent without leaving the first (the game's cursor) is
+            // met twice; the engine's dispatcher still holds each listener once, at its topmost place.
+            listeners = listeners.Distinct().ToList();
             var touchEvent = new CCEvent();
 
             bool swallowed = false;

@@ -8,21 +8,24 @@ namespace CocosSharp
 {
     /// <summary>
     /// One finger. Screen locations are device pixels (y down); Location and Delta are in the world
-    /// of the layer of the listener that receives the touch, seen through that layer's camera.
+    /// of the layer of the listener that receives the touch, seen through that layer's camera as it
+    /// is when they are read (a handler that moves the camera first reads the new world point).
     /// </summary>
     public class CCTouch
     {
-        readonly CCPoint previousLocation;
+        readonly Func<CCPoint, CCPoint> screenToWorld;
 
-        internal CCTouch(CCPoint locationOnScreen, CCPoint previousLocationOnScreen, CCPoint location, CCPoint previousLocation)
+        internal CCTouch(CCPoint locationOnScreen, CCPoint previousLocationOnScreen, Func<CCPoint, CCPoint> screenToWorld)
         {
             LocationOnScreen = locationOnScreen;
             PreviousLocationOnScreen = previousLocationOnScreen;
-            Location = location;
-            this.previousLocation = previousLocation;
+            this.screenToWorld = screenToWorld;
         }
 
-        public CCPoint Location { get; }
+        public CCPoint Location
+        {
+            get { return screenToWorld(LocationOnScreen); }
+        }
 
         public CCPoint LocationOnScreen { get; }
 
@@ -31,7 +34,7 @@ namespace CocosSharp
         /// <summary>How far the touch moved since the last event, in the layer's world.</summary>
         public CCPoint Delta
         {
-            get { return Location - previousLocation; }
+            get { return Location - screenToWorld(PreviousLocationOnScreen); }
         }
     }
 

@@ -3,6 +3,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 
 namespace Host
 {
@@ -44,11 +45,26 @@ namespace Host
                         Console.WriteLine(launcher.Screen());
                         break;
                     case "quit":
-                        return 0;
+                        return End();
                     default:
                         Console.Error.WriteLine("unknown command: " + line);
                         break;
                 }
+            }
+            return End();
+        }
+
+        // Android leaves the app's process running after its last input, so the saves the game
+        // queued on the thread pool finish; the program waits for them (at most 10 s) before it ends.
+        static int End()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            for (int i = 0; i < 1000; i++)
+            {
+                ThreadPool.GetAvailableThreads(out int free, out _);
+                if (free == max && ThreadPool.PendingWorkItemCount == 0)
+                    break;
+                Thread.Sleep(10);
             }
             return 0;
         }

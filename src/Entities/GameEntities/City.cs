@@ -916,9 +916,9 @@ namespace Fenvivel.Entities.GameEntities
 			// the bar width.
 			rate.PopulationGrowthRatio = food.Count / foodSurplusNeeded;
 
-			// Uses a flat 100 rather than the population threshold, and a zero or negative food
-			// yield makes the division non-finite.
-			rate.TurnsLeftTopPopulationGrowth = (int)Math.Ceiling((100.0f - food.Count) / food.Yield);
+			// Turns until the stock reaches the same threshold; a zero or negative food yield
+			// makes the division non-finite.
+			rate.TurnsLeftTopPopulationGrowth = (int)Math.Ceiling((foodSurplusNeeded - food.Count) / food.Yield);
 
 			return rate;
 		}

@@ -13,7 +13,7 @@ namespace Fenvivel.Entities.GameEntities
         public int TradingAmount { get; internal set; }
 
         public float CurrentlyProduced;
-        public float RequiredProduction;
+        public float RequiredProduction { get; set; }
         [NonSerialized]
         public CocosSharp.CCLabel LblCount;
         [NonSerialized]

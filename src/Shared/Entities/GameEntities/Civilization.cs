@@ -184,7 +184,7 @@ namespace Fenvivel.Shared.Entities.GameEntities
                 if (otherCiv.PlayerType == PlayerType.Human)
                 {                    
                     Notification notif = new Notification();
-                    notif.DiplomaticRelation = dr;
+                    notif.DiplomaticRelation = otherCiv.GetDiplomaticRelationWith(this);
                     notif.DiploMessage = DiplomaticMessageType.DeclaresWar;
                     notif.CivTab = CivMenuTabs.ContactLeader;
                     notif.InstantShow = true;
@@ -443,7 +443,9 @@ namespace Fenvivel.Shared.Entities.GameEntities
                 DecideAIForUnit(unit, true);
             }
 
-            if (allDone)
+            // A unit acting in this pass may already have finished this civilization's turn
+            // through a nested pass; the turn that runs now is then not finished a second time.
+            if (allDone && MC.Curr.World.CurrentCivTurn == this)
                 MC.Curr.World.FinishTurn();
             else
                 Execute(() =>
@@ -790,7 +792,10 @@ namespace Fenvivel.Shared.Entities.GameEntities
                 {
                     diploRelation.RecalculateModifiers();
                     if (ShouldDeclareWar(diploRelation))
+                    {
                         DeclareWarOn(diploRelation.Civilization);
+                        diploRelation.Civilization.DeclareWarOn(this, true);
+                    }
 
                     // The second call has sendToPlayer set to true. Because && short-circuits, a
                     // proposal goes to a human only after this civilization's own roll has
@@ -992,7 +997,8 @@ namespace Fenvivel.Shared.Entities.GameEntities
                             }
                         }
                     }
-            MC.Curr.World.Overlay.ShowNextNotification();
+            if (MC.Curr.World.Overlay.Notifications.Count > 0)
+                MC.Curr.World.Overlay.ShowNextNotification();
         }
 
         public override void CalculateStorageResources()

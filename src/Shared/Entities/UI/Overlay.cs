@@ -755,9 +755,10 @@ namespace Fenvivel.Shared.Entities.UI
                 else if (CurrentAlertScreenAction == AlertScreenAction.EndGame)
                 {
                     alertScreenSprite.Visible = false;
-                    // Blocks resuming the lost game before returning to the menu.
-                    GameController.Scene.CanResume = false;
                     GameController.Scene.BackToMenu();
+                    // Blocks resuming the lost game. Play was set running above, so BackToMenu
+                    // allowed it.
+                    GameController.Scene.CanResume = false;
 
                 }
                 else if (CurrentAlertScreenAction == AlertScreenAction.ChooseDestinationCity)

@@ -1,0 +1,207 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using CocosSharp;
+using Fenvivel.Entities;
+using Fenvivel.Entities.GameEntities;
+using Fenvivel.Utils;
+using Xunit;
+
+namespace Fenvivel.Tests
+{
+    [Collection("game")]
+    public class SaveTests
+    {
+        [Fact]
+        public void AutosaveWritesTheWorldAt18SecondsAndALaterSaveKeepsThePreviousAsBak()
+        {
+            using (var h = new Harness())
+            {
+                h.StartNewGame();
+                string save = Path.Combine(h.Documents, "world1.sav");
+                h.Game.Wait(15);
+                Assert.False(File.Exists(save));
+
+                h.Game.Wait(3);
+                WaitForSave(save);
+                lock (MC.LockObj)
+                {
+                    var saved = Assert.IsType<World>(GameController.LoadObject("world1.sav"));
+                    Assert.Equal(Kinds(MC.Curr.World), Kinds(saved));
+                }
+
+                h.Game.Back();
+                WaitForSave(save + ".bak");
+                lock (MC.LockObj)
+                {
+                    Assert.Equal(Kinds(MC.Curr.World), Kinds((World)GameController.LoadObject("world1.sav")));
+                    Assert.Equal(Kinds(MC.Curr.World), Kinds((World)GameController.LoadObject("world1.sav.bak")));
+                }
+            }
+        }
+
+        [Fact]
+        public void ContinueAfterARestartLoadsTheSavedGameAndPlayGoesOn()
+        {
+            var (bytes, before) = PlayedGame();
+            using (var h = new Harness(documents => File.WriteAllBytes(Path.Combine(documents, "world1.sav"), bytes)))
+            {
+                var old = MC.Curr.World;
+                h.Game.Tap(300, 170);
+                h.Game.Wait(1);
+
+                var w = MC.Curr.World;
+                Assert.NotSame(old, w);
+                Assert.Equal(before, Describe(w));
+                Assert.Contains("label \"回合数：" + w.TurnNumber + "\"", h.Game.Screen());
+                // Reload hung the units' and cities' new nodes in the scene again.
+                Assert.All(w.Civilizations.SelectMany(c => c.Units), u => Assert.True(InScene(u.Node)));
+
+                // Play goes on: the saved turn ends and the next civilization's begins.
+                var from = w.CurrentCivTurn;
+                h.Game.Tap(374, 33);
+                for (int i = 0; i < 60 && w.CurrentCivTurn == from; i++)
+                {
+                    h.Game.Wait(0.5f);
+                    Thread.Sleep(50);
+                }
+                Assert.NotSame(from, w.CurrentCivTurn);
+            }
+        }
+
+        [Fact]
+        public void ADamagedSaveIsReplacedByItsBackupWhichLoads()
+        {
+            var (bytes, before) = PlayedGame();
+            string save = null;
+            using (var h = new Harness(documents =>
+            {
+                save = Path.Combine(documents, "world1.sav");
+                File.WriteAllBytes(save, bytes.Take(bytes.Length / 2).ToArray());
+                File.WriteAllBytes(save + ".bak", bytes);
+            }))
+            {
+                var old = MC.Curr.World;
+                h.Game.Tap(300, 170);
+                h.Game.Wait(1);
+
+                Assert.NotSame(old, MC.Curr.World);
+                Assert.Equal(before, Describe(MC.Curr.World));
+                Assert.Equal(bytes, File.ReadAllBytes(save));
+            }
+        }
+
+        [Serializable]
+        public class Kept
+        {
+            public CCNode Node = new CCNode();
+            public Type Needs = typeof(Harbor);
+            public Type None;
+        }
+
+        [Fact]
+        public void LoadObjectReadsANodeAndTypesThatSaveObjectWroteThroughItsSurrogates()
+        {
+            using (var h = new Harness())
+            {
+                GameController.SaveObject(new Kept(), "kept.sav");
+                WaitForSave(Path.Combine(h.Documents, "kept.sav"));
+                lock (MC.LockObj)
+                {
+                    var kept = Assert.IsType<Kept>(GameController.LoadObject("kept.sav"));
+                    Assert.NotNull(kept.Node);
+                    Assert.Equal(typeof(Harbor), kept.Needs);
+                    Assert.Null(kept.None);
+                }
+            }
+        }
+
+        static (byte[], string) playedGame;
+
+        /// <summary>
+        /// A game played for a few turns, until there are cities, and left with Back: the save it
+        /// wrote, and the world as it was then.
+        /// </summary>
+        static (byte[], string) PlayedGame()
+        {
+            if (playedGame.Item1 != null)
+                return playedGame;
+            using (var h = new Harness())
+            {
+                h.StartNewGame();
+                var w = MC.Curr.World;
+                // The AI's settlers found their cities in the first turns.
+                for (int i = 0; i < 3 && !w.Civilizations.Any(c => c.Cities.Any()); i++)
+                    NextTurn(h);
+                Assert.Contains(w.Civilizations, c => c.Cities.Any());
+
+                h.Game.Back();
+                string save = Path.Combine(h.Documents, "world1.sav");
+                WaitForSave(save);
+                // Described only now: reading the locations must not help the save.
+                lock (MC.LockObj)
+                    playedGame = (File.ReadAllBytes(save), Describe(w));
+            }
+            return playedGame;
+        }
+
+        /// <summary>
+        /// Skips the player's units that wait for orders, taps the end-turn button and plays until
+        /// the player's next turn. The AI's turns wait on work of the thread pool, so real time
+        /// passes between the frames too.
+        /// </summary>
+        static void NextTurn(Harness h)
+        {
+            var w = MC.Curr.World;
+            int turn = w.TurnNumber;
+            for (int i = 0; i < 240 && (w.TurnNumber == turn || w.CurrentCivTurn != w.PlayerCiv); i++)
+            {
+                if (w.TurnNumber == turn && w.CurrentCivTurn == w.PlayerCiv)
+                {
+                    h.Game.Tap(531, 31);
+                    h.Game.Tap(374, 33);
+                }
+                h.Game.Wait(0.5f);
+                Thread.Sleep(50);
+            }
+        }
+
+        // The game writes its saves on the thread pool, each under MC.LockObj, and makes the file
+        // (and the .bak) only once it holds the lock.
+        static void WaitForSave(string path)
+        {
+            for (int i = 0; i < 1200 && !File.Exists(path); i++)
+                Thread.Sleep(50);
+            lock (MC.LockObj)
+                Assert.True(File.Exists(path));
+        }
+
+        static string Kinds(World w)
+        {
+            return w.TurnNumber + " " + string.Join(";", w.Civilizations.Select(c => c.Name + ":" + string.Join(",", c.Units.Select(u => u.GetType().Name))));
+        }
+
+        static string Describe(World w)
+        {
+            var s = new StringBuilder("turn " + w.TurnNumber + ", player " + w.PlayerCiv.Name
+                + ", cursor " + w.GameCursor.LocationX + "," + w.GameCursor.LocationY + ", market "
+                + string.Join(",", w.TradeMarket.StorageResources.Cast<StorageResource>().Select(r => r.Count + "/" + r.MarketPrice)));
+            foreach (var c in w.Civilizations)
+                s.Append("\n" + c.Name + " " + c.PlayerType
+                    + " units " + string.Join(",", c.Units.Select(u => u.GetType().Name + "@" + u.LocationX + "," + u.LocationY + " hp" + u.HP))
+                    + " cities " + string.Join(",", c.Cities.Select(x => x.Caption + " pop" + x.Population))
+                    + " store " + string.Join(",", c.StorageResources.Cast<StorageResource>().Select(r => r.Count))
+                    + " fog " + string.Concat(c.FogOfWar.Cast<int>()));
+            return s.ToString();
+        }
+
+        static bool InScene(CCNode node)
+        {
+            while (node != null && node != GameController.Scene)
+                node = node.Parent;
+            return node != null;
+        }
+    }
+}
