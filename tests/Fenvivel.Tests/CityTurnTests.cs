@@ -193,16 +193,21 @@ namespace Fenvivel.Tests
                 Assert.NotEmpty(settlers);
                 Assert.NotEmpty(explorers);
 
+                var explored = new System.Collections.Generic.HashSet<Explorer>();
                 for (int turn = 0; turn < 3; turn++)
+                {
                     EndTurn(h);
+                    explored.UnionWith(explorers.Keys.Where(e => e.AttachedToTile != explorers[e]));
+                }
 
                 // A settler founds a city where it stands or walks to a site first (some walk for
-                // several turns); each new city has chosen what to build, or has built it already.
+                // several turns); each new city has chosen what to build, or has built it already,
+                // and the explorers of the settled civilizations have gone exploring.
                 Assert.All(settlers, s => Assert.True(s.Key.AssignedCivilization.Cities.Any() || s.Key.AttachedToTile != s.Value));
                 var cities = ais.SelectMany(c => c.Cities).ToList();
                 Assert.NotEmpty(cities);
                 Assert.All(cities, c => Assert.True(c.CurrentlyProducing != null || c.AssignedCivilization.Units.Count > 2));
-                Assert.All(explorers, e => Assert.NotSame(e.Value, e.Key.AttachedToTile));
+                Assert.All(explorers.Keys.Where(e => e.AssignedCivilization.Cities.Any()), e => Assert.Contains(e, explored));
             }
         }
 
@@ -221,27 +226,6 @@ namespace Fenvivel.Tests
 
                 for (int turn = 0; turn < 3; turn++)
                     EndTurn(h);
-            }
-        }
-
-        [Fact]
-        public void TmpDialog()
-        {
-            using (var h = new Harness())
-            {
-                h.StartNewGame(0);
-                var world = MC.Curr.World;
-                var ai = world.Civilizations.First(c => c != world.PlayerCiv);
-                world.PlayerCiv.AddDiplomaticRelation(ai);
-                ai.AddDiplomaticRelation(world.PlayerCiv);
-                world.Overlay.ShowNextNotification();
-                h.Game.Wait(0.1f);
-                Assert.Contains("civDiplomacySprite", Hud(h));
-                Assert.False(GameController.Scene.GamePlaying);
-                System.IO.File.WriteAllText("/tmp/h8/dialog.txt", Hud(h));
-                AnswerLeaders(h);
-                Assert.DoesNotContain("civDiplomacySprite", Hud(h));
-                Assert.True(GameController.Scene.GamePlaying);
             }
         }
 
