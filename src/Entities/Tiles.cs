@@ -172,13 +172,7 @@ namespace Fenvivel.Entities
         /// </summary>
         public static CCSprite CreateOrGetRiverFrame(int maskId)
         {
-            CCSprite sprite;
-            if (!riverFrames.TryGetValue(maskId, out sprite))
-            {
-                sprite = new CCSprite(CreateFrame(PaintPaths(maskId, false, RiverHalfWidth, RiverColor), GConst.TileWidth, GConst.TileHeight, "river" + maskId));
-                riverFrames[maskId] = sprite;
-            }
-            return sprite;
+            return CreateOrGetPathFrame(riverFrames, maskId, false, RiverHalfWidth, RiverColor, "river");
         }
 
         /// <summary>
@@ -186,13 +180,7 @@ namespace Fenvivel.Entities
         /// </summary>
         public static CCSprite CreateOrGetRoadFrame(int id)
         {
-            CCSprite sprite;
-            if (!roadFrames.TryGetValue(id, out sprite))
-            {
-                sprite = new CCSprite(CreateFrame(PaintPaths(id, false, RoadHalfWidth, RoadColor), GConst.TileWidth, GConst.TileHeight, "road" + id));
-                roadFrames[id] = sprite;
-            }
-            return sprite;
+            return CreateOrGetPathFrame(roadFrames, id, false, RoadHalfWidth, RoadColor, "road");
         }
 
         /// <summary>
@@ -202,11 +190,19 @@ namespace Fenvivel.Entities
         /// </summary>
         public static CCSprite CreateOrGetDiagonalRoadFrame(int id)
         {
+            return CreateOrGetPathFrame(diagonalRoadFrames, id, true, RoadHalfWidth, RoadColor, "diagonalRoad");
+        }
+
+        /// <summary>
+        /// The river or road frame of this id from its cache, painted on first use.
+        /// </summary>
+        private static CCSprite CreateOrGetPathFrame(Dictionary<int, CCSprite> cache, int id, bool diagonal, float halfWidth, Color color, string name)
+        {
             CCSprite sprite;
-            if (!diagonalRoadFrames.TryGetValue(id, out sprite))
+            if (!cache.TryGetValue(id, out sprite))
             {
-                sprite = new CCSprite(CreateFrame(PaintPaths(id, true, RoadHalfWidth, RoadColor), GConst.TileWidth, GConst.TileHeight, "diagonalRoad" + id));
-                diagonalRoadFrames[id] = sprite;
+                sprite = new CCSprite(CreateFrame(PaintPaths(id, diagonal, halfWidth, color), GConst.TileWidth, GConst.TileHeight, name + id));
+                cache[id] = sprite;
             }
             return sprite;
         }
