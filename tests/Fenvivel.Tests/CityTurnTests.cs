@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -325,18 +324,9 @@ namespace Fenvivel.Tests
             }
         }
 
-        /// <summary>
-        /// Runs frames until the condition holds, for at most the given wall-clock seconds: the AI
-        /// waits a second of real time between its passes (Task.Delay), and the frames run faster.
-        /// </summary>
         static void RunUntil(Harness h, Func<bool> done, double seconds)
         {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out");
-                h.Game.Wait(Host.Launcher.FrameTime);
-            }
+            Assert.True(h.RunUntil(done, seconds), "timed out");
         }
 
         static float TotalYield(City city)

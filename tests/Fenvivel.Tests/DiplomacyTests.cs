@@ -306,8 +306,7 @@ namespace Fenvivel.Tests
                 civ.AddUnit(new Explorer(), SeenFreeTile(w.PlayerCiv, step));
             var at = Harness.DesignPoint(settler.Node);
             h.Game.Tap(at.X + (step.LocalX - settler.LocationX) * 32, at.Y + (step.LocalY - settler.LocationY) * 32);
-            for (int frame = 0; frame < 180 && settler.AttachedToTile != step; frame++)
-                h.Game.Wait(1f / 60);
+            h.RunUntil(() => settler.AttachedToTile == step, 10);
             Assert.Same(step, settler.AttachedToTile);
         }
 
@@ -344,8 +343,8 @@ namespace Fenvivel.Tests
         static void RunAITurns(Harness h)
         {
             var w = MC.Curr.World;
-            for (int frame = 0; frame < 3600 && (w.CurrentCivTurn != w.PlayerCiv || frame < 2) && w.Overlay.CurrentCivTab == CivMenuTabs.None; frame++)
-                h.Game.Wait(1f / 60);
+            int frames = 0;
+            h.RunUntil(() => frames++ >= 2 && w.CurrentCivTurn == w.PlayerCiv || w.Overlay.CurrentCivTab != CivMenuTabs.None, 60);
         }
 
         /// <summary>

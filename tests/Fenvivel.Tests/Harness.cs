@@ -58,6 +58,23 @@ namespace Fenvivel.Tests
             return new CCPoint((world.X - camera.TargetInWorldspace.X) / zoom + 300, (world.Y - camera.TargetInWorldspace.Y) / zoom + 180);
         }
 
+        /// <summary>
+        /// Runs frames until the condition holds or the wall-clock seconds have passed, and tells
+        /// which: path searches and saves run on the thread pool and the AI's passes wait real
+        /// time, while the frames run faster than real time.
+        /// </summary>
+        public bool RunUntil(Func<bool> done, double seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds >= seconds)
+                    return false;
+                Game.Wait(Launcher.FrameTime);
+            }
+            return true;
+        }
+
         public void TapNode(CCNode node)
         {
             CCPoint p = DesignPoint(node);
