@@ -184,7 +184,8 @@ namespace Fenvivel.Tests
             {
                 var w = MC.Curr.World;
                 var player = w.PlayerCiv;
-                var partner = w.Civilizations[1];
+                // A partner whose settler starts on land founds its city (and so has goods) soonest.
+                var partner = w.Civilizations.First(c => c != player && c.Units.Any(u => u is Settler && u.CarriedOn == null));
 
                 h.Game.Tap(297, 344);
                 Assert.Contains("label \"我们没有任何贸易合同。\"", h.Game.Screen());
