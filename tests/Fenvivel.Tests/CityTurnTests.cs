@@ -306,7 +306,7 @@ namespace Fenvivel.Tests
         /// A leader met on the way opens the conversation panel and holds the game until answered:
         /// the first answer is taken until the panel closes.
         /// </summary>
-        static void AnswerLeaders(Harness h)
+        internal static void AnswerLeaders(Harness h)
         {
             for (int i = 0; i < 10; i++)
             {

@@ -149,7 +149,7 @@ namespace Fenvivel.Tests
 
         /// <summary>
         /// Skips the player's units that wait for orders, taps the end-turn button and plays until
-        /// the player's next turn. The AI's turns wait on work of the thread pool, so real time
+        /// the player's next turn, answering the leaders who speak up. The AI's turns wait on work of the thread pool, so real time
         /// passes between the frames too.
         /// </summary>
         static void NextTurn(Harness h)
@@ -158,6 +158,8 @@ namespace Fenvivel.Tests
             int turn = w.TurnNumber;
             for (int i = 0; i < 240 && (w.TurnNumber == turn || w.CurrentCivTurn != w.PlayerCiv); i++)
             {
+                // A leader met on the way holds the turns until answered.
+                CityTurnTests.AnswerLeaders(h);
                 if (w.TurnNumber == turn && w.CurrentCivTurn == w.PlayerCiv)
                 {
                     h.Game.Tap(531, 31);
