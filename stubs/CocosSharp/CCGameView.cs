@@ -232,6 +232,19 @@ namespace CocosSharp
         // not matter: hidden nodes take touches too.
         static void CollectListeners(CCNode node, List<CCEventListener> listeners)
         {
+            InDrawingOrder(node, () =>
+            {
+                lock (CCNode.SyncRoot)
+                    if (node.Listeners != null)
+                        for (int j = node.Listeners.Count - 1; j >= 0; j--)
+                            listeners.Add(node.Listeners[j]);
+            }, child => CollectListeners(child, listeners));
+        }
+
+        // Visits the node's children below zero, then the node itself, then its other children:
+        // the order in which the tree is drawn.
+        static void InDrawingOrder(CCNode node, Action self, Action<CCNode> visit)
+        {
             CCRawList<CCNode> children = node.Children;
             int count = children == null ? 0 : children.Count;
             int i = 0;
@@ -240,17 +253,14 @@ namespace CocosSharp
                 CCNode child = children.ElementAtOrDefault(i);
                 if (child == null || child.ZOrder >= 0)
                     break;
-                CollectListeners(child, listeners);
+                visit(child);
             }
-            lock (CCNode.SyncRoot)
-                if (node.Listeners != null)
-                    for (int j = node.Listeners.Count - 1; j >= 0; j--)
-                        listeners.Add(node.Listeners[j]);
+            self();
             for (; i < count; i++)
             {
                 CCNode child = children.ElementAtOrDefault(i);
                 if (child != null)
-                    CollectListeners(child, listeners);
+                    visit(child);
             }
         }
 
@@ -273,37 +283,22 @@ namespace CocosSharp
             }
             int bodyStart = text.Length;
 
-            CCRawList<CCNode> children = node.Children;
-            int count = children == null ? 0 : children.Count;
-            int i = 0;
-            for (; i < count; i++)
+            InDrawingOrder(node, () =>
             {
-                CCNode child = children.ElementAtOrDefault(i);
-                if (child == null || child.ZOrder >= 0)
-                    break;
-                DescribeNode(child, view, text);
-            }
-
-            CCRect box = node.BoundingBoxTransformedToWorld;
-            if (IsEmpty(box) || box.IntersectsRect(view))
-            {
-                string own = node.Describe();
-                if (own != null)
-                    text.Append(own).Append('\n');
-            }
-            if (IsButton(node))
-            {
-                CCRect buttonBox = ButtonBox(node);
-                if (IsEmpty(buttonBox) || buttonBox.IntersectsRect(view))
-                    text.Append("button ").Append(CCNode.FormatRect(buttonBox)).Append('\n');
-            }
-
-            for (; i < count; i++)
-            {
-                CCNode child = children.ElementAtOrDefault(i);
-                if (child != null)
-                    DescribeNode(child, view, text);
-            }
+                CCRect box = node.BoundingBoxTransformedToWorld;
+                if (IsEmpty(box) || box.IntersectsRect(view))
+                {
+                    string own = node.Describe();
+                    if (own != null)
+                        text.Append(own).Append('\n');
+                }
+                if (IsButton(node))
+                {
+                    CCRect buttonBox = ButtonBox(node);
+                    if (IsEmpty(buttonBox) || buttonBox.IntersectsRect(view))
+                        text.Append("button ").Append(CCNode.FormatRect(buttonBox)).Append('\n');
+                }
+            }, child => DescribeNode(child, view, text));
 
             // A layer that shows nothing is left out.
             if (isLayer && text.Length == bodyStart)
