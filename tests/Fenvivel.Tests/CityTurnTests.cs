@@ -256,9 +256,7 @@ namespace Fenvivel.Tests
                 h.Game.Drag(Harness.DesignPoint(settler.Node).X, Harness.DesignPoint(settler.Node).Y, Harness.DesignPoint(site.Node).X, Harness.DesignPoint(site.Node).Y);
             for (int turn = 0; turn < 4 && (settler.AttachedToTile != site || settler.MovesLeft == 0); turn++)
             {
-                // The search runs on the thread pool: the walk is over only once none is queued or running.
-                RunUntil(h, () => settler.AttachedToTile == site && settler.MovesLeft > 0
-                    || !settler.HasPath && !settler.PathfindingInProgress && System.Threading.ThreadPool.PendingWorkItemCount == 0, 5);
+                RunUntil(h, () => settler.AttachedToTile == site && settler.MovesLeft > 0 || Harness.UnitsAtRest(), 5);
                 if (settler.AttachedToTile != site || settler.MovesLeft == 0)
                     EndTurn(h, settler);
             }

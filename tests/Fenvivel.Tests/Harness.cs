@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using CocosSharp;
+using Fenvivel.Utils;
 using Host;
 using Xunit;
 
@@ -73,6 +76,16 @@ namespace Fenvivel.Tests
                 Game.Wait(Launcher.FrameTime);
             }
             return true;
+        }
+
+        /// <summary>
+        /// True once no path search is queued on the thread pool or running, and no unit has a
+        /// path left with moves to walk it.
+        /// </summary>
+        public static bool UnitsAtRest()
+        {
+            return ThreadPool.PendingWorkItemCount == 0 && MC.Curr.World.Civilizations.SelectMany(c => c.Units)
+                .All(u => !u.PathfindingInProgress && (!u.HasPath || u.MovesLeft == 0));
         }
 
         public void TapNode(CCNode node)

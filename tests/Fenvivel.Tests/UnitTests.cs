@@ -98,8 +98,8 @@ namespace Fenvivel.Tests
 
         /// <summary>
         /// Runs frames while real time passes too: the game searches paths on the thread pool,
-        /// and the host's frames run faster than real time. It goes on (10 s at most) while a
-        /// search is queued or running or a unit still has a path to walk.
+        /// and the host's frames run faster than real time. It goes on (10 s at most) until the
+        /// units are at rest.
         /// </summary>
         static void Walk(Harness h)
         {
@@ -107,8 +107,7 @@ namespace Fenvivel.Tests
             {
                 System.Threading.Thread.Sleep(25);
                 h.Game.Wait(0.1f);
-                if (i >= 19 && System.Threading.ThreadPool.PendingWorkItemCount == 0
-                    && W.Civilizations.SelectMany(c => c.Units).All(u => !u.PathfindingInProgress && u.CurrentPath == null))
+                if (i >= 19 && Harness.UnitsAtRest())
                     break;
             }
         }
