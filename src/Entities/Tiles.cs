@@ -122,17 +122,7 @@ namespace Fenvivel.Entities
         /// </summary>
         public static CCSprite CreateOrGetFowMaskFrame(int maskId)
         {
-            CCSprite sprite;
-            if (!fowMaskFrames.TryGetValue(maskId, out sprite))
-            {
-                var pixels = new Color[GConst.TileWidth * GConst.TileHeight];
-                for (int y = 0; y < GConst.TileHeight; y++)
-                    for (int x = 0; x < GConst.TileWidth; x++)
-                        pixels[y * GConst.TileWidth + x] = new Color(0, 0, 0, (int)(FogAlpha * GetMaskWeight(maskId, x, y, GConst.TileWidth, GConst.TileHeight)));
-                sprite = new CCSprite(CreateFrame(pixels, GConst.TileWidth, GConst.TileHeight, "fowMask" + maskId));
-                fowMaskFrames[maskId] = sprite;
-            }
-            return sprite;
+            return CreateOrGetFadeFrame(fowMaskFrames, maskId, 0, FogAlpha, "fowMask");
         }
 
         /// <summary>
@@ -214,15 +204,25 @@ namespace Fenvivel.Entities
         /// </summary>
         public static CCSprite CreateOrGetMaskFrame(int maskId)
         {
+            return CreateOrGetFadeFrame(maskFrames, maskId, 255, 255, "mask");
+        }
+
+        /// <summary>
+        /// The fog or mask frame of this id from its cache, painted on first use: grey of the
+        /// given shade, of the given opacity inside the tile, fading out towards each side whose
+        /// bit is 0.
+        /// </summary>
+        private static CCSprite CreateOrGetFadeFrame(Dictionary<int, CCSprite> cache, int maskId, int shade, int alpha, string name)
+        {
             CCSprite sprite;
-            if (!maskFrames.TryGetValue(maskId, out sprite))
+            if (!cache.TryGetValue(maskId, out sprite))
             {
                 var pixels = new Color[GConst.TileWidth * GConst.TileHeight];
                 for (int y = 0; y < GConst.TileHeight; y++)
                     for (int x = 0; x < GConst.TileWidth; x++)
-                        pixels[y * GConst.TileWidth + x] = new Color(255, 255, 255, (int)(255 * GetMaskWeight(maskId, x, y, GConst.TileWidth, GConst.TileHeight)));
-                sprite = new CCSprite(CreateFrame(pixels, GConst.TileWidth, GConst.TileHeight, "mask" + maskId));
-                maskFrames[maskId] = sprite;
+                        pixels[y * GConst.TileWidth + x] = new Color(shade, shade, shade, (int)(alpha * GetMaskWeight(maskId, x, y, GConst.TileWidth, GConst.TileHeight)));
+                sprite = new CCSprite(CreateFrame(pixels, GConst.TileWidth, GConst.TileHeight, name + maskId));
+                cache[maskId] = sprite;
             }
             return sprite;
         }
