@@ -281,7 +281,7 @@ namespace Fenvivel.Tests
         /// put to sleep first, except keep) and runs frames until the player's next turn, answering
         /// the leaders who speak up on the way. The turn number goes up by one.
         /// </summary>
-        static void EndTurn(Harness h, UnitEntity keep = null)
+        internal static void EndTurn(Harness h, UnitEntity keep = null)
         {
             var world = MC.Curr.World;
             int turn = world.TurnNumber;
@@ -306,7 +306,7 @@ namespace Fenvivel.Tests
         /// A leader met on the way opens the conversation panel and holds the game until answered:
         /// the first answer is taken until the panel closes.
         /// </summary>
-        internal static void AnswerLeaders(Harness h)
+        static void AnswerLeaders(Harness h)
         {
             for (int i = 0; i < 10; i++)
             {

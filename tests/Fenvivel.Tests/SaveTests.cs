@@ -134,7 +134,7 @@ namespace Fenvivel.Tests
                 var w = MC.Curr.World;
                 // The AI's settlers found their cities in the first turns.
                 for (int i = 0; i < 3 && !w.Civilizations.Any(c => c.Cities.Any()); i++)
-                    NextTurn(h);
+                    CityTurnTests.EndTurn(h);
                 Assert.Contains(w.Civilizations, c => c.Cities.Any());
 
                 h.Game.Back();
@@ -145,29 +145,6 @@ namespace Fenvivel.Tests
                     playedGame = (File.ReadAllBytes(save), Describe(w));
             }
             return playedGame;
-        }
-
-        /// <summary>
-        /// Skips the player's units that wait for orders, taps the end-turn button and plays until
-        /// the player's next turn, answering the leaders who speak up. The AI's turns wait on work of the thread pool, so real time
-        /// passes between the frames too.
-        /// </summary>
-        static void NextTurn(Harness h)
-        {
-            var w = MC.Curr.World;
-            int turn = w.TurnNumber;
-            for (int i = 0; i < 240 && (w.TurnNumber == turn || w.CurrentCivTurn != w.PlayerCiv); i++)
-            {
-                // A leader met on the way holds the turns until answered.
-                CityTurnTests.AnswerLeaders(h);
-                if (w.TurnNumber == turn && w.CurrentCivTurn == w.PlayerCiv)
-                {
-                    h.Game.Tap(531, 31);
-                    h.Game.Tap(374, 33);
-                }
-                h.Game.Wait(0.5f);
-                Thread.Sleep(50);
-            }
         }
 
         // The game writes its saves on the thread pool, each under MC.LockObj, and makes the file
