@@ -366,7 +366,8 @@ namespace Fenvivel.Tests
             {
                 h.StartNewGame();
                 var me = W.PlayerCiv;
-                Tile a = FindTile(1, t => Free(Neighbour(t, 0, 2)));
+                // The farm and camp tiles hold no feature of the map's own, which would be improved first.
+                Tile a = FindTile(1, t => Free(Neighbour(t, 0, 2)) && !Neighbour(t, 1, 0).Entities.Any() && !Neighbour(t, -1, 0).Entities.Any());
                 Place<Settler>(me, a);
                 CenterOn(a);
                 TapTile(h, a);
