@@ -645,6 +645,9 @@ namespace Fenvivel.Entities
                 {                    
                     SpawnCivs(seconds);
                     Time(seconds);
+                    // Each civilization's own activity: an AI's turn goes on from it as well.
+                    foreach (var civ in Civilizations)
+                        civ.PerformActivity(seconds);
 
                     UpdateMusic(seconds);
 

@@ -72,6 +72,37 @@ namespace Fenvivel.Tests
         }
 
         [Fact]
+        public void ASaveMadeDuringAnAIsTurnContinuesThatTurnToThePlayersNext()
+        {
+            byte[] bytes;
+            using (var h = new Harness())
+            {
+                h.StartNewGame();
+                var w = MC.Curr.World;
+                h.Game.Tap(531, 31);
+                h.Game.Tap(531, 31);
+                h.Game.Tap(374, 33);
+                Assert.NotSame(w.PlayerCiv, w.CurrentCivTurn);
+                h.Game.Back();
+                string save = Path.Combine(h.Documents, "world1.sav");
+                WaitForSave(save);
+                lock (MC.LockObj)
+                    bytes = File.ReadAllBytes(save);
+            }
+            using (var h = new Harness(documents => File.WriteAllBytes(Path.Combine(documents, "world1.sav"), bytes)))
+            {
+                h.Game.Tap(300, 170);
+                var w = MC.Curr.World;
+                Assert.NotSame(w.PlayerCiv, w.CurrentCivTurn);
+                Assert.Equal(0, w.TurnNumber);
+                // No delayed pass of the AI survives the restart: its turn goes on from the frames.
+                h.Game.Wait(10);
+                Assert.Same(w.PlayerCiv, w.CurrentCivTurn);
+                Assert.Equal(1, w.TurnNumber);
+            }
+        }
+
+        [Fact]
         public void ADamagedSaveIsReplacedByItsBackupWhichLoads()
         {
             var (bytes, before) = PlayedGame();
