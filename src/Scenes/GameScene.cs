@@ -314,6 +314,9 @@ namespace Fenvivel.Scenes
                     CreateTouchListener();
                     CreateHUD(LoadFromSave);
                     CenterCameraAroundCursor();
+                    // The minimap's view box follows the cursor and camera, which are in place
+                    // only now.
+                    MC.Curr.World.PlayerUI.UpdateMiniMap(MC.Curr.World.CurrentChunk);
                 }
                 else if (MC.Curr.World != null && MC.Curr.World.CurrentChunk != null)
                     MC.Curr.World.CurrentChunk.UpdateCollisions();

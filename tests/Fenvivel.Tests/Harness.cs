@@ -21,7 +21,9 @@ namespace Fenvivel.Tests
         public Launcher Game { get; } = new Launcher();
         public string Documents { get; }
         readonly StringWriter output = new StringWriter();
+        readonly StringWriter log = new StringWriter();
         readonly TextWriter oldOut = Console.Out;
+        readonly TextWriter oldError = Console.Error;
 
         public Harness(Action<string> beforeStart = null)
         {
@@ -31,10 +33,14 @@ namespace Fenvivel.Tests
             Environment.SetEnvironmentVariable("HOME", home);
             beforeStart?.Invoke(Documents);
             Console.SetOut(output);
+            Console.SetError(log);
             Game.Start();
         }
 
         public string Output => output.ToString();
+
+        /// <summary>What the game wrote to the Android log (standard error).</summary>
+        public string Log => log.ToString();
 
         /// <summary>
         /// Taps 开始新游戏, the leader head of the civilization at civIndex (none if negative),
@@ -97,6 +103,7 @@ namespace Fenvivel.Tests
         public void Dispose()
         {
             Console.SetOut(oldOut);
+            Console.SetError(oldError);
         }
     }
 }

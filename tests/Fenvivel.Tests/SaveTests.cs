@@ -49,12 +49,19 @@ namespace Fenvivel.Tests
             using (var h = new Harness(documents => File.WriteAllBytes(Path.Combine(documents, "world1.sav"), bytes)))
             {
                 var old = MC.Curr.World;
+                int mark = h.Log.Length;
                 h.Game.Tap(300, 170);
                 h.Game.Wait(1);
 
                 var w = MC.Curr.World;
                 Assert.NotSame(old, w);
                 Assert.Equal(before, Describe(w));
+                // The loaded civilizations run their activity as new ones do, with nothing logged.
+                Assert.Equal("", h.Log.Substring(mark));
+                // The minimap, view box included, is as drawn from the restored cursor and camera.
+                string shown = h.Game.Screen();
+                w.PlayerUI.UpdateMiniMap(w.CurrentChunk);
+                Assert.Equal(shown, h.Game.Screen());
                 Assert.Contains("label \"回合数：" + w.TurnNumber + "\"", h.Game.Screen());
                 // Reload hung the units' and cities' new nodes in the scene again.
                 Assert.All(w.Civilizations.SelectMany(c => c.Units), u => Assert.True(InScene(u.Node)));
@@ -96,8 +103,7 @@ namespace Fenvivel.Tests
                 Assert.NotSame(w.PlayerCiv, w.CurrentCivTurn);
                 Assert.Equal(0, w.TurnNumber);
                 // No delayed pass of the AI survives the restart: its turn goes on from the frames.
-                h.Game.Wait(10);
-                Assert.Same(w.PlayerCiv, w.CurrentCivTurn);
+                CityTurnTests.EndTurn(h);
                 Assert.Equal(1, w.TurnNumber);
             }
         }

@@ -1024,6 +1024,10 @@ namespace Fenvivel.Shared.Entities.GameEntities
 
         internal void Reload()
         {
+            // The civilization's own nodes are not serialized: they are made again as a new
+            // civilization's are, so its activity runs as in a new game.
+            Initialize();
+
             foreach (var u in Units)
             {
                 // Units are drawn above the map layers. On each unit's tile, only the first unit
