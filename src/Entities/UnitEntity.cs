@@ -881,7 +881,12 @@ namespace Fenvivel.Entities
 							MC.Curr.World.CurrentCivTurn.ProcessAI();
 						}
 						else
-							this.AIUnitState = AIUnitState.FindLocationForCity;
+						{
+							// The site was taken (a city stands within 3 tiles): the settler looks
+							// for another one.
+							this.AIUnitState = AIUnitState.FindNearestLandToSettle;
+							this.ProcessAIState();
+						}
 					}
 				}
 			}

@@ -133,6 +133,9 @@ namespace Fenvivel.Tests
                 h.TapNode(worked.Node);
                 Assert.False(worked.IsWorked);
                 Assert.Equal(yield - worked.Yield.DefaultFocusYield, TotalYield(city));
+                // The city's own tile yields 2 food, what its citizen eats: the city stands still.
+                Assert.Equal(0, city.StorageResources.OfType<FoodResource>().Single().Yield);
+                Assert.Contains(Label("STAGNATION"), Hud(h));
 
                 h.TapNode(other.Node);
                 Assert.True(other.IsWorked);
@@ -226,6 +229,41 @@ namespace Fenvivel.Tests
                 for (int turn = 0; turn < 3; turn++)
                     EndTurn(h);
             }
+        }
+
+        [Fact]
+        public void AnAISettlerWhoseSiteIsTakenFirstFoundsItsCityElsewhere()
+        {
+            using (var h = new Harness())
+            {
+                h.StartNewGame(0);
+                var world = MC.Curr.World;
+                // An AI settler stands on the site it walked to, and the player founds a city
+                // beside it first.
+                var settler = world.Civilizations.Where(c => c != world.PlayerCiv).SelectMany(c => c.Units.OfType<Settler>()).First(s => s.CarriedOn == null);
+                Tile site = settler.AttachedToTile;
+                settler.AIUnitState = AIUnitState.FindNearestLandToSettle;
+                FoundCity(h, world.GetSurroundingTilesDiagonal(site.LocalX, site.LocalY, 2, false, false)
+                    .First(t => t.IsLand && t.IsPassable && !t.HasMountain && !t.Entities.Any(e => e is UnitEntity)));
+                h.Game.Tap(TabX, ProductionTabY);
+                TapBuild(h, "工人");
+                Assert.False(site.CanFoundCity);
+
+                for (int turn = 0; turn < 5 && !settler.AssignedCivilization.Cities.Any(); turn++)
+                    EndTurn(h);
+                Assert.NotSame(site, Assert.Single(settler.AssignedCivilization.Cities).AttachedToTile);
+            }
+        }
+
+        /// <summary>A new settler of the player's, on the given tile, founds a city there.</summary>
+        static City FoundCity(Harness h, Tile site)
+        {
+            var settler = new Settler();
+            MC.Curr.World.PlayerCiv.AddUnit(settler, site);
+            settler.Select();
+            City city = FoundCity(h);
+            Assert.Same(site, city.AttachedToTile);
+            return city;
         }
 
         /// <summary>

@@ -916,9 +916,9 @@ namespace Fenvivel.Entities.GameEntities
 			// the bar width.
 			rate.PopulationGrowthRatio = food.Count / foodSurplusNeeded;
 
-			// Turns until the stock reaches the same threshold; a zero or negative food yield
-			// makes the division non-finite.
-			rate.TurnsLeftTopPopulationGrowth = (int)Math.Ceiling((foodSurplusNeeded - food.Count) / food.Yield);
+			// Turns until the stock reaches the same threshold; a zero food yield never reaches it
+			// (0 turns, stagnation) and a negative one counts below zero (starvation).
+			rate.TurnsLeftTopPopulationGrowth = food.Yield == 0 ? 0 : (int)Math.Ceiling((foodSurplusNeeded - food.Count) / food.Yield);
 
 			return rate;
 		}

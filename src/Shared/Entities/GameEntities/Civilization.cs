@@ -739,10 +739,9 @@ namespace Fenvivel.Shared.Entities.GameEntities
 
                 var cityTile = settler.AttachedToTile;
 
-                // Raises the city tile to 2 food. The increase is calculated from Food.Yield while
-                // the check uses Food.Count.
+                // Raises the city tile to 2 food.
                 if (cityTile.Yield.Food.Count < 2) //Standard
-                    cityTile.yield.Food.Count += 2 - settler.AttachedToTile.Yield.Food.Yield;
+                    cityTile.yield.Food.Count += 2 - settler.AttachedToTile.Yield.Food.Count;
 
                 //Make sure that city has atleast 1 productivity.
                 if (cityTile.Yield.Tools.Count == 0) cityTile.yield.Tools.Count = 1;
