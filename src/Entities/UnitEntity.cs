@@ -2000,6 +2000,8 @@ namespace Fenvivel.Entities
 
 		public void UpdateUnitBar()
 		{
+			// The bar is drawn anew: the lines of an earlier health are cleared first.
+			this.UnitDrawBar.Clear();
 			this.UnitDrawBar.DrawLine(new CCPoint(-15, -2), new CCPoint(15, -2), 1, new CCColor4B(20, 20, 20, 255));
 
 			// The bar is 31 pixels long from -15; 0.5 health ends it at 15.5 - 16 = -0.5. At or

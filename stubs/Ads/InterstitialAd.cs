@@ -1,5 +1,7 @@
 // Stands in for Google Mobile Ads' Android.Gms.Ads.InterstitialAd, the full-screen ad. There is no ad
-// server: a load request is recorded and no ad ever arrives, so its AdListener is never called.
+// server: a load request is recorded, with a line written, and no ad ever arrives, so its AdListener
+// is never called.
+using System;
 using System.Collections.Generic;
 using Android.Content;
 
@@ -21,6 +23,7 @@ namespace Android.Gms.Ads
         public void LoadAd(AdRequest request)
         {
             LoadRequests.Add(request);
+            Console.WriteLine("ads: interstitial load request");
         }
     }
 }

@@ -58,13 +58,13 @@ namespace CocosSharp
             ContentSize = new CCSize(Math.Max(ContentSize.Width, bounds.MaxX), Math.Max(ContentSize.Height, bounds.MaxY));
         }
 
-        // Each drawn rectangle, with its colours, in the world of the node's layer.
+        // Each drawn rectangle and line, with its colours, in the world of the node's layer.
         internal override string Describe()
         {
-            var rects = shapes.Where(s => s.Shape == "rect").ToList();
-            if (rects.Count == 0)
+            var drawn = shapes.Where(s => s.Shape == "rect" || s.Shape == "line").ToList();
+            if (drawn.Count == 0)
                 return null;
-            return string.Join("\n", rects.Select(r => "rect " + r.Colors + " " + FormatRect(WorldRect(r.Bounds))));
+            return string.Join("\n", drawn.Select(r => r.Shape + " " + r.Colors + " " + FormatRect(WorldRect(r.Bounds))));
         }
     }
 }

@@ -51,8 +51,19 @@ namespace Host
 
         public void Tap(float x, float y)
         {
+            Press(x, y);
+            Release(x, y);
+        }
+
+        /// <summary>A touch begins at the design point and rests there until Release.</summary>
+        public void Press(float x, float y)
+        {
             Guard(() => GameView.TouchBegan(x, y));
             Frame();
+        }
+
+        public void Release(float x, float y)
+        {
             Guard(() => GameView.TouchEnded(x, y));
             Frame();
         }

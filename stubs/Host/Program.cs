@@ -26,6 +26,12 @@ namespace Host
                     case "tap":
                         launcher.Tap(args[0], args[1]);
                         break;
+                    case "press":
+                        launcher.Press(args[0], args[1]);
+                        break;
+                    case "release":
+                        launcher.Release(args[0], args[1]);
+                        break;
                     case "drag":
                         launcher.Drag(args[0], args[1], args[2], args[3]);
                         break;
@@ -55,18 +61,17 @@ namespace Host
         }
 
         // Android leaves the app's process running after its last input, so the saves the game
-        // queued on the thread pool finish; the program waits for them (at most 10 s) before it ends.
+        // queued on the thread pool finish; the program waits until they are written before it ends.
         static int End()
         {
             ThreadPool.GetMaxThreads(out int max, out _);
-            for (int i = 0; i < 1000; i++)
+            while (true)
             {
                 ThreadPool.GetAvailableThreads(out int free, out _);
                 if (free == max && ThreadPool.PendingWorkItemCount == 0)
-                    break;
+                    return 0;
                 Thread.Sleep(10);
             }
-            return 0;
         }
     }
 }

@@ -160,24 +160,24 @@ namespace Fenvivel.Tests
 
                 h.Game.Pause();
                 Assert.False(GameController.Scene.GamePlaying);
-                Assert.StartsWith("audio: pause music ", LastLine(h));
+                Assert.StartsWith("audio: pause music ", LastAudioLine(h));
                 // A running loop would put on the next track after 15 s without music.
                 h.Game.Wait(20);
-                Assert.StartsWith("audio: pause music ", LastLine(h));
+                Assert.StartsWith("audio: pause music ", LastAudioLine(h));
                 Assert.False(File.Exists(save));
 
                 h.Game.Resume();
                 Assert.True(GameController.Scene.GamePlaying);
-                Assert.StartsWith("audio: resume music ", LastLine(h));
+                Assert.StartsWith("audio: resume music ", LastAudioLine(h));
                 // The loop runs again: the autosave comes once the play time passes 18 s.
                 h.Game.Wait(20);
                 WaitUntil(() => File.Exists(save));
             }
         }
 
-        static string LastLine(Harness h)
+        static string LastAudioLine(Harness h)
         {
-            return h.Output.TrimEnd().Split('\n').Last();
+            return h.Output.TrimEnd().Split('\n').Last(line => line.StartsWith("audio: "));
         }
 
         static float AuthorY(Harness h)

@@ -459,6 +459,8 @@ namespace Fenvivel.Tests
                 Assert.InRange(foe.HP, 10 - 10 / defence - 0.01f, 10 - 5 / defence + 0.01f);
                 Assert.True(attacker.HP < 10);
                 Assert.Equal(0, attacker.MovesLeft);
+                // Its bar shows the health it has now: the frame and one line, none of before.
+                Assert.Equal(2, attacker.UnitDrawBar.Describe().Split('\n').Length);
 
                 Tile c = Neighbour(b, 0, 1);
                 var second = Place<Explorer>(W.PlayerCiv, c);
