@@ -314,9 +314,11 @@ namespace Fenvivel.Scenes
                     CreateTouchListener();
                     CreateHUD(LoadFromSave);
                     CenterCameraAroundCursor();
-                    // The minimap's view box follows the cursor and camera, which are in place
-                    // only now.
-                    MC.Curr.World.PlayerUI.UpdateMiniMap(MC.Curr.World.CurrentChunk);
+                    // A loaded world drew its minimap before its cursor was back; the view box
+                    // follows the cursor and camera, which are in place only now. A new world's
+                    // is drawn when the civilizations spawn.
+                    if (LoadFromSave)
+                        MC.Curr.World.PlayerUI.UpdateMiniMap(MC.Curr.World.CurrentChunk);
                 }
                 else if (MC.Curr.World != null && MC.Curr.World.CurrentChunk != null)
                     MC.Curr.World.CurrentChunk.UpdateCollisions();

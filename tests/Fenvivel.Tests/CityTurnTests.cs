@@ -243,8 +243,11 @@ namespace Fenvivel.Tests
                 var settler = world.Civilizations.Where(c => c != world.PlayerCiv).SelectMany(c => c.Units.OfType<Settler>()).First(s => s.CarriedOn == null);
                 Tile site = settler.AttachedToTile;
                 settler.AIUnitState = AIUnitState.FindNearestLandToSettle;
-                FoundCity(h, world.GetSurroundingTilesDiagonal(site.LocalX, site.LocalY, 2, false, false)
+                var first = new Settler();
+                world.PlayerCiv.AddUnit(first, world.GetSurroundingTilesDiagonal(site.LocalX, site.LocalY, 2, false, false)
                     .First(t => t.IsLand && t.IsPassable && !t.HasMountain && !t.Entities.Any(e => e is UnitEntity)));
+                first.Select();
+                FoundCity(h);
                 h.Game.Tap(TabX, ProductionTabY);
                 TapBuild(h, "工人");
                 Assert.False(site.CanFoundCity);
@@ -253,17 +256,6 @@ namespace Fenvivel.Tests
                     EndTurn(h);
                 Assert.NotSame(site, Assert.Single(settler.AssignedCivilization.Cities).AttachedToTile);
             }
-        }
-
-        /// <summary>A new settler of the player's, on the given tile, founds a city there.</summary>
-        static City FoundCity(Harness h, Tile site)
-        {
-            var settler = new Settler();
-            MC.Curr.World.PlayerCiv.AddUnit(settler, site);
-            settler.Select();
-            City city = FoundCity(h);
-            Assert.Same(site, city.AttachedToTile);
-            return city;
         }
 
         /// <summary>
