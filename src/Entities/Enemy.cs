@@ -94,12 +94,12 @@ namespace Fenvivel.Entities
                 // found.
                 DestinationSet = true;
                 int x = Location.GetLocX(cursor.Node.PositionX);
-                int y = Location.GetLocX(cursor.Node.PositionY);
+                int y = Location.GetLocY(cursor.Node.PositionY);
                 GoToPoint(x, y, false);
 
                 if (CurrentPath == null || CurrentPath.Count == 0)
                 {
-                    if (System.Math.Abs(x - LocationY) < 10)
+                    if (System.Math.Abs(x - LocationX) < 10)
                     {
                         Destination = new Location(x, y);
                         foundPlayer = true;

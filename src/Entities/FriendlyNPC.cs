@@ -128,8 +128,8 @@ namespace Fenvivel.Entities
 
         /// <summary>
         /// Returns true when at most 95 percent of the sampled cells have no collision. That check
-        /// sits in finally, so it runs even after an exception and needs collisionsMap to have been
-        /// allocated.
+        /// sits in finally, so it runs even after an exception, and after the early return that
+        /// comes before collisionsMap is allocated: a missing map counts every sampled cell empty.
         /// </summary>
         public bool PopulateFrom(Chunk chunk)
         {
@@ -227,7 +227,7 @@ namespace Fenvivel.Entities
 
                         //generate auto collision.
                         var mapIndex = GetIndex(i, lastTile);
-                        if (collisionsMap[mapIndex] == null)
+                        if (collisionsMap?[mapIndex] == null)
                             empty++;
                     }
                 }
@@ -523,13 +523,13 @@ namespace Fenvivel.Entities
 
         /// <summary>
         /// Clears every cell through GetIndex, so collisionsMap must still match the World
-        /// dimensions it was built with.
+        /// dimensions it was built with. A map never populated has nothing to clear.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (!disposedValue)
             {
-                if (disposing)
+                if (disposing && collisions != null)
                 {
                     foreach (var item in collisions)
                         item.Dispose();

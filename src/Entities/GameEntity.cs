@@ -370,6 +370,9 @@ namespace Fenvivel.Entities
         private void CityCapture(UnitEntity attacker)
         {
             var city = this as City;
+            // A city burnt to no HP by fire has no attacker to take it, so it stays with its owner.
+            if (attacker == null)
+                return;
             var loser = city.AssignedCivilization;
             // The city passes from the loser's units to the attacker's, and the loser is conquered
             // when it was its last city.
@@ -470,6 +473,7 @@ namespace Fenvivel.Entities
                 else if (this.originalLightEmitting != null)
                 {
                     this.LightEmitting = this.originalLightEmitting;
+                    this.originalLightEmitting = null;
 
                     if (this.fireEmiter != null)
                         this.StopAllFire();
@@ -524,9 +528,10 @@ namespace Fenvivel.Entities
             this.fireEmiter.SpeedVar = 5;
             this.fireEmiter.AutoRemoveOnFinish = true;
             this.Node.AddChild(this.fireEmiter, 256);
-            // This saves the pre-fire light so PerformActivity can restore it. A second burn tick
-            // overwrites it with the fire light.
-            this.originalLightEmitting = this.LightEmitting;
+            // This saves the pre-fire light on the first burn tick, so PerformActivity can restore
+            // it; later ticks keep it rather than save the fire light.
+            if (this.originalLightEmitting == null)
+                this.originalLightEmitting = this.LightEmitting;
             this.LightEmitting = new Light(new CCColor3B(255, 190, 0), 255);
         }
 

@@ -300,6 +300,7 @@ namespace Fenvivel.Entities
 						}
 					}
 				}
+				applyLavaForce = isFullyCoveredByWater;
 			}
 
 			return applyLavaForce;

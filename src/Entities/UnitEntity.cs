@@ -613,7 +613,7 @@ namespace Fenvivel.Entities
 		/// </summary>
 		private void FixLocation(ref Point location, int mapWidth)
 		{
-			if (location.X > mapWidth)
+			if (location.X >= mapWidth)
 				location.X = mapWidth - 1;
 			else if (location.X < 0)
 				location.X = 0;
@@ -1931,9 +1931,12 @@ namespace Fenvivel.Entities
 
 		internal override void Hit(UnitEntity attacker, GameEntity weapon = null, bool playHitSound = true)
 		{
-			// A unit without moves deals no damage; cities attack regardless of moves. The
+			// A hit with no attacker (a fall or fire) does the plain damage of an untooled hit. A
+			// unit without moves deals no damage; cities attack regardless of moves. The
 			// attacker's remaining moves are always spent.
-			if (attacker.MovesLeft > 0 || attacker is City)
+			if (attacker == null)
+				base.Hit(attacker, weapon, playHitSound);
+			else if (attacker.MovesLeft > 0 || attacker is City)
 			{
 				if (playHitSound && !string.IsNullOrEmpty(this.hitSound))
 					MC.Curr.PlaySound(this.hitSound, MC.Curr.GetVolumeRelatedToPlayer(this.Node.Position));
