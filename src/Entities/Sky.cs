@@ -188,7 +188,7 @@ namespace Fenvivel.Entities
             }
             else if (TimeHour >= 6 && TimeHour < 12) //7AM to 12PM
             {
-                var percent = (TimeHour - 6) / 6.0f;
+                var percent = (TimeHour - 7) / 5.0f;
 
                 c_top = Color.Lerp(new Color(255, 200, 50), new Color(204, 248, 255), percent);
                 c_bottom = Color.Lerp(new Color(233, 233, 233), new Color(255, 255, 255), percent);

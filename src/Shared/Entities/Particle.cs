@@ -65,7 +65,7 @@ namespace Fenvivel.Shared.Entities {
             if (lightApplyFrameskip > 16) {
                lightApplyFrameskip = 0;
                Light light = MC.Curr.World.GetLightAt(this.LocationX, this.LocationY);
-               if (light != null) Sprite.Color = light.GetColorForParticle(this);
+               if (light != null && ApplyLight) Sprite.Color = light.GetColorForParticle(this);
             }
 
             // Setting HP to 0 marks the particle as dead; it is not removed here.

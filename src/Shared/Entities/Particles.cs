@@ -61,7 +61,8 @@ namespace Fenvivel.Shared.Entities
             {
                 timeSinceLastParticle = 0;
 
-                for (int i = 0; i < CCRandom.GetRandomInt(0, TotalCount); i++)
+                int count = CCRandom.GetRandomInt(0, TotalCount);
+                for (int i = 0; i < count; i++)
                 {
                     Particle particle = new Particle(Texture);
                     particle.Node.Position = Node.Position;
