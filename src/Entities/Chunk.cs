@@ -291,9 +291,8 @@ namespace Fenvivel.Entities
             Tile t;
             int height = CCRandom.GetRandomInt(1, 7);
 
-            // The loop starts at yy 0, not y, so every background tile from the bottom up to
-            // y+height in this column gets vines.
-            for (int yy = 0; yy < Math.Min(y + height, Configuration.MapHeight); yy++)
+            // Vines cover the background tiles of this column from y up to y+height.
+            for (int yy = y; yy < Math.Min(y + height, Configuration.MapHeight); yy++)
             {
                 t = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, yy);
                 if (t != null && t.TileType == Blocks.Background && t.Entities.Count == 0)
@@ -618,7 +617,7 @@ namespace Fenvivel.Entities
             // above are free; water underneath also counts as a floor.
             bool canStand = IsSolid(localX, localY - 1) && !solidHere && !solidAbove;
 
-            if (!canStand)
+            if (!canStand && !solidHere && !solidAbove)
             {
                 // standing on water is allowed too
                 Tile below = Fenvivel.Utils.MC.Curr.World.GetTileAt(worldX, worldY - 1);
@@ -1369,9 +1368,7 @@ namespace Fenvivel.Entities
                     {
                         for (int x = 0; x < Configuration.MapWidth; x++)
                         {
-                            // x is a local index passed as a world coordinate, so for chunks other
-                            // than X = 0 this reads the first chunk's tiles.
-                            Tile currTile = Fenvivel.Utils.MC.Curr.World.GetTileAt(x, y);
+                            Tile currTile = Fenvivel.Utils.MC.Curr.World.GetTileAt(GetWorldX(x), y);
                             float cost = currTile.MovementCost;
                             if (currTile.Entities != null)
                             {
@@ -1439,6 +1436,8 @@ namespace Fenvivel.Entities
 
                     lightmapUpdating = true;
                     LastTimeLightMapUpdate = now;
+                    // The entity list changes on the game thread, so the job gets a copy of it.
+                    var entities = Entities.ToList();
 
                     ThreadPool.QueueUserWorkItem(new WaitCallback(o =>
                 {
@@ -1453,7 +1452,7 @@ namespace Fenvivel.Entities
 
                             // update light emiting
                             ApplySunLight();
-                            ApplyLightEmiters();
+                            ApplyLightEmiters(entities);
 
                             // Create the ray trace
                             // -----------------------------------
@@ -1571,9 +1570,9 @@ namespace Fenvivel.Entities
                 }
         }
 
-        private void ApplyLightEmiters()
+        private void ApplyLightEmiters(List<GameEntity> entities)
         {
-            foreach (GameEntity entity in this.Entities.ToList())
+            foreach (GameEntity entity in entities)
             {
                 if (entity.LightEmitting != null && entity.LightEmitting.LightValue > 0 &&
                     entity.LocationY >= 0 && entity.LocationY < Configuration.MapHeight)
@@ -2205,7 +2204,10 @@ namespace Fenvivel.Entities
 
                                     tile.Update();
 
-                                    ApplyLight(tile);
+                                    // The light job rewrites the light map under lockObj, so it is
+                                    // read under the same lock.
+                                    lock (lockObj)
+                                        ApplyLight(tile);
 
                                     if (tile.Node.Visible)
                                     {

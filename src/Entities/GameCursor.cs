@@ -100,10 +100,10 @@ namespace Fenvivel.Entities
                 }
                 else
                 {
-                    if (chunk.ChunkLoaded == false)
+                    if (chunk != null && chunk.ChunkLoaded == false)
                     {
                         // A chunk that is not yet loaded is asked to reload. The loop then polls
-                        // again every 100 ms.
+                        // again every 100 ms, also while the chunk does not exist yet.
                         chunk.Reload(false);
                     }
                     // This is a synchronous wait. Calling Spawn on the UI or game thread stalls

@@ -198,6 +198,7 @@ namespace Fenvivel.Entities
 							}
 
 					e.Visible = true; //Mostramos la entidad pasada como parametro
+					e.Node.Visible = true;
 					e.Sprite.Visible = true;
 				
 			}
@@ -1159,7 +1160,7 @@ namespace Fenvivel.Entities
 			if (currentMaskId != currentBorderMaskId)
 				if (BorderSprite != null)
 				{
-					Node.RemoveChild(BorderSprite, true);
+					BorderSprite.RemoveFromParent(true);
 
 					BorderSprite = null;
 				}
@@ -1596,7 +1597,7 @@ namespace Fenvivel.Entities
 			if (Node != null)
 				if (destroyingSprite != null)
 				{
-					Node.RemoveChild(Node, true);
+					Node.RemoveChild(destroyingSprite, true);
 					destroyingSprite.Visible = false;
 				}
 		}
@@ -1606,14 +1607,14 @@ namespace Fenvivel.Entities
 			try
 			{
 				// HP is turned into a percentage to choose a crack stage: above 66 and below 90 is
-				// stage 1, 34..66 is stage 2, 0..33 is stage 3. Each stage only moves forward from
-				// the one before, so stages are never skipped or redrawn.
+				// stage 1, 34..66 is stage 2, 0..33 is stage 3. Stages only move forward, so a stage
+				// is never redrawn; a strong hit goes straight to a later stage.
 				var a = Convert.ToInt32(((float)HP / InitialHP) * 100);
 				CCSpriteFrame spriteFrame = null;
 				var replace = false;
 				if (a > 66 && a < 90)
 				{
-					if (currentDestroyingLevel == 0)
+					if (currentDestroyingLevel < 1)
 					{
 						replace = true;
 						currentDestroyingLevel = 1;
@@ -1623,7 +1624,7 @@ namespace Fenvivel.Entities
 				}
 				else if (a > 33 && a <= 66)
 				{
-					if (currentDestroyingLevel == 1)
+					if (currentDestroyingLevel < 2)
 					{
 						replace = true;
 						currentDestroyingLevel = 2;
@@ -1633,7 +1634,7 @@ namespace Fenvivel.Entities
 				}
 				else if (a >= 0 && a <= 33)
 				{
-					if (currentDestroyingLevel == 2)
+					if (currentDestroyingLevel < 3)
 					{
 						replace = true;
 						currentDestroyingLevel = 3;

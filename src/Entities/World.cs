@@ -438,15 +438,15 @@ namespace Fenvivel.Entities
                 int startX = chunk.GetWorldX(0);                
                 chunk.GetMapForPathFinder(ref newMap, 0, startX);
                                 
-                // The next loops index tiles by the grid's local x and y, without adding startX.
-                // They therefore read tiles of the chunk at world x 0 to MapW-1.
+                // The next loops go over the grid's local x and y and read the chunk's tiles at
+                // world x startX + x.
                 if (!canSwim)
                 {
                     for (int y = 0; y < Consts.MapH; y++)
                     {
                         for (int x = 0; x < Consts.MapW; x++)
                         {
-                            var tile = MC.Curr.World.GetTileAt(x, y);
+                            var tile = MC.Curr.World.GetTileAt(startX + x, y);
 
                             if (tile != null)
                             {
@@ -467,7 +467,7 @@ namespace Fenvivel.Entities
                     {
                         for (int x = 0; x < Consts.MapW; x++)
                         {
-                            var tile = MC.Curr.World.GetTileAt(x, y);
+                            var tile = MC.Curr.World.GetTileAt(startX + x, y);
 
                             if (tile != null)
                                 if (!tile.IsWater)
@@ -482,7 +482,7 @@ namespace Fenvivel.Entities
                     for (int y = 0; y < Consts.MapH; y++)
                         for (int x = 0; x < Consts.MapW; x++)
                         {
-                            var tile = MC.Curr.World.GetTileAt(x, y);
+                            var tile = MC.Curr.World.GetTileAt(startX + x, y);
 
                             if (tile != null)
                             {
@@ -1127,8 +1127,7 @@ namespace Fenvivel.Entities
 
                 entity.Node.Visible = false;
 
-                // The cursor's node is added to PlayerNode first and then to Node. The second
-                // AddChild runs while the node already has a parent.
+                // The cursor's node goes into PlayerNode, which scrolls with the world node.
                 if (entity is GameCursor)
                 {
                     if (PlayerNode == null)
@@ -1137,7 +1136,6 @@ namespace Fenvivel.Entities
                    
                     GameplayLayer.AddChild(PlayerNode, entity.Node.ZOrder, 220);
                     PlayerNode.AddChild(entity.Node, entity.Node.ZOrder);
-                    Node.AddChild(entity.Node, entity.Node.ZOrder);
                 }
                 else if (entity is Particle)
                 {
@@ -1192,8 +1190,8 @@ namespace Fenvivel.Entities
                 if (entity is Particle)
                     ParticleNode.RemoveChild(entity.Node, true);          
                 
-                // Ships are children of Node, while other entities are removed from the current
-                // chunk's node. Both cases then return the node to the pool.
+                // Ships are children of Node, while other entities are taken off the node that
+                // holds them. Both cases then return the node to the pool.
                 if (entity is Cog)
                 {
                     Node.RemoveChild(entity.Node, true);
@@ -1201,8 +1199,7 @@ namespace Fenvivel.Entities
                 }
                 else
                 {
-                    if (CurrentChunk != null)
-                        CurrentChunk.Node.RemoveChild(entity.Node, true);
+                    entity.Node.RemoveFromParent(true);
                     
                     MC.Curr.World.PutCCNode(entity.Node);
                 }
@@ -1946,7 +1943,7 @@ namespace Fenvivel.Entities
                 toUpdateTile.IsBackground = true;
                 toUpdateTile.IsPassable = false;
                 
-                chunk.MakeVoid(toUpdateTile.LocalX, toUpdateTile.LocalX);
+                chunk.MakeVoid(toUpdateTile.LocalX, toUpdateTile.LocalY);
             }
             return doo;
         }
@@ -2064,8 +2061,8 @@ namespace Fenvivel.Entities
         /// <summary>
         /// This walks from the leaf in the direction dirX, looking for a trunk within one tile. A
         /// leaf without one drops as a Leaf, or with a chance of 2 in 100 as a sapling, and the
-        /// check then continues to the next leaf. When dirX is 0, the loop never advances and never
-        /// ends.
+        /// check then continues to the next leaf. When dirX is 0, only the leaf's own tile is
+        /// looked at.
         /// </summary>
         public void CheckLeafLife(Tile tile, int dirX)
         {
@@ -2084,7 +2081,8 @@ namespace Fenvivel.Entities
                         trunkFound = true;
                         break;
                     }
-
+                    if (dirX == 0)
+                        break;
 
                 }
 
@@ -2475,7 +2473,7 @@ namespace Fenvivel.Entities
 
                                                         if (tile == null || (tile != null && !tile.IsFluid && !tile.IsPassable))
                                                         {
-                                                            if (Enemies.Any(a => CCPoint.Distance(a.Node.Position, tileLower.Position) < 100)) continue;
+                                                            if (Enemies.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < 100)) continue;
 
                                                             if (CCRandom.GetRandomInt(0, 100) < 50)
                                                                 SpawnEntity(typeof(Zombie), xx, y);
@@ -2522,9 +2520,7 @@ namespace Fenvivel.Entities
                                 isInWater = true;
 
 
-                            // tileUnderneath may be null here, and reading it inside this lambda
-                            // would then throw.
-                            if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, tileUnderneath.Position) < 100))
+                            if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y - 1)) < 100))
                             {
                                 GameEntity entity = null;
 
@@ -2655,7 +2651,7 @@ namespace Fenvivel.Entities
                                 if (tileUpper.IsPassable)
                                     continue;
 
-                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, tileLower.Position) < 100))
+                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < 100))
                             {
                                 var c = new Settler();
                                 AddEntity(c, xx, y);

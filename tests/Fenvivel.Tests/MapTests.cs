@@ -51,6 +51,9 @@ namespace Fenvivel.Tests
                 var selected = w.PlayerCiv.SelectedUnit;
                 Assert.IsType(home.IsLand ? typeof(Settler) : typeof(Cog), selected);
                 Assert.Equal((home.LocalX, home.LocalY), (w.GameCursor.LocationX, w.GameCursor.LocationY));
+                // The cursor's node has one parent, the player node that scrolls with the world.
+                Assert.Same(w.PlayerNode, w.GameCursor.Node.Parent);
+                Assert.DoesNotContain(w.GameCursor.Node, Children(w.Node));
                 AssertNear(new CCPoint(300, 180), Harness.DesignPoint(home.Node));
                 string screen = h.Game.Screen();
                 Assert.Contains("label \"" + selected.Caption + "\"", screen);
@@ -209,6 +212,63 @@ namespace Fenvivel.Tests
                 // The luminance of the white noon sun, 254.99..., kept as a byte (a new world starts at 255).
                 Assert.Equal(254, w.SunLightValue);
             }
+        }
+
+        [Fact]
+        public void WhenACitysTerritoryGrowsItsBordersAreDrawnAgainWithOneSpriteATile()
+        {
+            using (var h = new Harness())
+            {
+                h.StartNewGame();
+                World w = MC.Curr.World;
+                Tile site = Enumerable.Range(0, 64 * 42).Select(i => w.GetTileAt(i % 64, i / 64))
+                    .First(t => Site(w, t) && w.GetTileAt(t.LocalX + 2, t.LocalY).CivilizationOwner == null);
+                var settler = new Settler();
+                w.PlayerCiv.AddUnit(settler, site);
+                w.GameCursor.SetLoc(site.LocalX, site.LocalY);
+                GameController.Scene.CenterCameraAroundCursor();
+                // The cursor is on the site, and the site shows where the cursor does, less the
+                // world's scroll offset, which the next frame catches up with.
+                CCNode cursor = w.GameCursor.Node;
+                CCPoint at = Harness.DesignPoint(cursor);
+                float zoom = (cursor.Camera.CenterInWorldspace.Z - cursor.Camera.TargetInWorldspace.Z) / 400;
+                h.Game.Tap(at.X + (cursor.PositionX - cursor.PositionWorldspace.X) / zoom, at.Y + (cursor.PositionY - cursor.PositionWorldspace.Y) / zoom);
+                Assert.Same(settler, w.PlayerCiv.SelectedUnit);
+                h.Game.Tap(498, 31);
+                City city = Assert.IsType<City>(w.PlayerCiv.SelectedUnit);
+                Tile edge = w.GetTileAt(site.LocalX + 1, site.LocalY);
+                Assert.True(h.RunUntil(() => edge.BorderSprite != null, 5));
+                CCSprite before = edge.BorderSprite;
+
+                // The territory takes the next tile, as the city's culture does: the border of
+                // the tile between moves out.
+                Tile next = w.GetTileAt(site.LocalX + 2, site.LocalY);
+                Assert.True(next.ClaimTile(w.PlayerCiv, city));
+                Assert.True(h.RunUntil(() => edge.BorderSprite != before && next.BorderSprite != null, 5));
+
+                var owned = Enumerable.Range(0, 64 * 42).Select(i => w.GetTileAt(i % 64, i / 64)).Where(t => t.CivilizationOwner == w.PlayerCiv).ToList();
+                Assert.Equal(10, owned.Count);
+                var sprites = Children(w.CurrentChunk.CivBorders);
+                Assert.Equal(10, sprites.Count);
+                Assert.All(owned, t => Assert.Contains(t.BorderSprite, sprites));
+            }
+        }
+
+        // A city may stand on the tile, and its 3x3 territory is free land far from the other
+        // civilizations' units (whose first contact would hold the game).
+        static bool Site(World w, Tile t)
+        {
+            if (t == null || t.LocalX < 2 || t.LocalX > 61 || t.LocalY < 2 || t.LocalY > 39 || !t.CanFoundCity)
+                return false;
+            var foreign = w.Civilizations.Where(c => c != w.PlayerCiv).SelectMany(c => c.Units);
+            return !foreign.Any(u => Math.Abs(u.LocationX - t.LocalX) < 8 && Math.Abs(u.LocationY - t.LocalY) < 8)
+                && w.GetSurroundingTilesDiagonal(t.LocalX, t.LocalY, 1, true, false).All(n => n.IsLand && n.IsPassable && !n.HasMountain
+                    && n.CivilizationOwner == null && !n.Entities.Any(e => e is UnitEntity));
+        }
+
+        static System.Collections.Generic.List<CCNode> Children(CCNode node)
+        {
+            return Enumerable.Range(0, node.Children == null ? 0 : node.Children.Count).Select(i => node.Children[i]).ToList();
         }
 
         // Clear of the HUD panels, where TouchScreenInput.CanClick lets touches reach the map.

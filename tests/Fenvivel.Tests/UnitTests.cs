@@ -153,6 +153,22 @@ namespace Fenvivel.Tests
                 Assert.True(next.MovesLeft > 0);
                 Assert.Equal(next.LocationX, W.GameCursor.LocationX);
                 Assert.Equal(next.LocationY, W.GameCursor.LocationY);
+
+                // A touch on a stack selects its first unit and hides the others; a second touch
+                // selects the next one and shows it again.
+                Tile b = FindTile(0);
+                var first = Place<Explorer>(W.PlayerCiv, b);
+                var second = Place<Explorer>(W.PlayerCiv, b);
+                CenterOn(b);
+                CCPoint p = TilePoint(b);
+                foreach (var (shown, hidden) in new[] { (first, second), (second, first) })
+                {
+                    h.Game.GameView.TouchBegan(p.X, p.Y);
+                    h.Game.GameView.TouchEnded(p.X, p.Y);
+                    Assert.Same(shown, W.PlayerCiv.SelectedUnit);
+                    Assert.True(shown.Node.Visible);
+                    Assert.False(hidden.Node.Visible);
+                }
             }
         }
 
@@ -469,6 +485,7 @@ namespace Fenvivel.Tests
                 TapTile(h, b);
                 Assert.DoesNotContain(foe, ai.Units);
                 Assert.DoesNotContain(foe, b.Entities);
+                Assert.Null(foe.Node.Parent);
                 Assert.True(second.HP > 0);
             }
         }
