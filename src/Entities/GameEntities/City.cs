@@ -469,9 +469,9 @@ namespace Fenvivel.Entities.GameEntities
 				//gfx
 				UpdateCityBar();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-
+				MC.Curr.LogException(ex);
 			}
 		}
 
@@ -536,10 +536,6 @@ namespace Fenvivel.Entities.GameEntities
 			if (cityOverviewBackground == null)
 			{
 				cityOverviewBackground = new CCDrawNode();
-				//push it little more down
-				cityOverviewBackground.DrawRect(
-					new CCRect(0, 0, 128, 24),								
-					new CCColor4B(20, 20, 20, 100));
 								
 				cityOverviewBackground.AnchorPoint = new CCPoint(0.5f, 0.5f);
 				cityOverviewBackground.PositionX = -64;
@@ -547,6 +543,13 @@ namespace Fenvivel.Entities.GameEntities
 				
 				CityBar.AddChild(cityOverviewBackground,9999);
 			}
+
+			// The bar is drawn anew: the shapes of an earlier update are cleared first.
+			cityOverviewBackground.Clear();
+			//push it little more down
+			cityOverviewBackground.DrawRect(
+				new CCRect(0, 0, 128, 24),								
+				new CCColor4B(20, 20, 20, 100));
 
 			UpdatePosition();
 
@@ -589,8 +592,6 @@ namespace Fenvivel.Entities.GameEntities
 
 				coLor.A = 255;
 
-				// DrawRect adds to the same draw node on every call, so layers pile up on each
-				// update.
 				cityOverviewBackground.DrawRect(
 				new CCRect(0f, 0f,
 					30f,
@@ -675,15 +676,14 @@ namespace Fenvivel.Entities.GameEntities
 			var food = StorageResources.FirstOrDefault(s => s is FoodResource) as FoodResource;
 
 			// Threshold grows linearly with population: FoodSurplusPerPopulation (20) times
-			// Population, so each new citizen costs more food than the last.
-			var foodSurplusNeeded = GConst.FoodSurplusPerPopulation * Population;
+			// Population, so each new citizen costs more food than the last. A city without
+			// citizens needs the first one's 20.
+			var foodSurplusNeeded = GConst.FoodSurplusPerPopulation * Math.Max(Population, 1);
 
 			if (food.Count > foodSurplusNeeded)
 			{
 				// Keeps only the surplus beyond the growth threshold. Population 3 needs 60 food,
-				// so 75 food leaves 15 and population becomes 4. With Population at 0 the
-				// threshold is 0 and the remainder divides by zero, which the catch in ProcessCity
-				// swallows.
+				// so 75 food leaves 15 and population becomes 4.
 				food.Count = food.Count % foodSurplusNeeded;
 				Population += 1;
 
@@ -910,7 +910,7 @@ namespace Fenvivel.Entities.GameEntities
 		{
 			var rate = new PopulationGrowthRate();
 			var food = GetStorageResource(typeof(FoodResource));
-			var foodSurplusNeeded = GConst.FoodSurplusPerPopulation * Population;
+			var foodSurplusNeeded = GConst.FoodSurplusPerPopulation * Math.Max(Population, 1);
 
 			// Growth ratio for the bar, e.g. 30 food at population 2 (threshold 40) gives 0.75 of
 			// the bar width.
