@@ -401,11 +401,12 @@ namespace Fenvivel.Shared.Entities.GameEntities
             if (PlayerType == PlayerType.AI && MC.Curr.World.CurrentCivTurn.ID == ID)
             {
                 activityTimer += seconds;
-                // The timer is never reset here, so after the first second ProcessAI runs on every
-                // frame of the AI turn; IsAIDeciding is cleared before the method returns, so it
-                // does not hold this back.
+                // A pass about once a second of the AI turn: the timer starts again at each one.
                 if (activityTimer > 1.0f)
+                {
+                    activityTimer = 0;
                     ProcessAI(null);
+                }
             }
         }
 
@@ -967,10 +968,9 @@ namespace Fenvivel.Shared.Entities.GameEntities
 
         internal void CheckForNewDiploContacts()
         {
-            // The scan skips the outer row and column of the 64x42 fog grid, so units on the map
-            // edge never trigger first contact. Any non-zero fog cell counts as seen.
-            for (int x = 1; x < 63; x++)
-                for (int y = 1; y < 41; y++)
+            // The scan covers the whole 64x42 fog grid. Any non-zero fog cell counts as seen.
+            for (int x = 0; x < 64; x++)
+                for (int y = 0; y < 42; y++)
                     if (MC.Curr.World != null && FogOfWar != null && FogOfWar[x, y] != 0)
                     {
 
