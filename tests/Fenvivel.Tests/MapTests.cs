@@ -2,6 +2,9 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using CocosSharp;
+using Fenvivel.ContentLoading;
+using Fenvivel.ContentLoading.Animations;
+using Fenvivel.ContentRuntime.Animations;
 using Fenvivel.Entities;
 using Fenvivel.Entities.GameEntities;
 using Fenvivel.Utils;
@@ -28,6 +31,18 @@ namespace Fenvivel.Tests
                 Assert.Contains(tiles, t => t.TileType == Blocks.Water);
                 Assert.All(tiles.Where(t => t.LocalX == 0 || t.LocalX == 63 || t.LocalY == 0 || t.LocalY == 41), t => Assert.Equal(Blocks.Bounds, t.TileType));
                 Assert.Contains(tiles, t => t.TerrainFeatures.Any());
+                // Jungles, oases and mountains show their own frames and hills on land one of the
+                // hill frames; a silver deposit yields silver and no gold.
+                var frames = XmlDeserializer.Self.XmlDeserialize<AnimationChainListSave>("Content/Animations/entitiesanimations.achx").AnimationChains
+                    .ToDictionary(c => c.Name, c => Animation.FromAnimationSave(c).Frames[0].SourceRectangle);
+                var features = tiles.SelectMany(t => t.TerrainFeatures).ToList();
+                Assert.All(features.OfType<Jungle>(), f => Assert.Equal(frames["Jungle"], f.Sprite.TextureRectInPixels));
+                Assert.All(features.OfType<Oasis>(), f => Assert.Equal(frames["Oasis"], f.Sprite.TextureRectInPixels));
+                Assert.All(features.OfType<Mountain>(), f => Assert.Equal(frames["DirtBlock"], f.Sprite.TextureRectInPixels));
+                var hillFrames = new[] { "GrasslandHill", "PlainsHill", "DesertHill", "TundraHill" }.Select(n => frames[n]).ToList();
+                Assert.All(features.OfType<Hills>().Where(f => new[] { Blocks.GrassLand, Blocks.Plains, Blocks.Desert, Blocks.Tundra }.Contains(f.AttachedToTile.TileType)),
+                    f => Assert.Contains(f.Sprite.TextureRectInPixels, hillFrames));
+                Assert.All(features.OfType<SilverFeature>(), f => Assert.Equal((0f, 1f), (f.Yield.Gold.Count, f.Yield.Silver.Count)));
 
                 foreach (var civ in w.Civilizations)
                 {

@@ -39,10 +39,10 @@ namespace Fenvivel.Entities.GameEntities
 
                 // These lookups run after LoadAnimations because they search the list that call
                 // fills; a missing name leaves the field null.
-                grasslandAnimation = animations.Find(item => item.Name == "CoalIngot");
+                grasslandAnimation = animations.Find(item => item.Name == "GrasslandHill");
                 plainsAnimation = animations.Find(item => item.Name == "PlainsHill");
-                desertAnimation = animations.Find(item => item.Name == "GoldenNugget");
-                tundraAnimation = animations.Find(item => item.Name == "IronNugget");
+                desertAnimation = animations.Find(item => item.Name == "DesertHill");
+                tundraAnimation = animations.Find(item => item.Name == "TundraHill");
 
                 TerrainCultureModifier = 0.5f;
                 Node.Scale = 1;

@@ -40,9 +40,12 @@ namespace Fenvivel.Entities.GameEntities
 
                 LoadAnimations("Content/Animations/entitiesanimations.achx");
 
-                var animation = this.animations.Find(item => item.Name == "IronIngot");
+                var animation = this.animations.Find(item => item.Name == "Jungle");
 
                 CurrentAnimation = animation;
+                // Clears the played-once flag of the first chain, so the feature's own is drawn.
+                SingleAnimationPerformed = false;
+                PerformSpriteAnimation(0, true);
 
 
                 Node.ZOrder = (int)Tile.TileZIndex.Feature + (int)Tile.TileZIndex.Feature;

@@ -29,6 +29,9 @@ namespace Fenvivel.Entities.GameEntities
                 LoadAnimations("Content/Animations/entitiesanimations.achx");
                 var currentTile = animations.Find(item => item.Name == "DirtBlock") as Animation;
                 CurrentAnimation = currentTile;
+                // Clears the played-once flag of the first chain, so the feature's own is drawn.
+                SingleAnimationPerformed = false;
+                PerformSpriteAnimation(0, true);
                 Node.Scale = 1f;
                 return true;
             }

@@ -41,6 +41,9 @@ namespace Fenvivel.Entities.GameEntities
                 var animation = this.animations.Find(item => item.Name == "Oasis");
 
                 CurrentAnimation = animation;
+                // Clears the played-once flag of the first chain, so the feature's own is drawn.
+                SingleAnimationPerformed = false;
+                PerformSpriteAnimation(0, true);
 
                 return true;
             }

@@ -22,7 +22,7 @@ namespace Fenvivel.Entities.GameEntities
             {
                 IsPlaceable = true;
 
-                Yield.Gold.Count = 1;
+                Yield.Silver.Count = 1;
 
                 MovementCost = 0;
 
