@@ -186,8 +186,8 @@ namespace Fenvivel.Entities.GameEntities
 				IsLoopingAnimation = true;
 
 				// Every 10 seconds of idling, a coin flip chooses between the pecking and the
-				// plain idle animation.
-				if (timeSinceIdleAnimationChange > 10)
+				// plain idle animation, unless a leaf is being pecked.
+				if (timeSinceIdleAnimationChange > 10 && peckingEntity == null)
 				{
 					timeSinceIdleAnimationChange = 0;
 					if (CCRandom.GetRandomInt(0, 100) < 50)

@@ -64,6 +64,7 @@ namespace Fenvivel.Entities.GameEntities
                 // UpdatePosition has just set the order to 999999999, and this assignment replaces
                 // it.
                 Node.ZOrder =  -49;
+                return true;
             }
             return false;
         }

@@ -109,10 +109,9 @@ namespace Fenvivel.Entities.GameEntities
                     SpritePositionX = -32;
             }
 
-            // This flips the current ScaleX in place, so each call for a left-facing door mirrors
-            // the sprite again.
+            // A left-facing door is drawn mirrored, however often its position is updated.
             if (Direction == Direction.Left)
-                Sprite.ScaleX *= -1;
+                Sprite.ScaleX = -Math.Abs(Sprite.ScaleX);
 
             SpritePositionY = 16;
 

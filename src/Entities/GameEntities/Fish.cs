@@ -94,7 +94,7 @@ namespace Fenvivel.Entities.GameEntities
 						else
 							GoToPoint(LocationX + 3, LocationY);
 					}
-					else
+					else if (Math.Abs(cd) >= 64f)
 					{
 						Fleeing = false;
 						MaxSpeed = 70f;

@@ -28,7 +28,7 @@ namespace Fenvivel.Entities.GameEntities
 
                 Caption = "手谈鱼";
 
-                PlacedBlockType = Blocks.Mountain;
+                PlacedBlockType = Blocks.Water;
 
                 IsSolid = true;
                 VisibilityBonus = 0;

@@ -21,7 +21,7 @@ namespace Fenvivel.Entities.GameEntities
                 Caption = "金块";
                 // The target is kept as a type name string, which lets it be serialized with the
                 // entity.
-                TransformedEntityType = typeof(IronResource).ToString();
+                TransformedEntityType = typeof(GoldResource).ToString();
                 // 25 energy is needed to transform it.
                 TransformEnergyLevel = 25.0f;
                 PlacedBlockType = Blocks.Void;

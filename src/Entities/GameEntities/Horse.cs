@@ -32,8 +32,7 @@ namespace Fenvivel.Entities.GameEntities
         }
 
         /// <summary>
-        /// Improving the tile adds 2 horses, but the horse count is not reset when IsImproved goes
-        /// back to false.
+        /// Improving the tile adds 2 horses, which go again when IsImproved goes back to false.
         /// </summary>
         public override void UpdateState()
         {
@@ -47,6 +46,7 @@ namespace Fenvivel.Entities.GameEntities
             else
             {
                 Yield.Food.Count = 1;
+                Yield.Horse.Count = 0;
             }
         }
     }

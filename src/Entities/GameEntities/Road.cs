@@ -67,8 +67,8 @@ namespace Fenvivel.Entities.GameEntities
             return left * 8 + bottom * 4 + right * 2 + up;
         }
         /// <summary>
-        /// A sprite is rebuilt only when the mask changes or the sprite is missing. Both sprites
-        /// share one z-order, so the diagonal one is added later and drawn on top.
+        /// A sprite is rebuilt only when the mask changes or the sprite is missing. The diagonal
+        /// one is one z-order higher, so it is drawn on top.
         /// </summary>
         internal void Draw(bool redraw = false)
         {
@@ -95,7 +95,7 @@ namespace Fenvivel.Entities.GameEntities
                     RoadDiagonalSprite = null;
                 }
                 RoadDiagonalSprite = new CCSprite(Tiles.CreateOrGetDiagonalRoadFrame(id).SpriteFrame);
-                Node.AddChild(RoadDiagonalSprite, 99999990);
+                Node.AddChild(RoadDiagonalSprite, 99999991);
                 currentDiagonalMaskId = id;
             }
         }

@@ -164,10 +164,7 @@ namespace Fenvivel.Entities.GameEntities {
                this.Direction = Direction.Center;
                return base.Attach(tile, playSound);
             } else if (tile.IsPassable && direction != Direction.Center) {
-               base.Attach(tile, direction, playSound);
-               // The base result is ignored here, so a side placement reports success even if the
-               // base attach failed.
-               return true;
+               return base.Attach(tile, direction, playSound);
             }
          }
          return false;
@@ -308,8 +305,8 @@ namespace Fenvivel.Entities.GameEntities {
                if (iItem != null && iItem.Entity != null && !String.IsNullOrEmpty(iItem.Entity.TransformedEntityType)) {
                   iItem.Entity.Energy += 0.01f;
                   // Once an ingredient passes its transform level, its energy resets and one unit
-                  // becomes a product.
-                  if (iItem.Entity.Energy > iItem.Entity.TransformEnergyLevel) {
+                  // becomes a product; it waits while the product slot holds another type.
+                  if (iItem.Entity.Energy > iItem.Entity.TransformEnergyLevel && (Product == null || Product.Entity == null || iItem.Entity.TransformedEntityType == Product.ItemType)) {
                      iItem.Entity.Energy = 0;
 
                      if (Product == null || Product.Entity == null) {
@@ -455,9 +452,8 @@ namespace Fenvivel.Entities.GameEntities {
             } else if (State == ChestStates.Opened) {
                if (IsGoldenChest) {
                   InventoryItem g = this.Items.FirstOrDefault(i => i.ItemType == typeof(GoldResource).ToString());
-                  // The same gold entity is added once per coin count, and then the gold stack
-                  // leaves the chest.
-                  for (int i = 0; i < g.Count; i++) MC.Curr.World.AddEntity(g.Entity, LocationX, LocationY + 1, false, true);
+                  // A gold entity is added for each coin, and then the gold stack leaves the chest.
+                  for (int i = 0; i < g.Count; i++) MC.Curr.World.AddEntity(new GoldResource(), LocationX, LocationY + 1, false, true);
                   Items.Remove(g);
                }
                Close();

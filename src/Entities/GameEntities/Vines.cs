@@ -65,9 +65,7 @@ namespace Fenvivel.Entities.GameEntities
                 }
                 else if (tile.IsPassable && direction != Direction.Center)
                 {
-                    // Reports true whatever the base call returns.
-                    base.Attach(tile, direction, playSound);
-                    return true;
+                    return base.Attach(tile, direction, playSound);
                 }
             }
             return false;
