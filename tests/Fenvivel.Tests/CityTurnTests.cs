@@ -68,6 +68,9 @@ namespace Fenvivel.Tests
                 Assert.Contains(Label(city.Population.ToString()), map);
                 Assert.Contains("rect fill 0,255,0,255", map);      // health
                 Assert.Contains("rect fill 210,125,44,255", map);   // growth
+                // The bar is drawn anew on each of its updates: each rectangle shows once.
+                var rects = Regex.Matches(map, "rect .*").Select(m => m.Value).ToList();
+                Assert.Equal(rects.Distinct(), rects);
             }
         }
 
@@ -178,6 +181,26 @@ namespace Fenvivel.Tests
                 Assert.Same(city.AttachedToTile, worker.AttachedToTile);
                 Assert.Null(city.CurrentlyProducing);
                 Assert.NotNull(world.PlayerCiv.SelectedUnit);
+
+                // A city left without citizens needs 20 food for its first one: its stock grows,
+                // and its bar shows the share of the 20.
+                city.Population = 0;
+                var food = city.StorageResources.OfType<FoodResource>().Single();
+                food.Count = 0;
+                // The city, which makes nothing, is the next to see to: a granary, made of no food.
+                h.Game.Tap(EndTurnX, EndTurnY);
+                Assert.Same(city, world.PlayerCiv.SelectedUnit);
+                h.Game.Tap(TabX, ProductionTabY);
+                TapBuild(h, "粮仓");
+                EndTurn(h);
+                Assert.Equal(0, city.Population);
+                Assert.InRange(food.Count, 1, GConst.FoodSurplusPerPopulation - 1);
+                string map = Map(h);
+                Match growth = Regex.Match(map, "rect fill 210,125,44,255 \\(([-\\d.]+), [-\\d.]+, ([-\\d.]+), [-\\d.]+\\)");
+                Match health = Regex.Match(map, "rect fill 0,255,0,255 \\(" + Regex.Escape(growth.Groups[1].Value) + ", [-\\d.]+, ([-\\d.]+), [-\\d.]+\\)");
+                Assert.True(health.Success, map);
+                Assert.Equal(float.Parse(health.Groups[1].Value, CultureInfo.InvariantCulture) * food.Count / GConst.FoodSurplusPerPopulation,
+                    float.Parse(growth.Groups[2].Value, CultureInfo.InvariantCulture), 1);
             }
         }
 
@@ -210,6 +233,35 @@ namespace Fenvivel.Tests
                 Assert.NotEmpty(cities);
                 Assert.All(cities, c => Assert.True(c.CurrentlyProducing != null || c.AssignedCivilization.Units.Count > 2));
                 Assert.All(explorers.Keys.Where(e => e.AssignedCivilization.Cities.Any()), e => Assert.Contains(e, explored));
+            }
+        }
+
+        [Fact]
+        public void AnAICivilizationsPassesOverItsUnitsComeAboutOnceASecondOfItsTurnNotOnEachFrame()
+        {
+            using (var h = new Harness())
+            {
+                h.StartNewGame(0);
+                var world = MC.Curr.World;
+                // Before each frame of an AI's turn, the unit that its passes decide for is cleared:
+                // a pass in that frame sets it again. After two turns, in which each AI's frames
+                // add up to more than a second, its passes still come in few of its frames.
+                int frames = 0, passes = 0;
+                Shared.Entities.GameEntities.Civilization watched = null;
+                for (int turn = 0; turn < 5; turn++)
+                    EndTurn(h, null, () =>
+                    {
+                        if (turn >= 2 && watched != null && watched == world.CurrentCivTurn && GameController.Scene.GamePlaying)
+                        {
+                            frames++;
+                            if (watched.CurrAIUnit != null)
+                                passes++;
+                        }
+                        watched = world.CurrentCivTurn != world.PlayerCiv ? world.CurrentCivTurn : null;
+                        if (watched != null)
+                            watched.CurrAIUnit = null;
+                    });
+                Assert.True(passes < frames / 2, passes + " passes in " + frames + " frames");
             }
         }
 
@@ -309,9 +361,11 @@ namespace Fenvivel.Tests
         /// <summary>
         /// Ends the player's turn with the end-turn button (a selected unit that still has moves is
         /// put to sleep first, except keep) and runs frames until the player's next turn, answering
-        /// the leaders who speak up on the way. The turn number goes up by one.
+        /// the leaders who speak up on the way. The turn number goes up by one. eachFrame runs
+        /// between the frames; the leaders are then looked for only while they hold the game, which
+        /// keeps the frames quick.
         /// </summary>
-        internal static void EndTurn(Harness h, UnitEntity keep = null)
+        internal static void EndTurn(Harness h, UnitEntity keep = null, Action eachFrame = null)
         {
             var world = MC.Curr.World;
             int turn = world.TurnNumber;
@@ -325,7 +379,9 @@ namespace Fenvivel.Tests
             }
             RunUntil(h, () =>
             {
-                AnswerLeaders(h);
+                if (eachFrame == null || !GameController.Scene.GamePlaying)
+                    AnswerLeaders(h);
+                eachFrame?.Invoke();
                 return world.CurrentCivTurn == world.PlayerCiv && GameController.Scene.GamePlaying;
             }, 60);
             Assert.Equal(turn + 1, world.TurnNumber);
