@@ -490,9 +490,8 @@ namespace Fenvivel.Entities
 
         public void UpdateInventory()
         {
-            // The rebuild runs on a thread pool thread and reads the request flags at that time.
-            // It also changes scene nodes off the main thread.
-            ThreadPool.QueueUserWorkItem(o =>
+            // The rebuild runs at once on the calling (frame) thread, which alone changes Items
+            // and the scene nodes.
                 {
                     try
                     {
@@ -604,7 +603,6 @@ namespace Fenvivel.Entities
                     }
 
                 }
-                );
         }
 
         /// <summary>

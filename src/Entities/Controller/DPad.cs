@@ -120,7 +120,7 @@ namespace Fenvivel.Entities.Controller
 
         /// <summary>
         /// While not held, each axis moves 4 points per call toward Center, whatever the frame
-        /// time.
+        /// time, and the last step stops on Center.
         /// </summary>
         void Activity(float seconds)
         {
@@ -129,14 +129,14 @@ namespace Fenvivel.Entities.Controller
                 if (!IsHolding)
                 {
                     if (pypec.Position.X < Center.X)
-                        pypec.PositionX += 4;
+                        pypec.PositionX += Math.Min(4, Center.X - pypec.PositionX);
                     if (pypec.Position.X > Center.X)
-                        pypec.PositionX -= 4;
+                        pypec.PositionX -= Math.Min(4, pypec.PositionX - Center.X);
 
                     if (pypec.Position.Y < Center.Y)
-                        pypec.PositionY += 4;
+                        pypec.PositionY += Math.Min(4, Center.Y - pypec.PositionY);
                     if (pypec.Position.Y > Center.Y)
-                        pypec.PositionY -= 4;
+                        pypec.PositionY -= Math.Min(4, pypec.PositionY - Center.Y);
                 }
                 // Time since the last began or moved touch, because those reset it to 0.
                 UsedTimeout += seconds;

@@ -146,11 +146,11 @@ namespace Fenvivel.Entities.UI
                     invItem.Entity.Initialize();
                     invItem.Entity.ApplyPhysics = false;
                     // Sprites over 35 on either side are shrunk to 0.4*scale and positioned by
-                    // their own size; a 64x64 sprite at scale 2 lands at X 64, Y 32.
+                    // their own size; a 64x64 sprite at scale 2 lands at X 32, Y 32.
                     if (invItem.Entity.Sprite.ContentSize.Width > 35f || invItem.Entity.Sprite.ContentSize.Height > 35f)
                     {
                         invItem.Entity.Sprite.AnchorPoint = new CCPoint(0.5f, 0.5f);
-                        invItem.Entity.Sprite.PositionX = invItem.Entity.Sprite.ContentSize.Width * (0.5f * scale);
+                        invItem.Entity.Sprite.PositionX = invItem.Entity.Sprite.ContentSize.Width / 2 * (0.5f * scale);
                         invItem.Entity.Sprite.PositionY = invItem.Entity.Sprite.ContentSize.Height / 2 * (0.5f * scale);
                         invItem.Entity.Sprite.Scale = 0.4f * scale;
                     }
@@ -205,7 +205,9 @@ namespace Fenvivel.Entities.UI
                 label.PositionX = 32;
                 label.PositionY = 32;
                 labelNode.AddChild(label, 0);
-                Node.AddChild(labelNode, 121);
+                // Draw detaches the layer; while it is still attached it is not added again.
+                if (labelNode.Parent == null)
+                    Node.AddChild(labelNode, 121);
             }
         }
     }

@@ -546,7 +546,7 @@ namespace Fenvivel.Entities.UI
             {
                 if (slot.InventoryItem != null)
                 {
-                    this.Node.RemoveChild(slot.Node);
+                    craftingNode.RemoveChild(slot.Node);
                     slot.Node.RemoveAllChildren();                    
                     slot.InventoryItem = null;
                     slot.IsSelected = false;
@@ -569,7 +569,7 @@ namespace Fenvivel.Entities.UI
                 MC.Curr.World.Inventory.UsedInventoryTimeout = 0;
                 if (recipesNode.Visible)
                 {
-                    craftButton.Node.Visible = true;
+                    craftButton.Node.Visible = resultSlots.Count > 0;
                     recipesNode.Visible = false;
                     craftingNode.Visible = true;
                     recipesButton.Node.Visible = true;
@@ -588,7 +588,7 @@ namespace Fenvivel.Entities.UI
         {
             try
             {
-                if (!Node.Visible)
+                if (!Node.Visible || !craftingNode.Visible)
                     return;
 
                 // A tap does anything only while an inventory item is selected, and only the first

@@ -19,11 +19,13 @@ namespace Fenvivel.Entities.UI
         /// <summary>
         /// Counts slot-ingredient matches and succeeds only when every ingredient has matched. An
         /// empty ingredient list is met by any slots. Each matched ingredient is marked Checked, so
-        /// it can match only one slot.
+        /// it can match only one slot; the marks of an earlier call are cleared first.
         /// </summary>
         public bool IsConditionMet(List<CraftingSlot> slots)
         {
             int conditionsMet = 0;
+            foreach (var ingridient in Ingridients)
+                ingridient.Checked = false;
             foreach (var slot in slots)
             {
                 if (slot.InventoryItem != null && slot.InventoryItem.Entity != null)

@@ -251,6 +251,7 @@ namespace Fenvivel.Entities.UI
 
             //Perform select action
             CurrentEntity = selectedButton.Entity;
+            OnChange(EventArgs.Empty);
         }
     }
 }

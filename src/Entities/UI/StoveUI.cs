@@ -269,10 +269,12 @@ namespace Fenvivel.Entities.UI
                             if (this.Inventory.CurrentItem == null) { break; }
 
                             int index = allSlots.IndexOf(slot);
-                            // An occupied ingredient slot tapped with the same item type, or with
-                            // a CraftingTool, only raises the stove ingredient's count and stops.
-                            if (index < 2 && slot.InventoryItem != null && (this.Inventory.CurrentItem.ItemType == slot.InventoryItem.ItemType || this.Inventory.CurrentItem.Entity is CraftingTool)) //Ingridients slot
+                            // An occupied ingredient slot tapped with the same item type takes one
+                            // more unit from the inventory into the stove ingredient and stops. A
+                            // CraftingTool is never placed (see below).
+                            if (index < 2 && slot.InventoryItem != null && this.Inventory.CurrentItem.ItemType == slot.InventoryItem.ItemType) //Ingridients slot
                             {
+                                this.Inventory.RemoveItem(this.Inventory.CurrentItem.Entity, 1);
                                 Stove.Ingridients[index].Count += 1;
                                 slot.IsSelected = true;
                                 slot.ShowCount = true;
