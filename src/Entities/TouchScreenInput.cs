@@ -69,9 +69,9 @@ namespace Fenvivel.Entities
             touchListener.OnTouchesEnded = HandleTouchesEnded;
             owner.Node.AddEventListener(touchListener);
 
-            touchListener = new CCEventListenerTouchAllAtOnce();
-            touchListener.OnTouchesBegan = HandleTouchesBeganForController;
-            AddEventListener(touchListener);
+            var controllerListener = new CCEventListenerTouchAllAtOnce();
+            controllerListener.OnTouchesBegan = HandleTouchesBeganForController;
+            AddEventListener(controllerListener);
 
             this.Schedule(Activity);
         }
@@ -413,11 +413,11 @@ namespace Fenvivel.Entities
 
         /// <summary>
         /// Does nothing when the same unit is tapped again, so reselecting does not redraw or
-        /// recenter.
+        /// recenter, or when the touch began where no unit stands.
         /// </summary>
         private void SelectUnit(UnitEntity selectedUnit, UnitEntity tappedUnit)
         {
-            if (selectedUnit != tappedUnit)
+            if (selectedUnit != tappedUnit && tappedUnit != null)
             {
                 if (selectedUnit != null)
                 {
@@ -678,7 +678,11 @@ namespace Fenvivel.Entities
                         //handle the click
                         var clickedOnTile = MC.Curr.World.GetTile(cameraFocusLocation.X, cameraFocusLocation.Y);
 
-                        GetPathToTile(MC.Curr.World.PlayerCiv.SelectedUnit,clickedOnTile,true);
+                        // Off the map there is no tile, and no route to show.
+                        if (clickedOnTile != null)
+                            GetPathToTile(MC.Curr.World.PlayerCiv.SelectedUnit,clickedOnTile,true);
+                        else
+                            ClearPathToTile();
                     }
                 }
                 else
@@ -707,8 +711,7 @@ namespace Fenvivel.Entities
 
                 var cursorX = MC.Curr.World.GameCursor.LocationX;
                 var cursorY = MC.Curr.World.GameCursor.LocationY;
-                // Movements of 3 or less are ignored so a tap does not count as a pan. Only
-                // horizontal motion sets IsPanning.
+                // Movements of 3 or less are ignored so a tap does not count as a pan.
                 if (Math.Abs(delta.X) > 3)
                 {
                     IsPanning = true;
@@ -726,6 +729,7 @@ namespace Fenvivel.Entities
 
                 if (Math.Abs(delta.Y) > 3)
                 {
+                    IsPanning = true;
                     if ((MC.Curr.World.GameCursor.LocationY >= halfScreenY) && delta.Y > 0)
                     {
                         MC.Curr.World.GameCursor.Node.PositionY -= delta.Y * 1.5f;

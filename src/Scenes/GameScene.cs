@@ -432,8 +432,8 @@ namespace Fenvivel.Scenes
             {
                 try
                 {
-                    // A failed load is only logged; MC.Curr.World may then be unset or stale and
-                    // later steps can throw.
+                    // A failed load is logged and leaves no world: the menu comes back, and the
+                    // exception ends StartGame before it builds on the missing world.
                     var w = (World) GameController.LoadObject("world1.sav");
                     MC.Curr.World = w;
 
@@ -452,6 +452,9 @@ namespace Fenvivel.Scenes
                 catch (Exception ex)
                 {
                     MC.Curr.LogException(ex);
+                    MC.Curr.World = null;
+                    BackToMenu();
+                    throw;
                 }
             }
             else
@@ -657,28 +660,14 @@ namespace Fenvivel.Scenes
         {
             try
             {
-                // The save runs on a pool thread so a slow write does not stall the frame;
-                // timeSinceLastSave keeps growing every frame until that thread sets it back to 0.
+                // The save starts on the frame's thread, which alone changes the world and the
+                // counter, once per threshold; World.Save writes the file on a pool thread, so a
+                // slow write does not stall the frame.
                 if (timeSinceLastSave > 30)
-                    ThreadPool.QueueUserWorkItem(o =>
-                    {
-                        try
-                        {
-                            // The threshold is checked again inside the worker because several
-                            // frames can queue work items before the first save resets the
-                            // counter; the second check makes later queued items skip the save
-                            // once one has finished.
-                            if (timeSinceLastSave > 30)
-                            {
-                                MC.Curr.World.Save();
-                                timeSinceLastSave = 0;
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            MC.Curr.LogException(ex);
-                        }
-                    });
+                {
+                    MC.Curr.World.Save();
+                    timeSinceLastSave = 0;
+                }
                 timeSinceLastSave += frameTimeInSeconds;
             }
             catch (Exception ex)

@@ -112,6 +112,16 @@ namespace Fenvivel.Tests
                 hud = Hud(h);
                 Assert.Matches("label \"工人 \\(\\d+\\)\"", hud);
                 Assert.DoesNotContain(Label("工人"), hud);
+
+                // While the city produces, the arrows still page the list, and paging back shows
+                // the tab as it was.
+                h.Game.Tap(429, 87);
+                string paged = Hud(h);
+                Assert.DoesNotContain(Label("定居者"), paged);
+                Assert.Contains(Label("粮仓"), paged);
+                Assert.Matches("label \"工人 \\(\\d+\\)\"", paged);
+                h.Game.Tap(429, 217);
+                Assert.Equal(hud, Hud(h));
             }
         }
 

@@ -235,9 +235,21 @@ namespace Fenvivel.Tests
                 Assert.Contains("label \"" + stock + "\" (185, " + (269.5f - 22 * row).ToString(CultureInfo.InvariantCulture) + ",", screen);
                 Assert.Contains("label \"" + price.ToString(CultureInfo.InvariantCulture) + " GP\" (135, " + (269.5f - 22 * row).ToString(CultureInfo.InvariantCulture) + ",", screen);
 
+                // An amount beyond the player's gold disables 买; after 取消, the next dialog (its
+                // slider at 0) has it enabled again.
+                player.Gold.Count = 0;
+                h.Game.Tap(297, 280.5f - 22 * row);
+                var slider = Harness.DesignPoint(w.Overlay.alertScreenCustomNode.Children[0]);
+                h.Game.Drag(slider.X + 145, slider.Y, slider.X + 150 * 0.5f / stock, slider.Y);
+                Assert.False(w.Overlay.alertScreenConfirmButton.Enabled);
+                TapButtonOf(h, "取消");
+                Assert.False(w.Overlay.alertScreenSprite.Visible);
+                player.Gold.Count = gold;
+
                 h.Game.Tap(297, 280.5f - 22 * row);
                 Assert.Contains("label \"多少钱" + goods.Caption + "你想买吗?\"", h.Game.Screen());
-                var slider = Harness.DesignPoint(w.Overlay.alertScreenCustomNode.Children[0]);
+                Assert.True(w.Overlay.alertScreenConfirmButton.Enabled);
+                slider = Harness.DesignPoint(w.Overlay.alertScreenCustomNode.Children[0]);
                 // The knob is dragged from its right end: a tap on the slider's left part would
                 // also land on a 买 button of the table below.
                 int most = (int)Math.Floor(gold / price);

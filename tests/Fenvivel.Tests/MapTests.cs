@@ -111,6 +111,15 @@ namespace Fenvivel.Tests
                 Assert.Equal(offset, w.ParticleNode.Position);
                 Assert.NotEqual(view, MinimapView(h.Game.Screen()));
 
+                // A drag straight up or down pans too: the cursor goes against it, and the
+                // minimap's view follows on release.
+                bool up = w.GameCursor.LocationY < 21;
+                float startY = w.GameCursor.Node.PositionY;
+                view = MinimapView(h.Game.Screen());
+                h.Game.Drag(300, up ? 250 : 100, 300, up ? 100 : 250);
+                Assert.Equal(up ? 225 : -225, w.GameCursor.Node.PositionY - startY, 1);
+                Assert.NotEqual(view, MinimapView(h.Game.Screen()));
+
                 for (int i = 0; i < 4; i++)
                     h.Game.Drag(from, 120, to, 120);
                 h.Game.Wait(1);

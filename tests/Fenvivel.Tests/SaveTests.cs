@@ -130,6 +130,27 @@ namespace Fenvivel.Tests
             }
         }
 
+        [Fact]
+        public void AnUnreadableSaveWithNoBackupBringsBackTheMenuFromWhichANewGameStarts()
+        {
+            using (var h = new Harness(documents => File.WriteAllText(Path.Combine(documents, "world1.sav"), "not a save")))
+            {
+                h.Game.Tap(300, 170);
+                h.Game.Wait(1);
+                Assert.False(GameController.Scene.GamePlaying);
+                Assert.False(GameController.Scene.Loading.Visible);
+                Assert.Contains("label \"开始新游戏\"", h.Game.Screen());
+
+                // 开始新游戏 sits below 继续 now, then the first leader head and 开始.
+                h.Game.Tap(300, 130);
+                h.Game.Tap(168, 198);
+                h.Game.Tap(405, 58);
+                h.Game.Wait(1);
+                Assert.True(GameController.Scene.GamePlaying);
+                Assert.Contains("label \"回合数：0\"", h.Game.Screen());
+            }
+        }
+
         [Serializable]
         public class Kept
         {

@@ -135,6 +135,14 @@ namespace Fenvivel.Tests
                 Assert.Contains("HP: 10/10", screen);
                 Assert.Contains("力量: 2", screen);
 
+                // A touch that begins beside the unit and ends on it, with no drag, picks no unit.
+                int mark = h.Log.Length;
+                CCPoint beside = TilePoint(Neighbour(a, 1, 0)), on = TilePoint(a);
+                h.Game.Press(beside.X, beside.Y);
+                h.Game.Release(on.X, on.Y);
+                Assert.Same(explorer, W.PlayerCiv.SelectedUnit);
+                Assert.Equal("", h.Log.Substring(mark));
+
                 TapTile(h, a);
                 Assert.Null(W.PlayerCiv.SelectedUnit);
                 Assert.DoesNotContain("开荒者", h.Game.Screen());

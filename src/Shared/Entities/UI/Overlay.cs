@@ -666,6 +666,8 @@ namespace Fenvivel.Shared.Entities.UI
             alertScreenTitleLabel.Text = title;
             alertScreenTextLabel.Text = text;
             alertScreenConfirmButton.Node.Visible = true;
+            // A slider of an earlier dialog may have disabled it.
+            alertScreenConfirmButton.Enabled = true;
             alertScreenConfirmButton.Caption = textButton;
             alertScreenConfirmButton.Draw(null);
             if (!string.IsNullOrEmpty(cancelTextButton))
@@ -1339,6 +1341,8 @@ namespace Fenvivel.Shared.Entities.UI
                     else
                         sleepButton.SpriteFileName = "sleepButtonActive.png";
                 }
+                else
+                    sleepButton.Node.Visible = false;
             }
             else
             {
@@ -2595,6 +2599,10 @@ namespace Fenvivel.Shared.Entities.UI
                 if (firstProductionIdx + 1 < city.AvailableProduction.Count())
                     firstProductionIdx++;
 
+                // The list is drawn again only for a changed production, also while the city
+                // produces something.
+                ChangedProduction = true;
+                ResetProduction();
                 ShowCityTabProduction(city);
             }
         }
@@ -2607,6 +2615,8 @@ namespace Fenvivel.Shared.Entities.UI
                 City city = (City)ibtn.Entity;
                 if (firstProductionIdx - 1 >= 0)
                     firstProductionIdx--;
+                ChangedProduction = true;
+                ResetProduction();
                 ShowCityTabProduction(city);
             }
         }
@@ -2650,10 +2660,10 @@ namespace Fenvivel.Shared.Entities.UI
                         name.PositionY = 12;
                         name.Scale = 0.5F;
                         sr.LblCount = name;
+                        sr.Sprite.AddChild(sr.LblCount, 0);
                     }
 
                     requiredProduction.AddChild(sr.Sprite, (999999999));
-                    sr.Sprite.AddChild(sr.LblCount, 0);
 
                     sr.LblCount.Text = sr.CurrentlyProduced + "\\" + sr.RequiredProduction;
 
