@@ -150,7 +150,7 @@ namespace Fenvivel.Entities
 		{
             if (ApplyPhysics && MC.Curr.World != null)
             {
-                var a = Node.Position;
+                var positionBefore = Node.Position;
                 var reposition = CCPoint.Zero;
                 if (MC.Curr.World.CurrentChunk.Collisions.PerformCollisionAgainst(this))
                 {
@@ -160,7 +160,7 @@ namespace Fenvivel.Entities
 
                     // This is how far the collision pass moved the node, which is the surface
                     // normal used by ReactToCollision.
-                    reposition = Node.Position - a;
+                    reposition = Node.Position - positionBefore;
                 }
 
                 ReactToCollision(reposition);
@@ -172,9 +172,9 @@ namespace Fenvivel.Entities
 			PreviousLocation = new Location(Node.Position);
 			// This is the constant-acceleration step x += v*t + a*t*t/2. For example, v = 100, a =
 			// -200 and t = 0.5 move the node 50 - 25 = 25 units.
-			var seconds2 = seconds * seconds / 2;
-			Node.PositionX += (VelocityX * seconds) + (AccelerationX * seconds2);
-			Node.PositionY += (VelocityY * seconds) + (AccelerationY * seconds2);
+			var halfSecondsSquared = seconds * seconds / 2;
+			Node.PositionX += (VelocityX * seconds) + (AccelerationX * halfSecondsSquared);
+			Node.PositionY += (VelocityY * seconds) + (AccelerationY * halfSecondsSquared);
 
 			// Velocity is updated after the position, so this step's move uses the velocity from
 			// the start of the step.
@@ -204,11 +204,11 @@ namespace Fenvivel.Entities
 			    var ladder = ReturnLadder(LocationX, i);
 			    if (ladder != null)
 			    {
-			        float num = Math.Abs(position.X - ladder.Node.Position.X);
-			        float num2 = Math.Abs(position.Y - ladder.Node.Position.Y);
+			        float distanceX = Math.Abs(position.X - ladder.Node.Position.X);
+			        float distanceY = Math.Abs(position.Y - ladder.Node.Position.Y);
 			        // A ladder is in reach when within 48 units vertically and 16 horizontally, or
 			        // within 32 units on both axes.
-			        if (num2 <= 48f && ((num2 <= 48f && num <= 16f) || (num2 <= 32f && num <= 32f)))
+			        if (distanceY <= 48f && ((distanceY <= 48f && distanceX <= 16f) || (distanceY <= 32f && distanceX <= 32f)))
                         return true;
 			    }
 			}
@@ -227,7 +227,7 @@ namespace Fenvivel.Entities
 			if (checkIsInLavaFrameskip > 8)
 			{
 				checkIsInLavaFrameskip = 0;
-				var isFullyCoveredByWater = false;
+				var isFullyCoveredByLava = false;
 				var locationY = HeadPositionY;
 
 				var isTopTileFilled = false;
@@ -287,20 +287,20 @@ namespace Fenvivel.Entities
                             diff = locationY - (middleTile.PositionY - (32f * (1 - middleTile.FilledState)));
 							if (diff < 0 || Math.Abs(diff) < 32 * middleTile.FilledState * 0.9f)
 							{
-								isFullyCoveredByWater = true;
+								isFullyCoveredByLava = true;
 							}
 						}
-						if (isFullyCoveredByWater == false && lowerTile != null && lowerTile.TileType == Blocks.Lava)
+						if (isFullyCoveredByLava == false && lowerTile != null && lowerTile.TileType == Blocks.Lava)
 						{
 							diff = locationY - (lowerTile.PositionY + 32f * (1 - lowerTile.FilledState));
 							if (diff < 0 || Math.Abs(diff) < 32 * lowerTile.FilledState)
 							{
-								isFullyCoveredByWater = true;
+								isFullyCoveredByLava = true;
 							}
 						}
 					}
 				}
-				applyLavaForce = isFullyCoveredByWater;
+				applyLavaForce = isFullyCoveredByLava;
 			}
 
 			return applyLavaForce;
