@@ -652,14 +652,14 @@ namespace Fenvivel.Entities
                     double totSeconds = this.timeIntoAnimation.TotalSeconds + time;
                     // Modulo wraps elapsed time into one animation cycle. If the result is smaller
                     // than the unwrapped total, at least one full cycle has passed.
-                    double percentInAnim = totSeconds % this.CurrentAnimation.Duration.TotalSeconds;
+                    double timeInCycle = totSeconds % this.CurrentAnimation.Duration.TotalSeconds;
                     // A non-looping animation that has passed its end is held at the middle of its
                     // last frame. Example: with a 1.0s animation and a 0.2s last frame, it parks
                     // at 0.9s.
-                    if (percentInAnim < totSeconds && !this.IsLoopingAnimation)
-                        percentInAnim = this.CurrentAnimation.Duration.TotalSeconds - (this.CurrentAnimation.Frames.Last().Duration.TotalSeconds * 0.5);
+                    if (timeInCycle < totSeconds && !this.IsLoopingAnimation)
+                        timeInCycle = this.CurrentAnimation.Duration.TotalSeconds - (this.CurrentAnimation.Frames.Last().Duration.TotalSeconds * 0.5);
 
-                    this.timeIntoAnimation = TimeSpan.FromSeconds(percentInAnim);
+                    this.timeIntoAnimation = TimeSpan.FromSeconds(timeInCycle);
                     var currentFrame = this.CurrentAnimation.GetAnimationFrameAtTime(this.timeIntoAnimation);
                     var newFrameRect = this.CurrentAnimation.GetRectangleAtTime(currentFrame);
                     var flippedHorz = this.CurrentAnimation.GetIfFlippedHorizontallyAtTime(currentFrame);
@@ -815,13 +815,13 @@ namespace Fenvivel.Entities
         {
             // The map rows are 64 tiles wide, so ±64 reaches the tiles below and above and ±1
             // reaches the tiles beside.
-            int indexBelow = this.CurrentChunk.GetIndex(this.AttachedToTile.LocalX, this.AttachedToTile.LocalY);
+            int tileIndex = this.CurrentChunk.GetIndex(this.AttachedToTile.LocalX, this.AttachedToTile.LocalY);
 
-            var applyCoastalBelow = indexBelow + 64 <  this.CurrentChunk.Map.Length && this.IsCoastal(this.CurrentChunk.Map[indexBelow + 64]);
+            var applyCoastalBelow = tileIndex + World.Columns <  this.CurrentChunk.Map.Length && this.IsCoastal(this.CurrentChunk.Map[tileIndex + World.Columns]);
             // The > 0 test skips index 0 as a neighbour.
-            var applyCoastalLeft = indexBelow - 1 > 0 && this.IsCoastal(this.CurrentChunk.Map[indexBelow - 1]);
-            var applyCoastalAbove = indexBelow - 64 > 0 && this.IsCoastal(this.CurrentChunk.Map[indexBelow - 64]);
-            var applyCoastalRight = indexBelow + 1 < this.CurrentChunk.Map.Length && this.IsCoastal(this.CurrentChunk.Map[indexBelow + 1]);
+            var applyCoastalLeft = tileIndex - 1 > 0 && this.IsCoastal(this.CurrentChunk.Map[tileIndex - 1]);
+            var applyCoastalAbove = tileIndex - World.Columns > 0 && this.IsCoastal(this.CurrentChunk.Map[tileIndex - World.Columns]);
+            var applyCoastalRight = tileIndex + 1 < this.CurrentChunk.Map.Length && this.IsCoastal(this.CurrentChunk.Map[tileIndex + 1]);
 
             if (applyCoastalBelow || applyCoastalLeft || applyCoastalAbove || applyCoastalRight)
             {
