@@ -648,7 +648,7 @@ namespace Fenvivel.Entities
 					Point finish = new Point(Destination.X - chunkMapStartX, Destination.Y);
 					// The search grid is 64 tiles wide and start and finish are clamped into it,
 					// so a destination further away is pulled to the grid edge.
-					int mapWidth = 64;
+					int mapWidth = Consts.MapW;
 					FixLocation(ref start, mapWidth);
 					FixLocation(ref finish, mapWidth);
 					MyPathFinder pf = new MyPathFinder(new SearchParameters(start, finish, map.Map, chunkMapStartX));
@@ -698,8 +698,8 @@ namespace Fenvivel.Entities
 				int totalFishingBoats = AssignedCivilization.Units.Count(u => u is FishingBoat);
 				int totalKnights = AssignedCivilization.Units.Count(u => u is Knight);
 				int totalSettlers = AssignedCivilization.Units.Count(u => u is Settler);
-				bool hasWarehouse = city.Buildings.Any(b => b is Granary);
-				bool hashHarbor = city.Buildings.Any(b => b is Harbor);
+				bool hasGranary = city.Buildings.Any(b => b is Granary);
+				bool hasHarbor = city.Buildings.Any(b => b is Harbor);
 
 				if (AssignedCivilization.IsAtWar && totalKnights < AssignedCivilization.Cities.Count())
 					currentUnitProduced = (UnitEntity)AssignedCivilization.AvailableProduction.FirstOrDefault(u => u is Knight);
@@ -709,9 +709,9 @@ namespace Fenvivel.Entities
 					currentUnitProduced = (UnitEntity)AssignedCivilization.AvailableProduction.FirstOrDefault(u => u is Worker);
 				else if (city.CanImproveWater && totalFishingBoats <= 0)
 					currentUnitProduced = (UnitEntity)AssignedCivilization.AvailableProduction.FirstOrDefault(u => u is FishingBoat);
-				else if (!hasWarehouse)
+				else if (!hasGranary)
 					currentUnitProduced = (UnitEntity)AssignedCivilization.AvailableProduction.FirstOrDefault(u => u is Granary);
-				else if (!hashHarbor && city.IsCoastal)
+				else if (!hasHarbor && city.IsCoastal)
 					currentUnitProduced = (UnitEntity)AssignedCivilization.AvailableProduction.FirstOrDefault(u => u is Harbor);
 				else if (totalSettlers == 0)
 					currentUnitProduced = (UnitEntity)AssignedCivilization.AvailableProduction.FirstOrDefault(u => u is Settler);				
@@ -721,8 +721,8 @@ namespace Fenvivel.Entities
 				// A fresh instance of the chosen type is created by name, so production gets its
 				// own object and not the shared list entry.
 				GameEntity newEntity = (GameEntity)Activator.CreateInstance(Assembly.GetExecutingAssembly().GetName().Name, currentUnitProduced.GetType().ToString()).Unwrap();
-				(this as City).ChangeProduction(newEntity);
-				(this as City).AIProcessed = true;
+				city.ChangeProduction(newEntity);
+				city.AIProcessed = true;
 				MC.Curr.World.CurrentCivTurn.ProcessAI();
 			}
 			else if (this.AIUnitState == AIUnitState.FindNearestLand)
@@ -1095,10 +1095,10 @@ namespace Fenvivel.Entities
 		{
 			get
 			{
-				bool b =  this.CanUnitMove && this is Settler;
-				if (b)
+				bool isMovableSettler =  this.CanUnitMove && this is Settler;
+				if (isMovableSettler)
 					return this.AttachedToTile.CanFoundCity;
-				return b;
+				return isMovableSettler;
 			}
 		}
 
@@ -1277,7 +1277,7 @@ namespace Fenvivel.Entities
 		/// <summary>
 		/// Example: 30 HP of 40 gives 0.75.
 		/// </summary>
-		public float HealthRatio { get { return (float)this.HP / (float)InitialHP; } }
+		public float HealthRatio { get { return this.HP / InitialHP; } }
 
 		public Boolean HasPath
 		{
@@ -1449,10 +1449,10 @@ namespace Fenvivel.Entities
 		/// </summary>
 		internal bool CanReach(CCPoint from, Location loc)
 		{
-			var ie = true;
+			var reachable = true;
 			try
 			{
-				Tile mt = MC.Curr.World.GetTile(loc.X, loc.Y);
+				Tile targetTile = MC.Curr.World.GetTile(loc.X, loc.Y);
 
 				Point start = new Point((int)(Node.Position.X + from.X), (int)(Node.Position.Y + from.Y));
 				Point finish = new Point(loc.X * 32, loc.Y * 32);
@@ -1472,7 +1472,7 @@ namespace Fenvivel.Entities
 				}
 
 				var list = MC.Curr.World.GetSurroundingTilesDiagonal(LocationX, LocationY, 1, false, false);
-				list.Remove(mt);
+				list.Remove(targetTile);
 				var current = MC.Curr.World.GetTileAt(LocationX, LocationY);
 				if (current != null)
 					list.Add(current);
@@ -1494,9 +1494,9 @@ namespace Fenvivel.Entities
 					}
 				}
 			}
-			catch (Exception ex) { MC.Curr.LogException(ex); ie = false; }
+			catch (Exception ex) { MC.Curr.LogException(ex); reachable = false; }
 
-			return ie;
+			return reachable;
 		}
 
 		/// <summary>
@@ -1986,8 +1986,7 @@ namespace Fenvivel.Entities
 
 		private float ApplyAttackBonus(UnitEntity defender)
 		{
-			float f = Strength;
-			return f;
+			return Strength;
 		}
 
 		internal void Punch(CCPoint digPoint)
@@ -2009,11 +2008,11 @@ namespace Fenvivel.Entities
 
 			// The bar is 31 pixels long from -15; 0.5 health ends it at 15.5 - 16 = -0.5. At or
 			// below a quarter it turns red.
-			var v = (this.HealthRatio * 31);
+			var barLength = (this.HealthRatio * 31);
 			var color = new CCColor4B(0, 200, 0, 150);
 			if (HealthRatio <= 0.25)
 				color = new CCColor4B(200, 0, 0, 150);
-			this.UnitDrawBar.DrawLine(new CCPoint(-15, -2), new CCPoint(v - 16, -2), 1, color);
+			this.UnitDrawBar.DrawLine(new CCPoint(-15, -2), new CCPoint(barLength - 16, -2), 1, color);
 
 			// Cities show their own bar, so the unit bar is always hidden for them.
 			if(this is City)
@@ -2122,7 +2121,6 @@ namespace Fenvivel.Entities
 				var frame = CurrentAnimation.CurrentFrame;
 				if (frame == null)
 					return;
-				var frameNumber = frame.FrameNumber;
 				float x = frame.HandPositionX;
 				float y = frame.HandPositionY;
 
@@ -2201,9 +2199,9 @@ namespace Fenvivel.Entities
 		/// </summary>
 		private void ColorizeSprite(Civilization civ)
 		{
-			var sl = new Microsoft.Xna.Framework.Color[(int)sprite.ContentSize.Width * (int)sprite.ContentSize.Height];
-			var d = new Microsoft.Xna.Framework.Color[(int)sprite.Texture.ContentSizeInPixels.Width * (int)sprite.Texture.ContentSizeInPixels.Height];
-			sprite.SpriteFrame.Texture.XNATexture.GetData<Microsoft.Xna.Framework.Color>(d);
+			var pixels = new Microsoft.Xna.Framework.Color[(int)sprite.ContentSize.Width * (int)sprite.ContentSize.Height];
+			var sheetPixels = new Microsoft.Xna.Framework.Color[(int)sprite.Texture.ContentSizeInPixels.Width * (int)sprite.Texture.ContentSizeInPixels.Height];
+			sprite.SpriteFrame.Texture.XNATexture.GetData<Microsoft.Xna.Framework.Color>(sheetPixels);
 			var originX = (int)sprite.SpriteFrame.TextureRectInPixels.MinX;
 			var maxX = (int)sprite.SpriteFrame.TextureRectInPixels.MaxX;
 			var originY = (int)sprite.SpriteFrame.TextureRectInPixels.MinY;
@@ -2216,21 +2214,21 @@ namespace Fenvivel.Entities
 				for (int py = originY; py < maxY; py++)
 				{
 					var index = (py * (int)sprite.Texture.ContentSizeInPixels.Width) + px;
-					if (d[index].R == 62 && d[index].G == 154 && d[index].B == 218)
+					if (sheetPixels[index].R == 62 && sheetPixels[index].G == 154 && sheetPixels[index].B == 218)
 						xnaColor = civ.CivColor;
 					else
-						xnaColor = d[index];
-					var index2 = (y * (int)sprite.ContentSize.Width) + x;
-					if (index2 < sl.Length)
-						sl[index2] = xnaColor;
+						xnaColor = sheetPixels[index];
+					var pixelIndex = (y * (int)sprite.ContentSize.Width) + x;
+					if (pixelIndex < pixels.Length)
+						pixels[pixelIndex] = xnaColor;
 					x++;
 				}
 				x = 0;
 				y++;
 			}
-			CCSprite texture = new CCSprite(new CCTexture2D((int)sprite.ContentSize.Width, (int)sprite.ContentSize.Height));
-			texture.Texture.XNATexture.SetData(sl);
-			sprite.Texture = texture.Texture;
+			CCSprite coloredSprite = new CCSprite(new CCTexture2D((int)sprite.ContentSize.Width, (int)sprite.ContentSize.Height));
+			coloredSprite.Texture.XNATexture.SetData(pixels);
+			sprite.Texture = coloredSprite.Texture;
 			sprite.TextureRectInPixels = new CCRect(0, 0, sprite.ContentSize.Width, sprite.ContentSize.Height);
 		}
 	}
