@@ -26,10 +26,9 @@ namespace Fenvivel.Entities
         public GameEntity CurrentHoldingItemInHand { get; set; }
 
         /// <summary>
-        /// The new modifier hides the base member of the same name, so code that holds the unit as
-        /// UnitEntity reads the base value, not this one.
+        /// Workers set this; no code reads it.
         /// </summary>
-        public new bool CanImproveTiles;
+        public bool CanImproveTiles;
 
         /// <summary>
         /// Animation lookups run only after the base initializes; any name not in the file leaves
@@ -142,9 +141,7 @@ namespace Fenvivel.Entities
 
                 collisions = new List<Collision>();
 
-                // The fixed size of 24 * 112 must be at least World.Columns * World.Rows, or the
-                // later index writes go out of range.
-                collisionsMap = new Collision[24 * 112];
+                collisionsMap = new Collision[World.Columns * World.Rows];
                 Tile tile = null;
 
                 for (var i = 0; i < World.Columns; i++)
@@ -161,8 +158,8 @@ namespace Fenvivel.Entities
                                 && (tile.IsPassable || chunk.solidVoidMap[i, j]))
                             {
                                 //generate collision auto
-                                var width = 32;
-                                var height = 32;
+                                var width = World.TileSize;
+                                var height = World.TileSize;
 
                                 var centerX = chunk.GetWorldX(i) * World.TileSize + chunk.Node.PositionX;
                                 var centerY = j * World.TileSize + chunk.Node.PositionY;
