@@ -28,10 +28,10 @@ namespace Fenvivel.Entities
 
                 foreach (Tile knownTile in AssignedCity.ClaimedTiles)
                 {
-                    Fenvivel.Entities.GameEntities.TerrainFeature tf = knownTile.GetFeature(typeof(Fenvivel.Entities.GameEntities.Wheat));
+                    Fenvivel.Entities.GameEntities.TerrainFeature wheat = knownTile.GetFeature(typeof(Fenvivel.Entities.GameEntities.Wheat));
 
                     // All three checks are needed: unworked or unimproved wheat adds nothing.
-                    if (tf != null && tf.IsImproved && knownTile.IsWorked)
+                    if (wheat != null && wheat.IsImproved && knownTile.IsWorked)
                         yield.Food.Count++;
 
                 }
