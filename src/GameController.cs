@@ -44,10 +44,8 @@ namespace Fenvivel
 		{
 			GameView = gameView;
 
-			int portraitWidth = 600;
-			int portraitHeight = 360;
 			// 这个游戏界面设计分辨率
-			GameView.DesignResolution = new CCSizeI (portraitWidth, portraitHeight);
+			GameView.DesignResolution = new CCSizeI (GConst.ScreenWidth, GConst.ScreenHeight);
 
 			// Set the resolution policy to ShowAll, which will keep the aspect ratio of the game.  It may use letterbox on some devices.
 			GameView.ResolutionPolicy = CCViewResolutionPolicy.ShowAll;
@@ -72,11 +70,11 @@ namespace Fenvivel
 		/// </summary>
 		static SurrogateSelector Surrogates()
 		{
-			SurrogateSelector myss = new SurrogateSelector ();
-			myss.AddSurrogate (typeof(CCNode), new StreamingContext (StreamingContextStates.All), new CCNodeSurrogate());
-			myss.AddSurrogate (typeof(Type), new StreamingContext (StreamingContextStates.All), new TypeSurrogate());
-			myss.AddSurrogate (typeof(Type).GetType(), new StreamingContext (StreamingContextStates.All), new TypeSurrogate());
-			return myss;
+			SurrogateSelector selector = new SurrogateSelector ();
+			selector.AddSurrogate (typeof(CCNode), new StreamingContext (StreamingContextStates.All), new CCNodeSurrogate());
+			selector.AddSurrogate (typeof(Type), new StreamingContext (StreamingContextStates.All), new TypeSurrogate());
+			selector.AddSurrogate (typeof(Type).GetType(), new StreamingContext (StreamingContextStates.All), new TypeSurrogate());
+			return selector;
 		}
 
 		public static void SaveObject(object obj, string filename)
@@ -88,10 +86,8 @@ namespace Fenvivel
 
 			string filePath = Path.Combine (documentsPath, filename);
 
-			SurrogateSelector myss = Surrogates ();
-
-			IFormatter formatter = new BinaryFormatter ();
-			((BinaryFormatter)formatter).SurrogateSelector = myss;
+			BinaryFormatter formatter = new BinaryFormatter ();
+			formatter.SurrogateSelector = Surrogates ();
 			ThreadPool.
 				QueueUserWorkItem (o => {
 					try {
