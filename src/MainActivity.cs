@@ -83,10 +83,7 @@ namespace Fenvivel
             AdRequest.Builder builder = new  AdRequest.Builder();
             mInterstitialAd = new InterstitialAd(this);
             mInterstitialAd.AdUnitId = "ca-app-pub-0000000000000000/0000000000";
-	    var adls = new adlistener();
-	    mInterstitialAd.AdListener = adls;
-
-    	    mInterstitialAd.AdListener = adls;
+	    mInterstitialAd.AdListener = new adlistener();
 
             AdWrapper.CustomBuild(mInterstitialAd);
             adView.Visibility = ViewStates.Invisible;
@@ -182,7 +179,6 @@ namespace Fenvivel
 		{
                 // Views may only be changed on the UI thread.
                 RunOnUiThread( () => {
-                _ = GameController.Scene.GamePlaying;
 				adView.Visibility = ViewStates.Gone;
 			});
 		}
