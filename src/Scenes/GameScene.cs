@@ -42,7 +42,7 @@ namespace Fenvivel.Scenes
 
         public Boolean CanResume = false;
 
-        public Boolean StartGame2 = false;
+        public Boolean StartGameRequested = false;
 
         public CCSprite Sky1;
 
@@ -156,14 +156,14 @@ namespace Fenvivel.Scenes
                     this.Menu.Visible = false;
                     this.Sky1.Visible = false;
                     LoadFromSave = true;
-                    StartGame2 = true;
+                    StartGameRequested = true;
                 });
                 this.continueMenuItem.Visible = false;
                 menuItems.Add(continueMenuItem);
 
                 // The continue entry and the shifted layout appear only when a save file exists or
                 // a game can be resumed.
-                if (System.IO.File.Exists(fileName) || CanResume) ShowMenu();
+                if (System.IO.File.Exists(fileName) || CanResume) ShowContinueItem();
 
                 this.DrawBackdrop = new CCDrawNode();
                 this.DrawBackdrop.DrawRect(new CCRect(0, 20, 600, 180), new CCColor4B(20, 20, 20, 100));
@@ -247,7 +247,7 @@ namespace Fenvivel.Scenes
             SelectedCiv.PlayerType = PlayerType.Player;
         }
 
-        private void ShowMenu()
+        private void ShowContinueItem()
         {
             this.continueMenuItem.Visible = true;
             this.continueMenuItem.PositionY = -10;
@@ -291,7 +291,7 @@ namespace Fenvivel.Scenes
             gameplayLayer.Visible = false;
             menuLayer.Visible = true;
 
-            if (CanResume) ShowMenu();
+            if (CanResume) ShowContinueItem();
         }
 
         public bool CanShowInterstital { get; set; }
@@ -350,7 +350,7 @@ namespace Fenvivel.Scenes
             }
         }
 
-        private void OnTouchesEnded(List<CCTouch> touches, CCEvent touchEvent)
+        private void HandleTouchesBegan(List<CCTouch> touches, CCEvent touchEvent)
         {
             // Any touch while credits are shown returns to the menu and restores the small
             // backdrop.
@@ -503,9 +503,8 @@ namespace Fenvivel.Scenes
             MC.Curr.HudLayer = hudLayer;
 
             var touchListener = new CCEventListenerTouchAllAtOnce();
-            // The handler named OnTouchesEnded is wired to touches beginning, so credits close on
-            // the first touch.
-            touchListener.OnTouchesBegan = OnTouchesEnded;
+            // Credits close on the first touch, as it begins.
+            touchListener.OnTouchesBegan = HandleTouchesBegan;
             hudLayer.AddEventListener(touchListener, null);
 
             menuLayer = new CCLayer();
@@ -523,11 +522,11 @@ namespace Fenvivel.Scenes
         {
             try
             {
-                if (StartGame2)
+                if (StartGameRequested)
                 {
-                    StartGame2 = false;
+                    StartGameRequested = false;
                     // StartGame runs here on the scheduled frame callback rather than inside the
-                    // menu item handler, so the world is built between frames; StartGame2 is
+                    // menu item handler, so the world is built between frames; the request is
                     // cleared first so a second tap during the build cannot queue a second start.
                     lock (MC.LockObj)
                     {

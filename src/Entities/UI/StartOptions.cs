@@ -216,7 +216,7 @@ namespace Fenvivel.Entities.UI
                 GameController.Scene.Sky1.Visible = false;
 
                 GameController.Scene.CanResume = false;
-                GameController.Scene.StartGame2 = true;
+                GameController.Scene.StartGameRequested = true;
             }
         }
     }
