@@ -108,7 +108,7 @@ namespace Fenvivel.Scenes
 
                 credits = new Credits(hudLayer);
 
-                var fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "world1.sav");
+                var fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), GConst.SavegameFile);
 
                 var label = MC.Curr.GetLabel("开始新游戏", 40,"CloisterBlack");
                 label.IsAntialiased = true;
@@ -180,7 +180,7 @@ namespace Fenvivel.Scenes
 
                 // A missing or unreadable options.cfg yields null, and fresh defaults are used
                 // instead.
-                options = (Options) GameController.LoadObject("options.cfg");
+                options = (Options) GameController.LoadObject(GConst.OptionsFile);
                 if (options == null)
                 {
                     options = new Options();
@@ -434,7 +434,7 @@ namespace Fenvivel.Scenes
                 {
                     // A failed load is logged and leaves no world: the menu comes back, and the
                     // exception ends StartGame before it builds on the missing world.
-                    var w = (World) GameController.LoadObject("world1.sav");
+                    var w = (World) GameController.LoadObject(GConst.SavegameFile);
                     MC.Curr.World = w;
 
                     var playerUI = new PlayerUI();
@@ -662,7 +662,7 @@ namespace Fenvivel.Scenes
                 // The save starts on the frame's thread, which alone changes the world and the
                 // counter, once per threshold; World.Save writes the file on a pool thread, so a
                 // slow write does not stall the frame.
-                if (timeSinceLastSave > 30)
+                if (timeSinceLastSave > GConst.SavegameFrequency)
                 {
                     MC.Curr.World.Save();
                     timeSinceLastSave = 0;
@@ -827,8 +827,7 @@ namespace Fenvivel.Scenes
         /// </summary>
         private void ChangeChunk()
         {
-            var newChunkIndex = Chunk.GetIndexByPositionX(MC.Curr.World.GameCursor.Node.Position.X);
-            currentChunkIndex = newChunkIndex;
+            currentChunkIndex = Chunk.GetIndexByPositionX(MC.Curr.World.GameCursor.Node.Position.X);
 
             MC.Curr.World.SetChunkByX(currentChunkIndex);
         }
