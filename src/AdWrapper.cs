@@ -17,7 +17,7 @@ namespace Fenvivel
         /// <returns>The full-screen ad.</returns>
         /// <param name="con">Android context.</param>
         /// <param name="UnitID">Advertisement unit identifier.</param>
-        public static InterstitialAd ConstructFullPageAdd(Context con, string UnitID)
+        public static InterstitialAd ConstructFullPageAd(Context con, string UnitID)
         {
           // This only sets the unit identifier and does not request an ad.
           InterstitialAd mInterstitialAd = new InterstitialAd(con);
@@ -35,7 +35,7 @@ namespace Fenvivel
           // so the ad may not be ready on return.
           AdRequest.Builder builder = new  AdRequest.Builder();
           ad.LoadAd(builder.Build());
-          // It returns the same instance so the call can follow ConstructFullPageAdd in one chain.
+          // It returns the same instance so the call can follow ConstructFullPageAd in one chain.
           return ad;
         }
         #endregion
