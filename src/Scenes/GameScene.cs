@@ -42,7 +42,7 @@ namespace Fenvivel.Scenes
 
         public Boolean CanResume = false;
 
-        public Boolean StartGame2 = false;
+        public Boolean StartGameRequested = false;
 
         public CCSprite Sky1;
 
@@ -108,7 +108,7 @@ namespace Fenvivel.Scenes
 
                 credits = new Credits(hudLayer);
 
-                var fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "world1.sav");
+                var fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), GConst.SavegameFile);
 
                 var label = MC.Curr.GetLabel("开始新游戏", 40,"CloisterBlack");
                 label.IsAntialiased = true;
@@ -156,14 +156,14 @@ namespace Fenvivel.Scenes
                     this.Menu.Visible = false;
                     this.Sky1.Visible = false;
                     LoadFromSave = true;
-                    StartGame2 = true;
+                    StartGameRequested = true;
                 });
                 this.continueMenuItem.Visible = false;
                 menuItems.Add(continueMenuItem);
 
                 // The continue entry and the shifted layout appear only when a save file exists or
                 // a game can be resumed.
-                if (System.IO.File.Exists(fileName) || CanResume) ShowMenu();
+                if (System.IO.File.Exists(fileName) || CanResume) ShowContinueItem();
 
                 this.DrawBackdrop = new CCDrawNode();
                 this.DrawBackdrop.DrawRect(new CCRect(0, 20, 600, 180), new CCColor4B(20, 20, 20, 100));
@@ -180,7 +180,7 @@ namespace Fenvivel.Scenes
 
                 // A missing or unreadable options.cfg yields null, and fresh defaults are used
                 // instead.
-                options = (Options) GameController.LoadObject("options.cfg");
+                options = (Options) GameController.LoadObject(GConst.OptionsFile);
                 if (options == null)
                 {
                     options = new Options();
@@ -247,7 +247,7 @@ namespace Fenvivel.Scenes
             SelectedCiv.PlayerType = PlayerType.Player;
         }
 
-        private void ShowMenu()
+        private void ShowContinueItem()
         {
             this.continueMenuItem.Visible = true;
             this.continueMenuItem.PositionY = -10;
@@ -291,7 +291,7 @@ namespace Fenvivel.Scenes
             gameplayLayer.Visible = false;
             menuLayer.Visible = true;
 
-            if (CanResume) ShowMenu();
+            if (CanResume) ShowContinueItem();
         }
 
         public bool CanShowInterstital { get; set; }
@@ -350,7 +350,7 @@ namespace Fenvivel.Scenes
             }
         }
 
-        private void OnTouchesEnded(List<CCTouch> touches, CCEvent touchEvent)
+        private void HandleTouchesBegan(List<CCTouch> touches, CCEvent touchEvent)
         {
             // Any touch while credits are shown returns to the menu and restores the small
             // backdrop.
@@ -434,7 +434,7 @@ namespace Fenvivel.Scenes
                 {
                     // A failed load is logged and leaves no world: the menu comes back, and the
                     // exception ends StartGame before it builds on the missing world.
-                    var w = (World) GameController.LoadObject("world1.sav");
+                    var w = (World) GameController.LoadObject(GConst.SavegameFile);
                     MC.Curr.World = w;
 
                     var playerUI = new PlayerUI();
@@ -503,9 +503,8 @@ namespace Fenvivel.Scenes
             MC.Curr.HudLayer = hudLayer;
 
             var touchListener = new CCEventListenerTouchAllAtOnce();
-            // The handler named OnTouchesEnded is wired to touches beginning, so credits close on
-            // the first touch.
-            touchListener.OnTouchesBegan = OnTouchesEnded;
+            // Credits close on the first touch, as it begins.
+            touchListener.OnTouchesBegan = HandleTouchesBegan;
             hudLayer.AddEventListener(touchListener, null);
 
             menuLayer = new CCLayer();
@@ -523,11 +522,11 @@ namespace Fenvivel.Scenes
         {
             try
             {
-                if (StartGame2)
+                if (StartGameRequested)
                 {
-                    StartGame2 = false;
+                    StartGameRequested = false;
                     // StartGame runs here on the scheduled frame callback rather than inside the
-                    // menu item handler, so the world is built between frames; StartGame2 is
+                    // menu item handler, so the world is built between frames; the request is
                     // cleared first so a second tap during the build cannot queue a second start.
                     lock (MC.LockObj)
                     {
@@ -663,7 +662,7 @@ namespace Fenvivel.Scenes
                 // The save starts on the frame's thread, which alone changes the world and the
                 // counter, once per threshold; World.Save writes the file on a pool thread, so a
                 // slow write does not stall the frame.
-                if (timeSinceLastSave > 30)
+                if (timeSinceLastSave > GConst.SavegameFrequency)
                 {
                     MC.Curr.World.Save();
                     timeSinceLastSave = 0;
@@ -828,8 +827,7 @@ namespace Fenvivel.Scenes
         /// </summary>
         private void ChangeChunk()
         {
-            var newChunkIndex = Chunk.GetIndexByPositionX(MC.Curr.World.GameCursor.Node.Position.X);
-            currentChunkIndex = newChunkIndex;
+            currentChunkIndex = Chunk.GetIndexByPositionX(MC.Curr.World.GameCursor.Node.Position.X);
 
             MC.Curr.World.SetChunkByX(currentChunkIndex);
         }
