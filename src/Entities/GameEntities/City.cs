@@ -189,7 +189,7 @@ namespace Fenvivel.Entities.GameEntities
 
 				//retain the fixed size when zooming
                 if(MC.Curr.TouchScreen != null)
-				    CityBar.Scale = MC.Curr.TouchScreen.CurrentZoom / 400.0f * GConst.CityBarScale;
+				    CityBar.Scale = MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom * GConst.CityBarScale;
                 else CityBar.Scale = GConst.CityBarScale;
 
 				UnitBar.Visible = false;

@@ -189,7 +189,7 @@ namespace Fenvivel.Entities.GameEntities
             // rows 35 to 41.
             for (int x = LocationX - treeSearchSize; x < LocationX + treeSearchSize; x++)
             {
-                for (int y = 35; y < 42; y++)
+                for (int y = 35; y < World.Rows; y++)
                 {
                     Tile t = MC.Curr.World.GetTileAt(x, y);
                     if (t != null)

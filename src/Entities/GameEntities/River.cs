@@ -59,8 +59,8 @@ namespace Fenvivel.Entities.GameEntities
         /// </summary>
         private int GetMaskId()
         {
-            var bottomId = (LocationY + 1 < 42 && !Fenvivel.Utils.MC.Curr.World.CurrentChunk.TileMap[LocationX, LocationY + 1].HasRiver) ? 0 : 1;
-            var rightId = (LocationX + 1 < 64 && !Fenvivel.Utils.MC.Curr.World.CurrentChunk.TileMap[LocationX + 1, LocationY].HasRiver) ? 0 : 1;
+            var bottomId = (LocationY + 1 < World.Rows && !Fenvivel.Utils.MC.Curr.World.CurrentChunk.TileMap[LocationX, LocationY + 1].HasRiver) ? 0 : 1;
+            var rightId = (LocationX + 1 < World.Columns && !Fenvivel.Utils.MC.Curr.World.CurrentChunk.TileMap[LocationX + 1, LocationY].HasRiver) ? 0 : 1;
             var topId = (LocationY - 1 >= 0 && !Fenvivel.Utils.MC.Curr.World.CurrentChunk.TileMap[LocationX, LocationY - 1].HasRiver) ? 0 : 1;
             var leftId = (LocationX - 1 >= 0 && !Fenvivel.Utils.MC.Curr.World.CurrentChunk.TileMap[LocationX - 1, LocationY].HasRiver) ? 0 : 1;
 

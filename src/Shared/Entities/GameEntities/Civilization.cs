@@ -146,11 +146,11 @@ namespace Fenvivel.Shared.Entities.GameEntities
             {
                 // The fog grid is 64 by 42 to match the map bounds used in ClaimTilesForNewCity
                 // and CheckForNewDiploContacts. Zero marks unseen tiles.
-                FogOfWar = new int[64, 42];
+                FogOfWar = new int[World.Columns, World.Rows];
 
-                for (int x = 0; x < 64; x++)
+                for (int x = 0; x < World.Columns; x++)
                 {
-                    for (int y = 0; y < 42; y++)
+                    for (int y = 0; y < World.Rows; y++)
                     {
                         FogOfWar[x, y] = 0;
                     }
@@ -969,8 +969,8 @@ namespace Fenvivel.Shared.Entities.GameEntities
         internal void CheckForNewDiploContacts()
         {
             // The scan covers the whole 64x42 fog grid. Any non-zero fog cell counts as seen.
-            for (int x = 0; x < 64; x++)
-                for (int y = 0; y < 42; y++)
+            for (int x = 0; x < World.Columns; x++)
+                for (int y = 0; y < World.Rows; y++)
                     if (MC.Curr.World != null && FogOfWar != null && FogOfWar[x, y] != 0)
                     {
 
