@@ -56,13 +56,13 @@ namespace Fenvivel.Entities.GameEntities
             if (GameController.Scene.GamePlaying && !GameController.Scene.PopulatingWorld && CurrentChunk != null && CurrentChunk.ChunkLoaded)
             {
                 base.PerformActivity(seconds);
-                var tileToDecoratedChanged = MC.Curr.World.GetTileAt(LocationX, LocationY);
+                var tile = MC.Curr.World.GetTileAt(LocationX, LocationY);
                 // Detaches when the tile is missing, is neither Water nor Desert, or is Water
                 // filled below half. Water at 0.4 detaches and at 0.5 stays. Desert keeps the
                 // algae at any fill.
-                if (tileToDecoratedChanged == null || ((tileToDecoratedChanged.TileType != Blocks.Water && tileToDecoratedChanged.TileType != Blocks.Desert) || (tileToDecoratedChanged.TileType == Blocks.Water && tileToDecoratedChanged.FilledState < .5)))
+                if (tile == null || ((tile.TileType != Blocks.Water && tile.TileType != Blocks.Desert) || (tile.TileType == Blocks.Water && tile.FilledState < .5)))
                 {
-                    tileToDecoratedChanged = MC.Curr.World.GetTileAt(LocationX, LocationY);
+                    tile = MC.Curr.World.GetTileAt(LocationX, LocationY);
 
                     Detatch(AttachedToTile);
                 }

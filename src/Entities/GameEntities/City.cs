@@ -148,7 +148,7 @@ namespace Fenvivel.Entities.GameEntities
 			Buildings.Add(building);
 		}
 
-		public void RemvoeBuilding(Building building)
+		public void RemoveBuilding(Building building)
 		{
 			building.AssignedCity = null;
 			Buildings.Remove(building);
@@ -391,12 +391,12 @@ namespace Fenvivel.Entities.GameEntities
 			int xupperbound = tiles.GetUpperBound(0);
 			int yupperbound = tiles.GetUpperBound(1);
 
-			int yaxisStart = tiles.GetLowerBound(0);
-			int xaxisStart = tiles.GetLowerBound(1);
+			int xaxisStart = tiles.GetLowerBound(0);
+			int yaxisStart = tiles.GetLowerBound(1);
 
-			for (int xaxis = yaxisStart; xaxis <= xupperbound; xaxis++)
+			for (int xaxis = xaxisStart; xaxis <= xupperbound; xaxis++)
 			{
-				for (int yaxis = xaxisStart; yaxis <= yupperbound; yaxis++)
+				for (int yaxis = yaxisStart; yaxis <= yupperbound; yaxis++)
 				{
 					var t = tiles[xaxis, yaxis];
 
@@ -588,15 +588,15 @@ namespace Fenvivel.Entities.GameEntities
 
 			if (AssignedCivilization != null && MC.Curr.World.PlayerCiv.FogOfWar[LocationX, LocationY] != 0)
 			{
-				var coLor = AssignedCivilization.CivColor;
+				var color = AssignedCivilization.CivColor;
 
-				coLor.A = 255;
+				color.A = 255;
 
 				cityOverviewBackground.DrawRect(
 				new CCRect(0f, 0f,
 					30f,
 					24),                    
-				coLor);
+				color);
 								
 		
 
@@ -736,13 +736,13 @@ namespace Fenvivel.Entities.GameEntities
 					{
 						MC.Curr.World.RemoveEntity(this);
 
-						var chunk = new Lumberjack();
+						var lumberjack = new Lumberjack();
 
-						closestJob.Occupy(chunk);
-						MC.Curr.World.AddEntity(chunk, LocationX, LocationY);
+						closestJob.Occupy(lumberjack);
+						MC.Curr.World.AddEntity(lumberjack, LocationX, LocationY);
 
 
-						chunk.JobItem = closestJob;
+						lumberjack.JobItem = closestJob;
 
 						return true;
 					}

@@ -44,7 +44,7 @@ namespace Fenvivel.Entities.GameEntities
 				swimRightAnimation = animations.Find(item => item.Name == "WalkRight");
 
 				// Destinations come only from the handler below, which picks water tiles.
-				LookForDestination += new FindPathHandler(Chicken_LookForDestination);
+				LookForDestination += new FindPathHandler(Fish_LookForDestination);
 				return true;
 			}
 			return false;
@@ -55,7 +55,7 @@ namespace Fenvivel.Entities.GameEntities
 		/// for the first water tile found. If none of the ten is water, no destination is set this
 		/// time.
 		/// </summary>
-		private void Chicken_LookForDestination(object sender, EventArgs e)
+		private void Fish_LookForDestination(object sender, EventArgs e)
 		{
 			for (int i = 0; i < 10; ++i)
 			{

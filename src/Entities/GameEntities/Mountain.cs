@@ -27,8 +27,8 @@ namespace Fenvivel.Entities.GameEntities
                 PlacedBlockType = Blocks.Mountain;
                 IsSolid = true;
                 LoadAnimations("Content/Animations/entitiesanimations.achx");
-                var currentTile = animations.Find(item => item.Name == "DirtBlock") as Animation;
-                CurrentAnimation = currentTile;
+                var anim = animations.Find(item => item.Name == "DirtBlock");
+                CurrentAnimation = anim;
                 // Clears the played-once flag of the first chain, so the feature's own is drawn.
                 SingleAnimationPerformed = false;
                 PerformSpriteAnimation(0, true);

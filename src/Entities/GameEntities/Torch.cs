@@ -54,7 +54,7 @@ namespace Fenvivel.Entities.GameEntities {
          }
          if (tile != null && !anotherEntityExists) {
             // check is sanding between two tiles. this prevents placing torch on stones chain
-            bool isPassable = false;
+            bool canAttach = false;
             int locWorldX = tile.worldX;
             int locWorldY = tile.worldY;
             if (!tile.IsBackground && tile.IsAttachable) {
@@ -62,15 +62,15 @@ namespace Fenvivel.Entities.GameEntities {
                Tile rt = MC.Curr.World.GetTileAt(locWorldX + 1, locWorldY);
                // A solid tile with passable tiles on both sides is a lone block, which rejects the
                // torch.
-               if (lt != null && rt != null && lt.IsPassable && rt.IsPassable) isPassable = false;
-               else isPassable = true;
+               if (lt != null && rt != null && lt.IsPassable && rt.IsPassable) canAttach = false;
+               else canAttach = true;
             } else if (tile.IsBackground) {
-               isPassable = true;
+               canAttach = true;
                // On background tiles the passed direction is ignored and the torch sits centred.
                direction = Direction.Center;
             }
 
-            if (isPassable) {
+            if (canAttach) {
                // The torch is added to the tile list before the base attach, so it is listed even
                // if the base attach then returns false.
                tile.Entities.Add(this);
@@ -194,8 +194,8 @@ namespace Fenvivel.Entities.GameEntities {
          InitialHP = 1;
          HP = InitialHP;
          LoadAnimations("Content/Animations/entitiesanimations.achx");
-         Animation ladder = animations.Find(item => item.Name == "LumberjackFrame");
-         CurrentAnimation = ladder;
+         Animation frame = animations.Find(item => item.Name == "LumberjackFrame");
+         CurrentAnimation = frame;
       }
 
       public override bool Initialize() {
@@ -482,8 +482,8 @@ namespace Fenvivel.Entities.GameEntities {
             PlacedBlockType = Blocks.Void;
             IsSolid = false;
             LoadAnimations("Content/Animations/entitiesanimations.achx");
-            Animation ladder = animations.Find(item => item.Name == "RedFlower");
-            CurrentAnimation = ladder;
+            Animation flower = animations.Find(item => item.Name == "RedFlower");
+            CurrentAnimation = flower;
             Node.ZOrder = 9999999;
             Node.Scale = 1.5f;
             return true;
@@ -535,8 +535,8 @@ namespace Fenvivel.Entities.GameEntities {
             PlacedBlockType = Blocks.Void;
             IsSolid = false;
             LoadAnimations("Content/Animations/entitiesanimations.achx");
-            Animation ladder = animations.Find(item => item.Name == "YellowFlower");
-            CurrentAnimation = ladder;
+            Animation flower = animations.Find(item => item.Name == "YellowFlower");
+            CurrentAnimation = flower;
             Node.ZOrder = 9999999;
             Node.Scale = 1.5f;
             return true;
@@ -586,8 +586,8 @@ namespace Fenvivel.Entities.GameEntities {
             PlacedBlockType = Blocks.Void;
             IsSolid = false;
             LoadAnimations("Content/Animations/entitiesanimations.achx");
-            Animation ladder = animations.Find(item => item.Name == "BlueFlower");
-            CurrentAnimation = ladder;
+            Animation flower = animations.Find(item => item.Name == "BlueFlower");
+            CurrentAnimation = flower;
             Node.ZOrder = 9999999;
             Node.Scale = 1.5f;
             return true;

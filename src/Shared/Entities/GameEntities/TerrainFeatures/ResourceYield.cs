@@ -32,7 +32,7 @@ namespace Fenvivel.Shared.Entities.GameEntities.TerrainFeatures
         /// </summary>
         public static ResourceYield operator +(ResourceYield x, ResourceYield y)
         {
-            var retList = new ResourceYield()
+            var sum = new ResourceYield()
             {
                 Food = { Count = x.Food.Count + y.Food.Count },
                 Gold = { Count = x.Gold.Count + y.Gold.Count },
@@ -44,7 +44,7 @@ namespace Fenvivel.Shared.Entities.GameEntities.TerrainFeatures
                 Horse = { Count = x.Horse.Count + y.Horse.Count }
             };
 
-            return retList;
+            return sum;
         }
 
         /// <summary>
