@@ -95,13 +95,11 @@ namespace Fenvivel.Entities.GameEntities
 		{
 			get
 			{
-				var result = false;
-
 				foreach (Tile t in ClaimedTiles)
 					if (t.IsLand && t.CanBeImproved)
 						return true;
 
-				return result;
+				return false;
 			}
 		}
 
@@ -110,13 +108,11 @@ namespace Fenvivel.Entities.GameEntities
 		{
 			get
 			{
-				var result = false;
-
 				foreach (Tile t in ClaimedTiles)
 					if (t.IsWater && t.CanBeImproved)
 						return true;
 
-				return result;
+				return false;
 			}
 		}
 
@@ -435,7 +431,7 @@ namespace Fenvivel.Entities.GameEntities
 					else if (CurrentlyProducing is UnitEntity)
 					{
 						var activatedUnit = CurrentlyProducing as UnitEntity;
-						AssignedCivilization.AddUnit(CurrentlyProducing as UnitEntity, AttachedToTile,true);
+						AssignedCivilization.AddUnit(activatedUnit, AttachedToTile,true);
 
 						if (AssignedCivilization.PlayerType == PlayerType.AI)
 						{
@@ -617,7 +613,7 @@ namespace Fenvivel.Entities.GameEntities
 					cityOverviewBackground.DrawRect(new CCRect(0f, -2f,
 						                                128f * HealthRatio,
 						                                2),
-						new CCColor4B((byte)200, (byte)0, (byte)0, (byte)150)
+						new CCColor4B(200, 0, 0, 150)
 					);
 
 				// Growth and production bars are drawn only for human cities.

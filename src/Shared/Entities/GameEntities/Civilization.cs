@@ -986,7 +986,7 @@ namespace Fenvivel.Shared.Entities.GameEntities
                                 {
                                     if (unit.CivilizationID == ID) continue;
                                     if (HasDiplomaticRelationsWith(unit.AssignedCivilization)) continue;
-                                    var unitCiv = (unit as UnitEntity).AssignedCivilization;
+                                    var unitCiv = unit.AssignedCivilization;
                                     AddDiplomaticRelation(unitCiv);
                                     // Relations are added on both sides, so each civilization gets
                                     // its own first contact handling.
@@ -1009,7 +1009,7 @@ namespace Fenvivel.Shared.Entities.GameEntities
             // The totals are reset to zero and then rebuilt as the sum across all cities, so they
             // are never counted twice.
             foreach (var item in StorageResources)
-                ((StorageResource)item).Count = 0;
+                item.Count = 0;
 
 
             foreach (var city in Cities)

@@ -20,7 +20,7 @@ namespace Fenvivel.Shared.Entities.GameEntities {
 
             // The largest count across all resources; the most common resource therefore always
             // prices at 1.
-            float max = (StorageResources.OrderBy(sr => sr.Count).Reverse().ToList()[0] as StorageResource).Count;
+            float max = StorageResources.OrderBy(sr => sr.Count).Reverse().ToList()[0].Count;
             foreach (StorageResource resource in StorageResources) {
                 // Price is max/count rounded to the nearest half. Example: max 100, count 30 gives
                 // 100/30*2 = 6.67, rounded 7, halved 3.5.
