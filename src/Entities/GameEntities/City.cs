@@ -95,13 +95,11 @@ namespace Fenvivel.Entities.GameEntities
 		{
 			get
 			{
-				var result = false;
-
 				foreach (Tile t in ClaimedTiles)
 					if (t.IsLand && t.CanBeImproved)
 						return true;
 
-				return result;
+				return false;
 			}
 		}
 
@@ -110,13 +108,11 @@ namespace Fenvivel.Entities.GameEntities
 		{
 			get
 			{
-				var result = false;
-
 				foreach (Tile t in ClaimedTiles)
 					if (t.IsWater && t.CanBeImproved)
 						return true;
 
-				return result;
+				return false;
 			}
 		}
 
@@ -148,7 +144,7 @@ namespace Fenvivel.Entities.GameEntities
 			Buildings.Add(building);
 		}
 
-		public void RemvoeBuilding(Building building)
+		public void RemoveBuilding(Building building)
 		{
 			building.AssignedCity = null;
 			Buildings.Remove(building);
@@ -189,7 +185,7 @@ namespace Fenvivel.Entities.GameEntities
 
 				//retain the fixed size when zooming
                 if(MC.Curr.TouchScreen != null)
-				    CityBar.Scale = MC.Curr.TouchScreen.CurrentZoom / 400.0f * GConst.CityBarScale;
+				    CityBar.Scale = MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom * GConst.CityBarScale;
                 else CityBar.Scale = GConst.CityBarScale;
 
 				UnitBar.Visible = false;
@@ -391,12 +387,12 @@ namespace Fenvivel.Entities.GameEntities
 			int xupperbound = tiles.GetUpperBound(0);
 			int yupperbound = tiles.GetUpperBound(1);
 
-			int yaxisStart = tiles.GetLowerBound(0);
-			int xaxisStart = tiles.GetLowerBound(1);
+			int xaxisStart = tiles.GetLowerBound(0);
+			int yaxisStart = tiles.GetLowerBound(1);
 
-			for (int xaxis = yaxisStart; xaxis <= xupperbound; xaxis++)
+			for (int xaxis = xaxisStart; xaxis <= xupperbound; xaxis++)
 			{
-				for (int yaxis = xaxisStart; yaxis <= yupperbound; yaxis++)
+				for (int yaxis = yaxisStart; yaxis <= yupperbound; yaxis++)
 				{
 					var t = tiles[xaxis, yaxis];
 
@@ -435,7 +431,7 @@ namespace Fenvivel.Entities.GameEntities
 					else if (CurrentlyProducing is UnitEntity)
 					{
 						var activatedUnit = CurrentlyProducing as UnitEntity;
-						AssignedCivilization.AddUnit(CurrentlyProducing as UnitEntity, AttachedToTile,true);
+						AssignedCivilization.AddUnit(activatedUnit, AttachedToTile,true);
 
 						if (AssignedCivilization.PlayerType == PlayerType.AI)
 						{
@@ -588,15 +584,15 @@ namespace Fenvivel.Entities.GameEntities
 
 			if (AssignedCivilization != null && MC.Curr.World.PlayerCiv.FogOfWar[LocationX, LocationY] != 0)
 			{
-				var coLor = AssignedCivilization.CivColor;
+				var color = AssignedCivilization.CivColor;
 
-				coLor.A = 255;
+				color.A = 255;
 
 				cityOverviewBackground.DrawRect(
 				new CCRect(0f, 0f,
 					30f,
 					24),                    
-				coLor);
+				color);
 								
 		
 
@@ -617,7 +613,7 @@ namespace Fenvivel.Entities.GameEntities
 					cityOverviewBackground.DrawRect(new CCRect(0f, -2f,
 						                                128f * HealthRatio,
 						                                2),
-						new CCColor4B((byte)200, (byte)0, (byte)0, (byte)150)
+						new CCColor4B(200, 0, 0, 150)
 					);
 
 				// Growth and production bars are drawn only for human cities.
@@ -736,13 +732,13 @@ namespace Fenvivel.Entities.GameEntities
 					{
 						MC.Curr.World.RemoveEntity(this);
 
-						var chunk = new Lumberjack();
+						var lumberjack = new Lumberjack();
 
-						closestJob.Occupy(chunk);
-						MC.Curr.World.AddEntity(chunk, LocationX, LocationY);
+						closestJob.Occupy(lumberjack);
+						MC.Curr.World.AddEntity(lumberjack, LocationX, LocationY);
 
 
-						chunk.JobItem = closestJob;
+						lumberjack.JobItem = closestJob;
 
 						return true;
 					}
