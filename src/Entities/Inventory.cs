@@ -186,9 +186,9 @@ namespace Fenvivel.Entities
             {
                 // The scroll stops once the strip has moved three items' worth short of the end,
                 // with each slot 100 wide. For example, 8 items allow scrolling to -500.
-                float mm = (Items.Count - 3) * 100;
+                float scrollLimit = (Items.Count - 3) * 100;
 
-                if (ItemsNode.PositionX > -mm && scrollSpeed < 0)
+                if (ItemsNode.PositionX > -scrollLimit && scrollSpeed < 0)
                     ItemsNode.PositionX += scrollSpeed;
                 else if (ItemsNode.PositionX < 0 && scrollSpeed > 0)
                     ItemsNode.PositionX += scrollSpeed;
@@ -268,8 +268,8 @@ namespace Fenvivel.Entities
         {
             RemoveItem(item.Entity, 1);
 
-            var guitarHandle = Activator.CreateInstance(Assembly.GetExecutingAssembly().GetName().Name, item.ItemType);
-            GameEntity ent = (GameEntity)guitarHandle.Unwrap();
+            var handle = Activator.CreateInstance(Assembly.GetExecutingAssembly().GetName().Name, item.ItemType);
+            GameEntity ent = (GameEntity)handle.Unwrap();
             ent.IsInitialized = false;
             ent.Initialize();
             ent.Drop();
@@ -385,13 +385,13 @@ namespace Fenvivel.Entities
         public GameEntity GetItem(Type type, bool isSelected = false)
         {
             GameEntity current = null;
-            foreach (InventoryItem tilesAvailable in Items)
+            foreach (InventoryItem item in Items)
             {
-                if (!isSelected || tilesAvailable.Entity.IsSelected)
+                if (!isSelected || item.Entity.IsSelected)
                 {
-                    if (type.IsAssignableFrom(tilesAvailable.Entity.GetType()))
+                    if (type.IsAssignableFrom(item.Entity.GetType()))
                     {
-                        current = tilesAvailable.Entity;
+                        current = item.Entity;
                         break;
                     }
                 }
@@ -576,14 +576,14 @@ namespace Fenvivel.Entities
                                                 // The wear bar is 64 wide and scales with the uses
                                                 // left. For example, 25 of 100 uses gives a width of
                                                 // 16, which is the threshold for red.
-                                                float found = ((float)toolEntity.CurrentNumberOfUses / (float)toolEntity.MaxNumberOfUses) * 64;
+                                                float barWidth = ((float)toolEntity.CurrentNumberOfUses / (float)toolEntity.MaxNumberOfUses) * 64;
 
                                                 var color = new CCColor4B(0, 200, 0, 150);
 
-                                                if (found <= 16)
+                                                if (barWidth <= 16)
                                                     color = new CCColor4B(200, 0, 0, 150);
 
-                                                i.DrawNode.DrawLine(new CCPoint(-32, -30), new CCPoint(found - 32, -30), 2, color);
+                                                i.DrawNode.DrawLine(new CCPoint(-32, -30), new CCPoint(barWidth - 32, -30), 2, color);
                                             }
                                         }
 
@@ -610,9 +610,9 @@ namespace Fenvivel.Entities
         /// </summary>
         internal bool HasItem(Type type, int count)
         {
-            foreach (InventoryItem tilesAvailable in Items)
+            foreach (InventoryItem item in Items)
             {
-                if (type.IsAssignableFrom(tilesAvailable.Entity.GetType()) && tilesAvailable.Count >= count)
+                if (type.IsAssignableFrom(item.Entity.GetType()) && item.Count >= count)
                 {
                     return true;
                 }

@@ -139,10 +139,10 @@ namespace Fenvivel.Entities.UI
                     // A fresh entity is built from the item's type name on every Draw instead of
                     // reusing the stored item's entity.
                     InventoryItem invItem = new InventoryItem();
-                    ObjectHandle oH = System.Activator.CreateInstance(
+                    ObjectHandle handle = System.Activator.CreateInstance(
                                     Assembly.GetExecutingAssembly().GetName().Name,
                                     this.InventoryItem.ItemType);
-                    invItem.Entity = (GameEntity)oH.Unwrap();
+                    invItem.Entity = (GameEntity)handle.Unwrap();
                     invItem.Entity.Initialize();
                     invItem.Entity.ApplyPhysics = false;
                     // Sprites over 35 on either side are shrunk to 0.4*scale and positioned by
