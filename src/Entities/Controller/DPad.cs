@@ -31,10 +31,10 @@ namespace Fenvivel.Entities.Controller
             }
         }
 
-        private float PypecRadius = 12;
+        private float KnobRadius = 12;
 
         [NonSerialized]
-        CCNode pypec;
+        CCNode knob;
 
         [NonSerialized]
         public CCSprite Sprite;
@@ -58,13 +58,13 @@ namespace Fenvivel.Entities.Controller
 
         /// <summary>
         /// Knob offset as a percentage of Radius, positive to the right. Touches clamp the knob to
-        /// Radius - PypecRadius, so with Radius 100 a drag gives at most 88.
+        /// Radius - KnobRadius, so with Radius 100 a drag gives at most 88.
         /// </summary>
         public float HorizontalRatio
         {
             get
             {
-                return (((pypec.PositionX - Center.X) / Radius) * 100);
+                return (((knob.PositionX - Center.X) / Radius) * 100);
             }
         }
 
@@ -75,7 +75,7 @@ namespace Fenvivel.Entities.Controller
         {
             get
             {
-                return ((pypec.PositionY - Center.Y) / Radius) * 100;
+                return ((knob.PositionY - Center.Y) / Radius) * 100;
             }
         }
 
@@ -86,7 +86,7 @@ namespace Fenvivel.Entities.Controller
         {
             get
             {
-                return new CCVector2((pypec.PositionX - Center.X), (pypec.PositionY - Center.Y));
+                return new CCVector2((knob.PositionX - Center.X), (knob.PositionY - Center.Y));
             }
         }
 
@@ -108,12 +108,12 @@ namespace Fenvivel.Entities.Controller
             Draw();
             AddTouchListner();
 
-            pypec = new CCNode();
+            knob = new CCNode();
 			var sprite = new CCSprite(GameController.SpriteSheet.Frames.Find(i => i.TextureFilename == "dPadPypec.png"));
 			sprite.BlendFunc = CCBlendFunc.NonPremultiplied;
-			pypec.AddChild(sprite, 103);
-			pypec.Position = Center;
-			Node.AddChild(pypec, 0);
+			knob.AddChild(sprite, 103);
+			knob.Position = Center;
+			Node.AddChild(knob, 0);
             // Runs Activity every frame.
             Node.Schedule(Activity);
         }
@@ -128,15 +128,15 @@ namespace Fenvivel.Entities.Controller
             {
                 if (!IsHolding)
                 {
-                    if (pypec.Position.X < Center.X)
-                        pypec.PositionX += Math.Min(4, Center.X - pypec.PositionX);
-                    if (pypec.Position.X > Center.X)
-                        pypec.PositionX -= Math.Min(4, pypec.PositionX - Center.X);
+                    if (knob.Position.X < Center.X)
+                        knob.PositionX += Math.Min(4, Center.X - knob.PositionX);
+                    if (knob.Position.X > Center.X)
+                        knob.PositionX -= Math.Min(4, knob.PositionX - Center.X);
 
-                    if (pypec.Position.Y < Center.Y)
-                        pypec.PositionY += Math.Min(4, Center.Y - pypec.PositionY);
-                    if (pypec.Position.Y > Center.Y)
-                        pypec.PositionY -= Math.Min(4, pypec.PositionY - Center.Y);
+                    if (knob.Position.Y < Center.Y)
+                        knob.PositionY += Math.Min(4, Center.Y - knob.PositionY);
+                    if (knob.Position.Y > Center.Y)
+                        knob.PositionY -= Math.Min(4, knob.PositionY - Center.Y);
                 }
                 // Time since the last began or moved touch, because those reset it to 0.
                 UsedTimeout += seconds;
@@ -188,10 +188,10 @@ namespace Fenvivel.Entities.Controller
                 {
                     // Only the first touch counts, converted into the pad's local space.
                     var location = touches[0].Location - Node.PositionWorldspace;
-                    // Holding starts only when a touch lands within Radius - PypecRadius of
+                    // Holding starts only when a touch lands within Radius - KnobRadius of
                     // Center. After that, touches outside still drag the knob until the touches
                     // end.
-                    if (CCPoint.Distance(Center, location) < (Radius - PypecRadius))
+                    if (CCPoint.Distance(Center, location) < (Radius - KnobRadius))
                         IsHolding = true;
                     
                     if (IsHolding)
@@ -203,15 +203,15 @@ namespace Fenvivel.Entities.Controller
                         var angle = ((CCMathHelper.ToDegrees((float)Math.Atan2(location.Y - Center.Y, angleX))) - 90) * -1;
 
                         float distance = CCPoint.Distance(Center, location);
-                        // Keeps the knob inside the ring. With Radius 100 and PypecRadius 12, a
+                        // Keeps the knob inside the ring. With Radius 100 and KnobRadius 12, a
                         // touch 200 away still places it 88 from Center.
-                        if (distance > (Radius - PypecRadius))
-                            distance = Radius - PypecRadius;
+                        if (distance > (Radius - KnobRadius))
+                            distance = Radius - KnobRadius;
 
 						var vector = new CCVector2(0, distance);
                         VectorHelpers.RotateVector(ref vector, angle);
 
-						pypec.Position = new CCPoint(Center.X + vector.X, Center.Y + vector.Y);
+						knob.Position = new CCPoint(Center.X + vector.X, Center.Y + vector.Y);
                     }
                 }
             }
