@@ -246,10 +246,10 @@ namespace Fenvivel.Entities
                 // Reset on each new touch. HandleTouchesEnded uses it to tell a pan from a tap.
                 IsPanning = false;
                 GameController.Scene.CenterCameraAroundCursor();
-                var cameraFocusLocation = new Location(touches[0].Location);
+                var touchLocation = new Location(touches[0].Location);
 
                 //handle the click
-                var clickedOnTile = MC.Curr.World.GetTile(cameraFocusLocation.X, cameraFocusLocation.Y);
+                var clickedOnTile = MC.Curr.World.GetTile(touchLocation.X, touchLocation.Y);
 
                 if (clickedOnTile != null)
                 {
@@ -271,7 +271,7 @@ namespace Fenvivel.Entities
 
                         // Tapping the city's own tile does not toggle work. Only other tiles owned
                         // by that city do.
-                        if (MC.Curr.World.PlayerCiv.SelectedUnit.LocationX != cameraFocusLocation.X || MC.Curr.World.PlayerCiv.SelectedUnit.LocationY != cameraFocusLocation.Y)
+                        if (MC.Curr.World.PlayerCiv.SelectedUnit.LocationX != touchLocation.X || MC.Curr.World.PlayerCiv.SelectedUnit.LocationY != touchLocation.Y)
                         {
                             var city = (City)MC.Curr.World.PlayerCiv.SelectedUnit;
                             if (clickedOnTile.CityOwner == city)
@@ -293,7 +293,7 @@ namespace Fenvivel.Entities
                     if (MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.Human)
                     {
                         var selectedUnit = MC.Curr.World.PlayerCiv.SelectedUnit;
-                        UnitEntity unitSelected = null;
+                        UnitEntity cargoUnit = null;
 
                         // 99 acts as "not adjacent", so the unload check below fails when there is
                         // no usable selected unit.
@@ -304,13 +304,13 @@ namespace Fenvivel.Entities
                         {
                             // When a carrier is selected, its first carried unit is the one that
                             // may be unloaded.
-                            unitSelected = (UnitEntity)selectedUnit.Inventory.GetItem(typeof(UnitEntity));
+                            cargoUnit = (UnitEntity)selectedUnit.Inventory.GetItem(typeof(UnitEntity));
 
                             // When a carried unit is selected itself, the roles switch: that unit
                             // is the cargo and its carrier is used for the distance check.
-                            if (unitSelected == null && selectedUnit.CarriedOn != null)
+                            if (cargoUnit == null && selectedUnit.CarriedOn != null)
                             {
-                                unitSelected = selectedUnit;
+                                cargoUnit = selectedUnit;
                                 selectedUnit = selectedUnit.CarriedOn;
                             }
 
@@ -321,17 +321,17 @@ namespace Fenvivel.Entities
                             }
                         }
 
-                        if (selectedUnit != null && unitSelected != null && selectedUnit.IsCarrier && clickedOnTile.IsPassable)
+                        if (selectedUnit != null && cargoUnit != null && selectedUnit.IsCarrier && clickedOnTile.IsPassable)
                         {
                             // Land units can only be unloaded onto land and swimming units only
                             // onto water. The tile must also be passable, have a cost under 99,
                             // and be adjacent to the carrier.
-                            if (((!unitSelected.CanSwim && !clickedOnTile.IsWater) || (unitSelected.CanSwim && clickedOnTile.IsWater)) && clickedOnTile.MovementCost < 99 && diffX <= 1 && diffY <= 1)
+                            if (((!cargoUnit.CanSwim && !clickedOnTile.IsWater) || (cargoUnit.CanSwim && clickedOnTile.IsWater)) && clickedOnTile.MovementCost < 99 && diffX <= 1 && diffY <= 1)
                             {
-                                if (unitSelected.IsSelected)
+                                if (cargoUnit.IsSelected)
                                 {
-                                    unitSelected.CarryOffTile = clickedOnTile;
-                                    carryOffUnit = unitSelected;
+                                    cargoUnit.CarryOffTile = clickedOnTile;
+                                    carryOffUnit = cargoUnit;
                                 }
                                 // A valid unload tile ends touch handling even if the cargo is not
                                 // selected. This keeps a tap on an adjacent tile from retargeting
@@ -543,7 +543,7 @@ namespace Fenvivel.Entities
         /// Returns false for touches that fall on overlay panels or fixed screen areas, so UI taps
         /// never reach the map. All areas are in screen coordinates.
         /// </summary>
-        bool CanClick(CCTouch cCTouch)
+        bool CanClick(CCTouch touch)
         {
             //if the current civ tab is not handle it
             if (MC.Curr.World.Overlay != null)
@@ -555,7 +555,7 @@ namespace Fenvivel.Entities
                 }
             }
 
-            if (cCTouch.LocationOnScreen.Y > 552 + 77 && cCTouch.LocationOnScreen.X > 672 + 64 || cCTouch.LocationOnScreen.Y < 58 + 59 && cCTouch.LocationOnScreen.X > 1127 + 58 || cCTouch.LocationOnScreen.Y < 58) return false;
+            if (touch.LocationOnScreen.Y > 552 + 77 && touch.LocationOnScreen.X > 672 + 64 || touch.LocationOnScreen.Y < 58 + 59 && touch.LocationOnScreen.X > 1127 + 58 || touch.LocationOnScreen.Y < 58) return false;
 
             if (MC.Curr.World.Overlay != null)
             {
@@ -563,10 +563,10 @@ namespace Fenvivel.Entities
                 {
                     // This region is blocked only while either large unit details panel is
                     // visible.
-                    if (cCTouch.LocationOnScreen.Y < 437f && cCTouch.LocationOnScreen.X > 808 + 64f) return false;
+                    if (touch.LocationOnScreen.Y < 437f && touch.LocationOnScreen.X > 808 + 64f) return false;
                 }
             }
-            if (cCTouch.LocationOnScreen.Y > 555 && cCTouch.LocationOnScreen.X < 374) return false;
+            if (touch.LocationOnScreen.Y > 555 && touch.LocationOnScreen.X < 374) return false;
 
             return true;
         }
@@ -574,10 +574,7 @@ namespace Fenvivel.Entities
 
         void SetActionPoint()
         {
-            var pointX = 0.0f;
-            var pointY = 0.0f;
-
-            ActionPoint = new CCPoint(pointX, pointY);
+            ActionPoint = new CCPoint(0.0f, 0.0f);
         }
         private void PinchZoom(List<CCTouch> touches)
         {
@@ -673,10 +670,10 @@ namespace Fenvivel.Entities
                     MC.Curr.World.Overlay.HideTerrainInfoPanel();
                     if (MC.Curr.World.PlayerCiv.SelectedUnit != null && !(MC.Curr.World.PlayerCiv.SelectedUnit is City) && MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.Human)
                     {
-                        var cameraFocusLocation = new Location(touches[0].Location);
+                        var touchLocation = new Location(touches[0].Location);
 
                         //handle the click
-                        var clickedOnTile = MC.Curr.World.GetTile(cameraFocusLocation.X, cameraFocusLocation.Y);
+                        var clickedOnTile = MC.Curr.World.GetTile(touchLocation.X, touchLocation.Y);
 
                         // Off the map there is no tile, and no route to show.
                         if (clickedOnTile != null)
