@@ -55,7 +55,7 @@ namespace Fenvivel.Entities
         /// 400 is the reference zoom. City bar scale and the pan limits are computed as CurrentZoom
         /// / 400, so at this value they use a factor of 1.
         /// </summary>
-        public float CurrentZoom = 400f;
+        public float CurrentZoom = GConst.InitialZoom;
         public float PreviousZoom;
         public TouchScreenInput(UnitEntity owner)
         {
@@ -484,7 +484,7 @@ namespace Fenvivel.Entities
                 // When drawing resumes from a later node, the line from the unit to the first node
                 // is skipped.
                 if (startingNode <= 0)
-                    MC.Curr.World.CurrentChunk.PathfindingPreview.DrawLine(unit.Node.Position, new CCPoint(Path[0].X * 32, Path[0].Y * 32), currentColor);
+                    MC.Curr.World.CurrentChunk.PathfindingPreview.DrawLine(unit.Node.Position, new CCPoint(Path[0].X * GConst.TileWidth, Path[0].Y * GConst.TileHeight), currentColor);
 
                 var movementLeft = unit.MovesLeft;
                 // With no moves left, the count starts from a full turn's moves, so turn marks
@@ -497,7 +497,7 @@ namespace Fenvivel.Entities
                     if (startingNode <= i)
                     {
                         if (i > 0)
-                            MC.Curr.World.CurrentChunk.PathfindingPreview.DrawLine(new CCPoint(Path[i - 1].X * 32, Path[i - 1].Y * 32), new CCPoint(Path[i].X * 32, Path[i].Y * 32), currentColor);
+                            MC.Curr.World.CurrentChunk.PathfindingPreview.DrawLine(new CCPoint(Path[i - 1].X * GConst.TileWidth, Path[i - 1].Y * GConst.TileHeight), new CCPoint(Path[i].X * GConst.TileWidth, Path[i].Y * GConst.TileHeight), currentColor);
 
                         var tile = MC.Curr.World.GetTileAt(node.X, node.Y);
                         float cost = tile.MovementCost;
@@ -517,7 +517,7 @@ namespace Fenvivel.Entities
                             movementLeft = unit.InitialMoves;
                             turns++;
                             currentColor = badColor;
-                            MC.Curr.World.CurrentChunk.PathfindingPreview.DrawSolidCircle(new CCPoint(node.X * 32, node.Y * 32), 4, currentColor);
+                            MC.Curr.World.CurrentChunk.PathfindingPreview.DrawSolidCircle(new CCPoint(node.X * GConst.TileWidth, node.Y * GConst.TileHeight), 4, currentColor);
                         }
                     }
                     i++;
@@ -611,15 +611,15 @@ namespace Fenvivel.Entities
                 }
 
                 // CurrentZoom is kept within 168 to 512.
-                if (CurrentZoom < 168f) CurrentZoom = 168f;
-                else if (CurrentZoom > 512f) CurrentZoom = 512f;
+                if (CurrentZoom < GConst.MinZoom) CurrentZoom = GConst.MinZoom;
+                else if (CurrentZoom > GConst.MaxZoom) CurrentZoom = GConst.MaxZoom;
 
 
                 foreach (var city in MC.Curr.World.PlayerCiv.Cities)
                 {
                     // City bars scale with zoom relative to 400. At 512 they are 1.28 times
                     // CityBarScale.
-                    city.CityBar.Scale = ((MC.Curr.TouchScreen.CurrentZoom / 400f) * GConst.CityBarScale);
+                    city.CityBar.Scale = ((MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom) * GConst.CityBarScale);
                 }
 
                 GameController.Scene.CenterCameraAroundCursor();
@@ -703,8 +703,8 @@ namespace Fenvivel.Entities
                 // The margin is half the visible tiles (23 by 11 at zoom 400). Example: at zoom
                 // 400 it is 23 * 0.5 - 1 = 10.5 horizontally. The cursor is kept at least that far
                 // from the 64 by 42 tile edges.
-                var halfScreenX = 23 * ((MC.Curr.TouchScreen.CurrentZoom / 400f)) * .5f - 1;
-                var halfScreenY = 11 * ((MC.Curr.TouchScreen.CurrentZoom / 400f)) * .5f - 1;
+                var halfScreenX = 23 * ((MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom)) * .5f - 1;
+                var halfScreenY = 11 * ((MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom)) * .5f - 1;
 
                 var cursorX = MC.Curr.World.GameCursor.LocationX;
                 var cursorY = MC.Curr.World.GameCursor.LocationY;
@@ -718,7 +718,7 @@ namespace Fenvivel.Entities
                         // to follow the finger.
                         MC.Curr.World.GameCursor.Node.PositionX -= delta.X * 1.5f;
                     }
-                    else if ((MC.Curr.World.GameCursor.LocationX < 64 - halfScreenX) && delta.X < 0)
+                    else if ((MC.Curr.World.GameCursor.LocationX < GConst.ChunkWidth - halfScreenX) && delta.X < 0)
                     {
                         MC.Curr.World.GameCursor.Node.PositionX -= delta.X * 1.5f;
                     }
@@ -731,7 +731,7 @@ namespace Fenvivel.Entities
                     {
                         MC.Curr.World.GameCursor.Node.PositionY -= delta.Y * 1.5f;
                     }
-                    else if ((MC.Curr.World.GameCursor.LocationY < 42 - halfScreenY) && delta.Y < 0)
+                    else if ((MC.Curr.World.GameCursor.LocationY < GConst.ChunkHeight - halfScreenY) && delta.Y < 0)
                     {
                         MC.Curr.World.GameCursor.Node.PositionY -= delta.Y * 1.5f;
                     }

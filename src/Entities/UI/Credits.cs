@@ -51,7 +51,7 @@ namespace Fenvivel.Entities.UI
             lblMoreCredits.IsAntialiased = true;
             lblMoreCredits.HorizontalAlignment = CCTextAlignment.Center;
             // The fixed width of 600 with word wrap keeps long lines inside the screen.
-            lblMoreCredits.Dimensions = new CCSize(600, 360);
+            lblMoreCredits.Dimensions = new CCSize(GConst.ScreenWidth, GConst.ScreenHeight);
             lblMoreCredits.LineBreak = CCLabelLineBreak.Word;
             lblMoreCredits.Color = new CCColor3B(255, 255, 255);
             AddChild(lblMoreCredits, 0);

@@ -58,9 +58,9 @@ namespace Fenvivel.Entities.UI
                 MiniMapDraw.Clear();
             int size = GConst.MinimapScale;
 
-            for (int i = 0; i < 64; i++)
+            for (int i = 0; i < GConst.ChunkWidth; i++)
             {
-                for (int j = 0; j < 42; j++)
+                for (int j = 0; j < GConst.ChunkHeight; j++)
                 {
                     Tile plot = MC.Curr.World.GetTileAt(i, j);
                     CCColor4B color = plot.MapColor;
@@ -100,24 +100,24 @@ namespace Fenvivel.Entities.UI
 
             float cp = MC.Curr.World.PlayerInitialPositionX - MC.Curr.World.GameCursor.Node.PositionX;
             float cuy = MC.Curr.World.PlayerInitialPositionY - MC.Curr.World.GameCursor.Node.PositionY;
-            float pscreenWidth = 600;
-            float screenHeight = 360;
+            float pscreenWidth = GConst.ScreenWidth;
+            float screenHeight = GConst.ScreenHeight;
 
             if (MC.Curr.TouchScreen != null)
             {
                 // The viewport scales linearly with zoom; at a zoom of 400 it is 600x360, and at
                 // 800 it is 1200x720.
-                pscreenWidth = 600 * (MC.Curr.TouchScreen.CurrentZoom / 400);
-                screenHeight = 360 * (MC.Curr.TouchScreen.CurrentZoom / 400);
+                pscreenWidth = GConst.ScreenWidth * (MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom);
+                screenHeight = GConst.ScreenHeight * (MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom);
             }
 
             // The world offset is turned into tile units with a divisor of 32; for example a left
             // edge at 320 gives tile 10.
-            float xNow = (-cp + camera.CenterInWorldspace.X - pscreenWidth * 0.5f) / 32;
-            float yNow = (-cuy + camera.CenterInWorldspace.Y - screenHeight * 0.5f) / 32;
+            float xNow = (-cp + camera.CenterInWorldspace.X - pscreenWidth * 0.5f) / GConst.TileWidth;
+            float yNow = (-cuy + camera.CenterInWorldspace.Y - screenHeight * 0.5f) / GConst.TileHeight;
 
-            int WidthB = (int)pscreenWidth / 32;
-            int HeightB = (int)screenHeight / 32;
+            int WidthB = (int)pscreenWidth / GConst.TileWidth;
+            int HeightB = (int)screenHeight / GConst.TileHeight;
 
             int StartX = (int)xNow;
             // The vertical start is shifted by three tiles so the rectangle lines up with the
@@ -126,11 +126,11 @@ namespace Fenvivel.Entities.UI
 
             // Clamps the rectangle to the grid. The far edges are clamped first, then the near
             // edges, so negative starts also shrink the width and height.
-            if (StartX + WidthB > 64)
-                WidthB += 64 - (StartX + WidthB);
+            if (StartX + WidthB > GConst.ChunkWidth)
+                WidthB += GConst.ChunkWidth - (StartX + WidthB);
 
-            if (StartY + HeightB > 42)
-                HeightB += 42 - (StartY + HeightB);
+            if (StartY + HeightB > GConst.ChunkHeight)
+                HeightB += GConst.ChunkHeight - (StartY + HeightB);
 
             if (StartX < 0)
             {

@@ -945,7 +945,7 @@ namespace Fenvivel.Shared.Entities.UI
                     {
                         // The city bar is scaled with the zoom, so at zoom 200 it gets half of
                         // CityBarScale. Founding can return null, and then nothing more happens.
-                        city.CityBar.Scale = MC.Curr.TouchScreen.CurrentZoom / 400 * GConst.CityBarScale;
+                        city.CityBar.Scale = MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom * GConst.CityBarScale;
                         MC.Curr.TouchScreen.CenterCameraAroundCity(city);
                     }
                 }
@@ -2959,8 +2959,8 @@ namespace Fenvivel.Shared.Entities.UI
 
                 if (sx < 0) sx = 0;
                 if (sy < 0) sy = 0;
-                if (sx >= 64) sx = 63;
-                if (sy >= 42) sy = 41;
+                if (sx >= GConst.ChunkWidth) sx = GConst.ChunkWidth - 1;
+                if (sy >= GConst.ChunkHeight) sy = GConst.ChunkHeight - 1;
 
                 MC.Curr.World.GameCursor.SetLoc(sx, sy);
                 GameController.Scene.CenterCameraAroundCursor();
