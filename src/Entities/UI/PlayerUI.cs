@@ -98,25 +98,25 @@ namespace Fenvivel.Entities.UI
 
             CCCamera camera = (MC.Curr.World.GameplayLayer as CCNode).Camera;
 
-            float cp = MC.Curr.World.PlayerInitialPositionX - MC.Curr.World.GameCursor.Node.PositionX;
-            float cuy = MC.Curr.World.PlayerInitialPositionY - MC.Curr.World.GameCursor.Node.PositionY;
-            float pscreenWidth = GConst.ScreenWidth;
+            float cursorOffsetX = MC.Curr.World.PlayerInitialPositionX - MC.Curr.World.GameCursor.Node.PositionX;
+            float cursorOffsetY = MC.Curr.World.PlayerInitialPositionY - MC.Curr.World.GameCursor.Node.PositionY;
+            float screenWidth = GConst.ScreenWidth;
             float screenHeight = GConst.ScreenHeight;
 
             if (MC.Curr.TouchScreen != null)
             {
                 // The viewport scales linearly with zoom; at a zoom of 400 it is 600x360, and at
                 // 800 it is 1200x720.
-                pscreenWidth = GConst.ScreenWidth * (MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom);
+                screenWidth = GConst.ScreenWidth * (MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom);
                 screenHeight = GConst.ScreenHeight * (MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom);
             }
 
             // The world offset is turned into tile units with a divisor of 32; for example a left
             // edge at 320 gives tile 10.
-            float xNow = (-cp + camera.CenterInWorldspace.X - pscreenWidth * 0.5f) / GConst.TileWidth;
-            float yNow = (-cuy + camera.CenterInWorldspace.Y - screenHeight * 0.5f) / GConst.TileHeight;
+            float xNow = (-cursorOffsetX + camera.CenterInWorldspace.X - screenWidth * 0.5f) / GConst.TileWidth;
+            float yNow = (-cursorOffsetY + camera.CenterInWorldspace.Y - screenHeight * 0.5f) / GConst.TileHeight;
 
-            int WidthB = (int)pscreenWidth / GConst.TileWidth;
+            int WidthB = (int)screenWidth / GConst.TileWidth;
             int HeightB = (int)screenHeight / GConst.TileHeight;
 
             int StartX = (int)xNow;
