@@ -1085,7 +1085,7 @@ namespace Fenvivel.Shared.Entities.UI
             }
             float initalYCoordinate = 0;
             float initalXCoordinate = 0;
-            int tilesX = 0;
+            int rowsInColumn = 0;
 
 
             foreach (StorageResource sr in city.StorageResources)
@@ -1173,10 +1173,10 @@ namespace Fenvivel.Shared.Entities.UI
                 // Six rows per column, 16 units apart. The seventh resource starts a new column 70
                 // units to the right.
                 initalYCoordinate -= 16;
-                tilesX++;
-                if (tilesX > 5)
+                rowsInColumn++;
+                if (rowsInColumn > 5)
                 {
-                    tilesX = 0;
+                    rowsInColumn = 0;
                     initalYCoordinate = 0;
                     initalXCoordinate += 70;
                 }
@@ -2175,8 +2175,8 @@ namespace Fenvivel.Shared.Entities.UI
             Civilization currentCiv = MC.Curr.World.PlayerCiv;
             currentCiv.CalculateStorageResources();
 
-            float initalYCoordinate = 0;
-            int tilesX = 0;
+            float offsetX = 0;
+            int shown = 0;
             foreach (StorageResource sr in currentCiv.StorageResources)
             {
                 if (!sr.ShowYieldsInitialized)
@@ -2197,7 +2197,7 @@ namespace Fenvivel.Shared.Entities.UI
 
 
                     // The offset here is horizontal: x = 5, 39, 73 and so on.
-                    sr.Sprite.PositionX = 5 + initalYCoordinate;
+                    sr.Sprite.PositionX = 5 + offsetX;
                     sr.Sprite.PositionY = 330;
                     sr.Sprite.AnchorPoint = new CCPoint(0, 0);
                     Node.AddChild(sr.Sprite, 100);
@@ -2208,9 +2208,9 @@ namespace Fenvivel.Shared.Entities.UI
                 sr.LblCount.Text = sr.Count.ToString();
 
 
-                initalYCoordinate += 34;
-                tilesX++;
-                if (tilesX > 5)
+                offsetX += 34;
+                shown++;
+                if (shown > 5)
                     return;
 
             }
@@ -2350,14 +2350,14 @@ namespace Fenvivel.Shared.Entities.UI
 
 
             var all = building.Yield.GetAll();
-            float initalYCoordinate = 0;
+            float offsetX = 0;
             foreach (StorageResource sr in all)
             {
                 if (sr.LblCount == null)
                 {
                     sr.Initialize();
 
-                    sr.Sprite.PositionX = 60 + initalYCoordinate;
+                    sr.Sprite.PositionX = 60 + offsetX;
                     sr.Sprite.PositionY = 0;
 
 
@@ -2385,7 +2385,7 @@ namespace Fenvivel.Shared.Entities.UI
                 else
                     sr.LblCount.Text = "";
 
-                initalYCoordinate += 20;
+                offsetX += 20;
 
 
             }
@@ -2639,7 +2639,7 @@ namespace Fenvivel.Shared.Entities.UI
             var allReqs = currProd.RequiredProduction.GetAllForProduction();
 
 
-            float initalYCoordinate = 0;
+            float offsetX = 0;
             if (ChangedProduction)
             {
                 foreach (StorageResource sr in allReqs)
@@ -2650,7 +2650,7 @@ namespace Fenvivel.Shared.Entities.UI
 
 
                         // Requirement icons run right in 50-unit steps from x = 431.
-                        sr.Sprite.PositionX = 431 + initalYCoordinate;
+                        sr.Sprite.PositionX = 431 + offsetX;
                         sr.Sprite.PositionY = 243;
 
                         CCLabel name = MC.Curr.GetLabel("", 28, "Munro");
@@ -2670,7 +2670,7 @@ namespace Fenvivel.Shared.Entities.UI
                     if (sr.CurrentlyProduced == sr.RequiredProduction)
                         sr.LblCount.Color = new CCColor3B(0, 255, 0);
 
-                    initalYCoordinate += 50;
+                    offsetX += 50;
 
                 }
             }
