@@ -72,7 +72,6 @@ namespace Fenvivel.Entities.UI
 
         private void MusicButton_Click(object sender, EventArgs e)
         {
-            var myButton = (Button) sender;
             if (Node.Visible)
             {
                 Music = !Music;
@@ -194,7 +193,6 @@ namespace Fenvivel.Entities.UI
 
         private void ControllerButton_Click(object sender, EventArgs e)
         {
-            var myButton = (Button) sender;
             if (Node.Visible)
             {
                 // A two-way toggle: any value other than DPad becomes DPad.
@@ -209,7 +207,6 @@ namespace Fenvivel.Entities.UI
 
         private void TutorialButton_Click(object sender, EventArgs e)
         {
-            var myButton = (Button) sender;
             if (Node.Visible)
             {
                 TutorialEnabled = !TutorialEnabled;

@@ -152,10 +152,9 @@ namespace Fenvivel.Entities.UI
                 drawNode.DrawLine(new CCPoint(0, -1), new CCPoint(0, 1), 1, new CCColor4B(20, 12, 28, 255));
                 drawNode.DrawLine(new CCPoint(Width, -1), new CCPoint(Width, 1), 1, new CCColor4B(20, 12, 28, 255));
 
-                float totalSliderWidth = Width;
                 // The knob sits at the value's share of MaxValue, and MinValue plays no part.
                 // Width 200, MaxValue 100 and CurrentValue 25 put it at X 50.
-                float sliderValuewidth = (CurrentValue / MaxValue) * totalSliderWidth;
+                float sliderValuewidth = (CurrentValue / MaxValue) * Width;
 
                 drawNode.DrawSolidCircle(new CCPoint(sliderValuewidth, 0), 4, new CCColor4B(210, 125, 44, 255));
                 drawNode.DrawCircle(new CCPoint(sliderValuewidth, 0), 4, new CCColor4B(20, 12, 28, 255));

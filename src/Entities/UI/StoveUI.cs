@@ -146,7 +146,6 @@ namespace Fenvivel.Entities.UI
         {
             // Nothing is shown until a Stove is assigned.
             if (Stove == null) return;
-            var greenColor = new CCColor4B(0, 200, 0, 150);
 
             foreach (var slot in ingridientSlots)
             {

@@ -320,7 +320,6 @@ namespace Fenvivel.Entities.UI
         {
             try
             {
-                var visible = Node.Visible;
             }
             catch (Exception ex)
             {
