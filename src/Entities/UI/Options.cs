@@ -66,7 +66,7 @@ namespace Fenvivel.Entities.UI
                 Node.Visible = false;
                 // Saving happens only on leaving the panel, so toggles made in between are lost
                 // unless the player goes back through this button.
-                GameController.SaveObject(this, "options.cfg");
+                GameController.SaveObject(this, GConst.OptionsFile);
             }
         }
 
