@@ -224,13 +224,13 @@ namespace Fenvivel.Entities.UI
 
                     if (ItemsPerPage > 1)
                     {
-                        var selectTechButton = new ImageButton("选择", 15, "buttonSmall.png", 34, 19, false, false);
-                        selectTechButton.Label.Color = new CCColor3B(133, 76, 48);
-                        selectTechButton.Entity = item;
-                        selectTechButton.Node.PositionY = -9;
-                        selectTechButton.Click += new ClickEventHandler(SelectButton_Click);
-                        selectTechButton.Node.PositionX = 72;
-                        itemNode.AddChild(selectTechButton.Node);
+                        var selectButton = new ImageButton("选择", 15, "buttonSmall.png", 34, 19, false, false);
+                        selectButton.Label.Color = new CCColor3B(133, 76, 48);
+                        selectButton.Entity = item;
+                        selectButton.Node.PositionY = -9;
+                        selectButton.Click += new ClickEventHandler(SelectButton_Click);
+                        selectButton.Node.PositionX = 72;
+                        itemNode.AddChild(selectButton.Node);
                     }
 
                     positionY -= 22;

@@ -177,9 +177,9 @@ namespace Fenvivel.Entities.UI
                 // MaxEnergy is reset to the total each time fuel is added, so the bar starts full
                 // after every addition.
                 float energyLevel = Stove.Energy / Stove.MaxEnergy;
-                float checkWithCoal = (Stove.Energy / fuelSlots[0].InventoryItem.Entity.InitialEnergy);
+                float fuelUnitsLeft = (Stove.Energy / fuelSlots[0].InventoryItem.Entity.InitialEnergy);
                 // Rounded up, so a partly burnt unit still counts as one.
-                int count = (int) Math.Ceiling(checkWithCoal);
+                int count = (int) Math.Ceiling(fuelUnitsLeft);
                 fuelSlots[0].ShowCount = true;
                 fuelSlots[0].InventoryItem.Count = count;
                 fuelSlots[0].GreenBar = energyLevel;
@@ -252,7 +252,7 @@ namespace Fenvivel.Entities.UI
                 if (Node.Visible == false) return;
                 if (touches.Count > 0 && this.Inventory.CurrentItem != null)
                 {
-                    CCTouch mTouch = touches[0];
+                    CCTouch touch = touches[0];
                     CCRect rect;
                     foreach (var slot in allSlots)
                     {
@@ -263,7 +263,7 @@ namespace Fenvivel.Entities.UI
                         rect.Origin += craftingNode.Position;
                         rect.Origin += this.Node.PositionWorldspace;
 
-                        if (rect.ContainsPoint(mTouch.Location))
+                        if (rect.ContainsPoint(touch.Location))
                         {
                             if (this.Inventory.CurrentItem == null) { break; }
 
