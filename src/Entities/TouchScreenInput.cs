@@ -55,7 +55,7 @@ namespace Fenvivel.Entities
         /// 400 is the reference zoom. City bar scale and the pan limits are computed as CurrentZoom
         /// / 400, so at this value they use a factor of 1.
         /// </summary>
-        public float CurrentZoom = 400f;
+        public float CurrentZoom = GConst.InitialZoom;
         public float PreviousZoom;
         public TouchScreenInput(UnitEntity owner)
         {
@@ -246,10 +246,10 @@ namespace Fenvivel.Entities
                 // Reset on each new touch. HandleTouchesEnded uses it to tell a pan from a tap.
                 IsPanning = false;
                 GameController.Scene.CenterCameraAroundCursor();
-                var cameraFocusLocation = new Location(touches[0].Location);
+                var touchLocation = new Location(touches[0].Location);
 
                 //handle the click
-                var clickedOnTile = MC.Curr.World.GetTile(cameraFocusLocation.X, cameraFocusLocation.Y);
+                var clickedOnTile = MC.Curr.World.GetTile(touchLocation.X, touchLocation.Y);
 
                 if (clickedOnTile != null)
                 {
@@ -271,7 +271,7 @@ namespace Fenvivel.Entities
 
                         // Tapping the city's own tile does not toggle work. Only other tiles owned
                         // by that city do.
-                        if (MC.Curr.World.PlayerCiv.SelectedUnit.LocationX != cameraFocusLocation.X || MC.Curr.World.PlayerCiv.SelectedUnit.LocationY != cameraFocusLocation.Y)
+                        if (MC.Curr.World.PlayerCiv.SelectedUnit.LocationX != touchLocation.X || MC.Curr.World.PlayerCiv.SelectedUnit.LocationY != touchLocation.Y)
                         {
                             var city = (City)MC.Curr.World.PlayerCiv.SelectedUnit;
                             if (clickedOnTile.CityOwner == city)
@@ -293,7 +293,7 @@ namespace Fenvivel.Entities
                     if (MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.Human)
                     {
                         var selectedUnit = MC.Curr.World.PlayerCiv.SelectedUnit;
-                        UnitEntity unitSelected = null;
+                        UnitEntity cargoUnit = null;
 
                         // 99 acts as "not adjacent", so the unload check below fails when there is
                         // no usable selected unit.
@@ -304,13 +304,13 @@ namespace Fenvivel.Entities
                         {
                             // When a carrier is selected, its first carried unit is the one that
                             // may be unloaded.
-                            unitSelected = (UnitEntity)selectedUnit.Inventory.GetItem(typeof(UnitEntity));
+                            cargoUnit = (UnitEntity)selectedUnit.Inventory.GetItem(typeof(UnitEntity));
 
                             // When a carried unit is selected itself, the roles switch: that unit
                             // is the cargo and its carrier is used for the distance check.
-                            if (unitSelected == null && selectedUnit.CarriedOn != null)
+                            if (cargoUnit == null && selectedUnit.CarriedOn != null)
                             {
-                                unitSelected = selectedUnit;
+                                cargoUnit = selectedUnit;
                                 selectedUnit = selectedUnit.CarriedOn;
                             }
 
@@ -321,17 +321,17 @@ namespace Fenvivel.Entities
                             }
                         }
 
-                        if (selectedUnit != null && unitSelected != null && selectedUnit.IsCarrier && clickedOnTile.IsPassable)
+                        if (selectedUnit != null && cargoUnit != null && selectedUnit.IsCarrier && clickedOnTile.IsPassable)
                         {
                             // Land units can only be unloaded onto land and swimming units only
                             // onto water. The tile must also be passable, have a cost under 99,
                             // and be adjacent to the carrier.
-                            if (((!unitSelected.CanSwim && !clickedOnTile.IsWater) || (unitSelected.CanSwim && clickedOnTile.IsWater)) && clickedOnTile.MovementCost < 99 && diffX <= 1 && diffY <= 1)
+                            if (((!cargoUnit.CanSwim && !clickedOnTile.IsWater) || (cargoUnit.CanSwim && clickedOnTile.IsWater)) && clickedOnTile.MovementCost < 99 && diffX <= 1 && diffY <= 1)
                             {
-                                if (unitSelected.IsSelected)
+                                if (cargoUnit.IsSelected)
                                 {
-                                    unitSelected.CarryOffTile = clickedOnTile;
-                                    carryOffUnit = unitSelected;
+                                    cargoUnit.CarryOffTile = clickedOnTile;
+                                    carryOffUnit = cargoUnit;
                                 }
                                 // A valid unload tile ends touch handling even if the cargo is not
                                 // selected. This keeps a tap on an adjacent tile from retargeting
@@ -484,7 +484,7 @@ namespace Fenvivel.Entities
                 // When drawing resumes from a later node, the line from the unit to the first node
                 // is skipped.
                 if (startingNode <= 0)
-                    MC.Curr.World.CurrentChunk.PathfindingPreview.DrawLine(unit.Node.Position, new CCPoint(Path[0].X * 32, Path[0].Y * 32), currentColor);
+                    MC.Curr.World.CurrentChunk.PathfindingPreview.DrawLine(unit.Node.Position, new CCPoint(Path[0].X * GConst.TileWidth, Path[0].Y * GConst.TileHeight), currentColor);
 
                 var movementLeft = unit.MovesLeft;
                 // With no moves left, the count starts from a full turn's moves, so turn marks
@@ -497,7 +497,7 @@ namespace Fenvivel.Entities
                     if (startingNode <= i)
                     {
                         if (i > 0)
-                            MC.Curr.World.CurrentChunk.PathfindingPreview.DrawLine(new CCPoint(Path[i - 1].X * 32, Path[i - 1].Y * 32), new CCPoint(Path[i].X * 32, Path[i].Y * 32), currentColor);
+                            MC.Curr.World.CurrentChunk.PathfindingPreview.DrawLine(new CCPoint(Path[i - 1].X * GConst.TileWidth, Path[i - 1].Y * GConst.TileHeight), new CCPoint(Path[i].X * GConst.TileWidth, Path[i].Y * GConst.TileHeight), currentColor);
 
                         var tile = MC.Curr.World.GetTileAt(node.X, node.Y);
                         float cost = tile.MovementCost;
@@ -517,7 +517,7 @@ namespace Fenvivel.Entities
                             movementLeft = unit.InitialMoves;
                             turns++;
                             currentColor = badColor;
-                            MC.Curr.World.CurrentChunk.PathfindingPreview.DrawSolidCircle(new CCPoint(node.X * 32, node.Y * 32), 4, currentColor);
+                            MC.Curr.World.CurrentChunk.PathfindingPreview.DrawSolidCircle(new CCPoint(node.X * GConst.TileWidth, node.Y * GConst.TileHeight), 4, currentColor);
                         }
                     }
                     i++;
@@ -543,7 +543,7 @@ namespace Fenvivel.Entities
         /// Returns false for touches that fall on overlay panels or fixed screen areas, so UI taps
         /// never reach the map. All areas are in screen coordinates.
         /// </summary>
-        bool CanClick(CCTouch cCTouch)
+        bool CanClick(CCTouch touch)
         {
             //if the current civ tab is not handle it
             if (MC.Curr.World.Overlay != null)
@@ -555,7 +555,7 @@ namespace Fenvivel.Entities
                 }
             }
 
-            if (cCTouch.LocationOnScreen.Y > 552 + 77 && cCTouch.LocationOnScreen.X > 672 + 64 || cCTouch.LocationOnScreen.Y < 58 + 59 && cCTouch.LocationOnScreen.X > 1127 + 58 || cCTouch.LocationOnScreen.Y < 58) return false;
+            if (touch.LocationOnScreen.Y > 552 + 77 && touch.LocationOnScreen.X > 672 + 64 || touch.LocationOnScreen.Y < 58 + 59 && touch.LocationOnScreen.X > 1127 + 58 || touch.LocationOnScreen.Y < 58) return false;
 
             if (MC.Curr.World.Overlay != null)
             {
@@ -563,10 +563,10 @@ namespace Fenvivel.Entities
                 {
                     // This region is blocked only while either large unit details panel is
                     // visible.
-                    if (cCTouch.LocationOnScreen.Y < 437f && cCTouch.LocationOnScreen.X > 808 + 64f) return false;
+                    if (touch.LocationOnScreen.Y < 437f && touch.LocationOnScreen.X > 808 + 64f) return false;
                 }
             }
-            if (cCTouch.LocationOnScreen.Y > 555 && cCTouch.LocationOnScreen.X < 374) return false;
+            if (touch.LocationOnScreen.Y > 555 && touch.LocationOnScreen.X < 374) return false;
 
             return true;
         }
@@ -574,10 +574,7 @@ namespace Fenvivel.Entities
 
         void SetActionPoint()
         {
-            var pointX = 0.0f;
-            var pointY = 0.0f;
-
-            ActionPoint = new CCPoint(pointX, pointY);
+            ActionPoint = new CCPoint(0.0f, 0.0f);
         }
         private void PinchZoom(List<CCTouch> touches)
         {
@@ -614,15 +611,15 @@ namespace Fenvivel.Entities
                 }
 
                 // CurrentZoom is kept within 168 to 512.
-                if (CurrentZoom < 168f) CurrentZoom = 168f;
-                else if (CurrentZoom > 512f) CurrentZoom = 512f;
+                if (CurrentZoom < GConst.MinZoom) CurrentZoom = GConst.MinZoom;
+                else if (CurrentZoom > GConst.MaxZoom) CurrentZoom = GConst.MaxZoom;
 
 
                 foreach (var city in MC.Curr.World.PlayerCiv.Cities)
                 {
                     // City bars scale with zoom relative to 400. At 512 they are 1.28 times
                     // CityBarScale.
-                    city.CityBar.Scale = ((MC.Curr.TouchScreen.CurrentZoom / 400f) * GConst.CityBarScale);
+                    city.CityBar.Scale = ((MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom) * GConst.CityBarScale);
                 }
 
                 GameController.Scene.CenterCameraAroundCursor();
@@ -673,10 +670,10 @@ namespace Fenvivel.Entities
                     MC.Curr.World.Overlay.HideTerrainInfoPanel();
                     if (MC.Curr.World.PlayerCiv.SelectedUnit != null && !(MC.Curr.World.PlayerCiv.SelectedUnit is City) && MC.Curr.World.CurrentCivTurn.PlayerType == PlayerType.Human)
                     {
-                        var cameraFocusLocation = new Location(touches[0].Location);
+                        var touchLocation = new Location(touches[0].Location);
 
                         //handle the click
-                        var clickedOnTile = MC.Curr.World.GetTile(cameraFocusLocation.X, cameraFocusLocation.Y);
+                        var clickedOnTile = MC.Curr.World.GetTile(touchLocation.X, touchLocation.Y);
 
                         // Off the map there is no tile, and no route to show.
                         if (clickedOnTile != null)
@@ -706,8 +703,8 @@ namespace Fenvivel.Entities
                 // The margin is half the visible tiles (23 by 11 at zoom 400). Example: at zoom
                 // 400 it is 23 * 0.5 - 1 = 10.5 horizontally. The cursor is kept at least that far
                 // from the 64 by 42 tile edges.
-                var halfScreenX = 23 * ((MC.Curr.TouchScreen.CurrentZoom / 400f)) * .5f - 1;
-                var halfScreenY = 11 * ((MC.Curr.TouchScreen.CurrentZoom / 400f)) * .5f - 1;
+                var halfScreenX = 23 * ((MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom)) * .5f - 1;
+                var halfScreenY = 11 * ((MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom)) * .5f - 1;
 
                 var cursorX = MC.Curr.World.GameCursor.LocationX;
                 var cursorY = MC.Curr.World.GameCursor.LocationY;
@@ -721,7 +718,7 @@ namespace Fenvivel.Entities
                         // to follow the finger.
                         MC.Curr.World.GameCursor.Node.PositionX -= delta.X * 1.5f;
                     }
-                    else if ((MC.Curr.World.GameCursor.LocationX < 64 - halfScreenX) && delta.X < 0)
+                    else if ((MC.Curr.World.GameCursor.LocationX < GConst.ChunkWidth - halfScreenX) && delta.X < 0)
                     {
                         MC.Curr.World.GameCursor.Node.PositionX -= delta.X * 1.5f;
                     }
@@ -734,7 +731,7 @@ namespace Fenvivel.Entities
                     {
                         MC.Curr.World.GameCursor.Node.PositionY -= delta.Y * 1.5f;
                     }
-                    else if ((MC.Curr.World.GameCursor.LocationY < 42 - halfScreenY) && delta.Y < 0)
+                    else if ((MC.Curr.World.GameCursor.LocationY < GConst.ChunkHeight - halfScreenY) && delta.Y < 0)
                     {
                         MC.Curr.World.GameCursor.Node.PositionY -= delta.Y * 1.5f;
                     }

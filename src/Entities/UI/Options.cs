@@ -66,13 +66,12 @@ namespace Fenvivel.Entities.UI
                 Node.Visible = false;
                 // Saving happens only on leaving the panel, so toggles made in between are lost
                 // unless the player goes back through this button.
-                GameController.SaveObject(this, "options.cfg");
+                GameController.SaveObject(this, GConst.OptionsFile);
             }
         }
 
         private void MusicButton_Click(object sender, EventArgs e)
         {
-            var myButton = (Button) sender;
             if (Node.Visible)
             {
                 Music = !Music;
@@ -194,7 +193,6 @@ namespace Fenvivel.Entities.UI
 
         private void ControllerButton_Click(object sender, EventArgs e)
         {
-            var myButton = (Button) sender;
             if (Node.Visible)
             {
                 // A two-way toggle: any value other than DPad becomes DPad.
@@ -209,7 +207,6 @@ namespace Fenvivel.Entities.UI
 
         private void TutorialButton_Click(object sender, EventArgs e)
         {
-            var myButton = (Button) sender;
             if (Node.Visible)
             {
                 TutorialEnabled = !TutorialEnabled;
