@@ -94,7 +94,7 @@ namespace Fenvivel.Entities
         /// currently visible. The circle within radius becomes 2, then a ring one tile wider is
         /// lifted from 0 to 1 only, which never downgrades a 2.
         /// </summary>
-        public void RevealForOfWar(int x, int y, int radius, Fenvivel.Shared.Entities.GameEntities.Civilization civ)
+        public void RevealFogOfWar(int x, int y, int radius, Fenvivel.Shared.Entities.GameEntities.Civilization civ)
         {
             for (int xx = x - radius; xx <= x + radius; xx++)
             {

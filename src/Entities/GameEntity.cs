@@ -783,7 +783,7 @@ namespace Fenvivel.Entities
                     var unit = (UnitEntity)this;
                     if (unit.AssignedCivilization != null)
                     {
-                        this.CurrentChunk.RevealForOfWar(this.LocationX, this.LocationY, this.VisibilityRange, unit.AssignedCivilization);
+                        this.CurrentChunk.RevealFogOfWar(this.LocationX, this.LocationY, this.VisibilityRange, unit.AssignedCivilization);
                         unit.AssignedCivilization.CheckForNewDiploContacts();
                     }
                 }

@@ -2086,7 +2086,7 @@ namespace Fenvivel.Entities
 
 			// Taking a tile reveals fog one tile around it for the new owner and redraws all
 			// borders.
-			CurrentChunk.RevealForOfWar(LocalX, LocalY, 1, CivilizationOwner);
+			CurrentChunk.RevealFogOfWar(LocalX, LocalY, 1, CivilizationOwner);
 			MC.Curr.World.CurrentChunk.DrawCivBorders();
 		}
 

@@ -452,7 +452,7 @@ namespace Fenvivel.Entities
 							// Sight on the new tile is the unit's range plus the tile's bonus, so
 							// hills or similar tiles reveal further.
 							int range = VisibilityRange + nodeTile.VisibilityBonus;
-							CurrentChunk.RevealForOfWar(nodeLocation.X, nodeLocation.Y, range, AssignedCivilization);
+							CurrentChunk.RevealFogOfWar(nodeLocation.X, nodeLocation.Y, range, AssignedCivilization);
 						}
 						timeTravelling = 0;
 						CurrentPathNode++;
@@ -963,7 +963,7 @@ namespace Fenvivel.Entities
 				MC.Curr.World.Overlay.Update();
 			}
 			if (AssignedCivilization != null)
-				CurrentChunk.RevealForOfWar(LocationX, LocationY, VisibilityRange, AssignedCivilization);
+				CurrentChunk.RevealFogOfWar(LocationX, LocationY, VisibilityRange, AssignedCivilization);
 		}
 
 		internal void BuildFish()
@@ -1376,7 +1376,7 @@ namespace Fenvivel.Entities
 				CarriedOn = null;
 				this.Visible = true;
 				this.Sprite.Visible = true;
-				MC.Curr.World.CurrentChunk.RevealForOfWar(LocationX, LocationY, VisibilityRange, AssignedCivilization);
+				MC.Curr.World.CurrentChunk.RevealFogOfWar(LocationX, LocationY, VisibilityRange, AssignedCivilization);
 			}
 		}
 
