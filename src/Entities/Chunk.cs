@@ -589,9 +589,9 @@ namespace Fenvivel.Entities
         public Blocks GetBlockType(int x, int y)
         {
             int xx = GetWorldX(x);
-            Tile tmxTile = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y);
-            if (tmxTile != null)
-                return tmxTile.TileType;
+            Tile tile = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y);
+            if (tile != null)
+                return tile.TileType;
             return Blocks.Bounds;
         }
 
@@ -1265,15 +1265,15 @@ namespace Fenvivel.Entities
                         float noise = GetNoise2D(x, y, 0.1f);
                         if (noise > 0 && noise < 30)
                         {
-                            Tile neightbours;
-                            neightbours = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx - 1, y);
-                            if (neightbours != null && neightbours.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Left, false);
-                            neightbours = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx + 1, y);
-                            if (neightbours != null && neightbours.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Right, false);
-                            neightbours = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y + 1);
-                            if (neightbours != null && neightbours.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Top, false);
-                            neightbours = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y - 1);
-                            if (neightbours != null && neightbours.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Bottom, false);
+                            Tile neighbour;
+                            neighbour = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx - 1, y);
+                            if (neighbour != null && neighbour.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Left, false);
+                            neighbour = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx + 1, y);
+                            if (neighbour != null && neighbour.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Right, false);
+                            neighbour = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y + 1);
+                            if (neighbour != null && neighbour.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Top, false);
+                            neighbour = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y - 1);
+                            if (neighbour != null && neighbour.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Bottom, false);
                         }
                     }
                 }
@@ -1428,8 +1428,8 @@ namespace Fenvivel.Entities
 
                 // The timed refresh runs at most once a second and only for a loaded chunk; force
                 // skips both checks.
-                var update1 = (ChunkLoaded && ((now - LastTimeLightMapUpdate).TotalSeconds >= 1));
-                if (update1 || force)
+                var timedUpdate = (ChunkLoaded && ((now - LastTimeLightMapUpdate).TotalSeconds >= 1));
+                if (timedUpdate || force)
                 {
                     if (lockObj == null)
                         lockObj = new object();

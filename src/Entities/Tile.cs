@@ -246,22 +246,22 @@ namespace Fenvivel.Entities
 
 					MC.Curr.World.CurrentChunk.TileYieldsNode.AddChild(TileYields, 999999999);
 
-					var ResourceYield = Yield;
+					var resourceYield = Yield;
 
 					if (City != null)
 					{
 						// With a Granary in the city on this tile, the granary yield is added and
 						// 2 food is taken off the combined total.
-						var ci = City.Buildings.FirstOrDefault(y => y is Granary);
-						if (ci != null)
+						var granary = City.Buildings.FirstOrDefault(y => y is Granary);
+						if (granary != null)
 						{
-							ResourceYield += ci.Yield;
-							ResourceYield.Food.Count -= 2;
+							resourceYield += granary.Yield;
+							resourceYield.Food.Count -= 2;
 						}
 					}
 
 
-					var resources = ResourceYield.GetAll();
+					var resources = resourceYield.GetAll();
 
 					float x = -10;
 					float y = 8;
@@ -298,17 +298,17 @@ namespace Fenvivel.Entities
 
 					int renglon = 0;
 
-					foreach (var graney in resources)
+					foreach (var resource in resources)
 					{
-						var node = GetResourceYieldSprite(graney); // un node con sprites de los recursos dentro.
+						var node = GetResourceYieldSprite(resource); // un node con sprites de los recursos dentro.
 						if (linearAlignment)
 							node.PositionX = 0;
-						else if (graney.Count < 5)
+						else if (resource.Count < 5)
 						{
 							// Icons for one resource are spaced 6 apart, so each row is shifted
 							// left by (count-1)*px*0.15 to keep it roughly centred. Example: 3
 							// food with px 16 shifts it 4.8 left.
-							node.PositionX = (float)(x - ((graney.Count - 1) * (px * 0.15)));
+							node.PositionX = (float)(x - ((resource.Count - 1) * (px * 0.15)));
 						}
 						else
 							node.PositionX = 0;
@@ -516,7 +516,7 @@ namespace Fenvivel.Entities
 						// After falling, the remaining level is averaged with same-fluid left and
 						// right neighbours. Example: 0.3, 0.9 and 0 give 1.2/3 = 0.4 for each
 						// tile.
-						var agvLevel = FilledState;
+						var avgLevel = FilledState;
 						float tilesCount = 1;
 
 
@@ -536,7 +536,7 @@ namespace Fenvivel.Entities
 
 							if (left != null && left.TileType == TileType)
 							{
-								agvLevel += left.FilledState;
+								avgLevel += left.FilledState;
 								tilesCount++;
 								leftTileActive = true;
 							}
@@ -554,7 +554,7 @@ namespace Fenvivel.Entities
 
 							if (right != null && right.TileType == TileType)
 							{
-								agvLevel += right.FilledState;
+								avgLevel += right.FilledState;
 								tilesCount++;
 								rightTileActive = true;
 							}
@@ -568,23 +568,23 @@ namespace Fenvivel.Entities
 							}
 						}
 
-						agvLevel /= tilesCount;
+						avgLevel /= tilesCount;
 
-						SetFluidFillLevel(agvLevel, top);
+						SetFluidFillLevel(avgLevel, top);
 						// Neighbours are only rewritten when they differ from the average by more
 						// than 0.01, which stops endless tiny updates.
 						if (leftTileActive)
 							if (left != null)
-								if (Math.Abs(left.FilledState - agvLevel) > 0.01f)
+								if (Math.Abs(left.FilledState - avgLevel) > 0.01f)
 								{
-									left.SetFluidFillLevel(agvLevel, top);
+									left.SetFluidFillLevel(avgLevel, top);
 									maxFluidFrameskip = 2;
 								}
 						if (rightTileActive)
 							if (right != null)
-								if (Math.Abs(right.FilledState - agvLevel) > 0.01f)
+								if (Math.Abs(right.FilledState - avgLevel) > 0.01f)
 								{
-									right.SetFluidFillLevel(agvLevel, top);
+									right.SetFluidFillLevel(avgLevel, top);
 									maxFluidFrameskip = 2;
 								}
 					}
@@ -827,8 +827,8 @@ namespace Fenvivel.Entities
 						int depth = GetDepth(offsetXi);
 						if (depth > max)
 							max = depth;
-						Tile offseten = MC.Curr.World.GetTileAt(offsetXi, worldY);
-						if (offseten == null || offseten.TileType != Blocks.Water)
+						Tile tile = MC.Curr.World.GetTileAt(offsetXi, worldY);
+						if (tile == null || tile.TileType != Blocks.Water)
 						{
 							break;
 						}
@@ -841,8 +841,8 @@ namespace Fenvivel.Entities
 						int depth = GetDepth(offsetXi);
 						if (depth > max)
 							max = depth;
-						Tile offseten = MC.Curr.World.GetTileAt(offsetXi, worldY);
-						if (offseten == null || offseten.TileType != Blocks.Water)
+						Tile tile = MC.Curr.World.GetTileAt(offsetXi, worldY);
+						if (tile == null || tile.TileType != Blocks.Water)
 						{
 							break;
 						}
@@ -1583,11 +1583,11 @@ namespace Fenvivel.Entities
 
 		internal void HitWithTool(GameEntity usedTool)
 		{
-			var newHp = 1;
+			var damage = 1;
 			if (usedTool != null)
 				if (usedTool is Tool)
-					newHp = ((Tool)usedTool).GetStengthAgainst(this);
-			HP -= newHp;
+					damage = ((Tool)usedTool).GetStengthAgainst(this);
+			HP -= damage;
 			UpdateDestroyingImage();
 			Highlight();
 		}
@@ -2334,9 +2334,9 @@ namespace Fenvivel.Entities
 		{
 			get
 			{
-				var surrondingTiles = MC.Curr.World.GetSurroundingTilesDiagonal(LocalX, LocalY, 3, true, false);
+				var surroundingTiles = MC.Curr.World.GetSurroundingTilesDiagonal(LocalX, LocalY, 3, true, false);
 
-				if (surrondingTiles.Any(t => t == null ? false : t.HasCity))
+				if (surroundingTiles.Any(t => t == null ? false : t.HasCity))
 					return false;
 
 				return true;

@@ -358,9 +358,9 @@ namespace Fenvivel.Entities
             // read. ElementAt makes the loop quadratic in the number of chunks.
             for (int i = chunks.Count - 1; i >= 0; i--)
             {
-                var chunkKvP = chunks.Values.ElementAt(i);
-                if (chunkKvP.X < CurrentChunk.X - 2 || chunkKvP.X > CurrentChunk.X + 2)
-                    chunkKvP.ChunkLoaded = false;
+                var chunk = chunks.Values.ElementAt(i);
+                if (chunk.X < CurrentChunk.X - 2 || chunk.X > CurrentChunk.X + 2)
+                    chunk.ChunkLoaded = false;
             }
         }
 
@@ -1027,8 +1027,8 @@ namespace Fenvivel.Entities
             {
                 for (int i = chunks.Values.Count - 1; i >= 0; i--)
                 {
-                    var chunkKvP = chunks.Values.ElementAt(i);
-                    chunkKvP.IsInitialized = false;
+                    var storedChunk = chunks.Values.ElementAt(i);
+                    storedChunk.IsInitialized = false;
                 }
                 foreach (var c in ActiveChunks)
                 {
@@ -1261,12 +1261,11 @@ namespace Fenvivel.Entities
             if (livingEntity is GameCursor)
             {
                 // For Place by the cursor, the target is shifted by how far the cursor node has
-                // moved from its starting position. The variables are named the other way round:
-                // dy holds the X difference and dx holds the Y difference.
-                var dy = (MC.Curr.World.PlayerInitialPositionX - MC.Curr.World.GameCursor.Node.PositionX);
-                var dx = (MC.Curr.World.PlayerInitialPositionY - MC.Curr.World.GameCursor.Node.PositionY);
+                // moved from its starting position.
+                var dx = (MC.Curr.World.PlayerInitialPositionX - MC.Curr.World.GameCursor.Node.PositionX);
+                var dy = (MC.Curr.World.PlayerInitialPositionY - MC.Curr.World.GameCursor.Node.PositionY);
 
-                CCPoint cameraDifference = new CCPoint(dy, dx);
+                CCPoint cameraDifference = new CCPoint(dx, dy);
                 if (currentAction == ActionTypes.Place)
                     p -= cameraDifference;
 
@@ -1910,23 +1909,23 @@ namespace Fenvivel.Entities
         /// </summary>
         public bool CreateBackgroundTile(Chunk chunk, Tile tile, int wX, int wY, bool specifiedType = false, Blocks tileType = Blocks.Background)
         {
-            bool success = false;
-            bool doo = false;
+            bool missing = false;
+            bool write = false;
             var toUpdateTile = chunk.GetTileAt(wX, wY);
             if (toUpdateTile != null && (toUpdateTile.ToRemove || (!toUpdateTile.IsBackground && (toUpdateTile.TileType == Blocks.Void || toUpdateTile.TileType == Blocks.Background))))
-                doo = true;
+                write = true;
             else if (toUpdateTile == tile)
-                doo = true;
+                write = true;
             else if (toUpdateTile == null)
             {
-                success = true;
-                doo = true;
+                missing = true;
+                write = true;
             }
 
-            if (doo)
+            if (write)
             {
 
-                if (success)
+                if (missing)
                     toUpdateTile = chunk.AddTile(Blocks.Void, wX, wY);
 
                 if (toUpdateTile.ToRemove)
@@ -1945,7 +1944,7 @@ namespace Fenvivel.Entities
                 
                 chunk.MakeVoid(toUpdateTile.LocalX, toUpdateTile.LocalY);
             }
-            return doo;
+            return write;
         }
 
 
@@ -1989,12 +1988,12 @@ namespace Fenvivel.Entities
                 }
 
                 var hasNaturalNeighbour = tile.HasNaturalNeighbour();
-                var hasSimilarNeighobur = tile.HasSimilarNeighbour();
+                var hasSimilarNeighbour = tile.HasSimilarNeighbour();
 
 
                 if (!tile.IsBackground)
                 {
-                    if (!tile.IsNatural && hasSimilarNeighobur)
+                    if (!tile.IsNatural && hasSimilarNeighbour)
                     {
                         belowTile = chunk.GetTileAt(tile.worldX, tile.worldY + 1);
                         var ll = chunk.GetTileAt(tile.worldX - 1, tile.worldY);
@@ -2216,16 +2215,16 @@ namespace Fenvivel.Entities
 
         public List<Tile> GetLeftRightTiles(int x, int y)
         {
-            List<Tile> left = new List<Tile>();
+            List<Tile> tiles = new List<Tile>();
             var l = GetTileAt(x - 1, y);
             if (l != null)
-                left.Add(l);
+                tiles.Add(l);
 
             var r = GetTileAt(x + 1, y);
             if (r != null)
-                left.Add(r);
+                tiles.Add(r);
 
-            return left;
+            return tiles;
         }
 
         /// <summary>

@@ -46,8 +46,8 @@ namespace Fenvivel.Shared.Entities {
             LoadAnimations("Content/Animations/entitiesanimations.achx");
             // The animation is looked up by the texture name passed to the constructor, so the two
             // must match.
-            Animation torchNotLit = animations.Find(item => item.Name == this.Texture);
-            CurrentAnimation = torchNotLit;
+            Animation animation = animations.Find(item => item.Name == this.Texture);
+            CurrentAnimation = animation;
             IsTakeable = false;
             this.Node.ZOrder = 266;
             // Activity is driven by the node scheduler, separately from PerformActivity.
