@@ -454,7 +454,7 @@ namespace Fenvivel.Entities
             // together or GetTileAt would rebuild the removed tile from the stale byte.
             int index = tile.LocalY * Configuration.MapWidth + tile.LocalX;
             if (index >= 0 && index < map.Length)
-                map[index] = (byte)0;
+                map[index] = 0;
 
             MakeVoid(tile.LocalX, tile.LocalY);
             tile.IsPassable = false;
@@ -2056,7 +2056,7 @@ namespace Fenvivel.Entities
             // height falls here.
             if (idx >= 0 && idx < this.map.Length)
             {
-                int blockTypeId = (int)this.map[idx];
+                int blockTypeId = this.map[idx];
 
                 tile = TileMap[localX, localY];
 
@@ -2129,7 +2129,6 @@ namespace Fenvivel.Entities
                 // The render window scales with zoom; at zoom 400 it is 600 pixels plus a margin
                 // of 256 on each side.
                 float renderSize = 600 * (MC.Curr.TouchScreen.CurrentZoom / 400);
-                float mod = MC.Curr.TouchScreen.CurrentZoom / 400;
 
 				float minX = -curMoveX + camera.CenterInWorldspace.X - (renderSize / 2) - 256;
 				float maxX = -curMoveX + camera.CenterInWorldspace.X + (renderSize / 2) + 256;
@@ -2157,12 +2156,6 @@ namespace Fenvivel.Entities
                             e.Node.Visible = false;
                     }
                 }
-
-                int minXlocal = (int)minX / 32;
-                int maxXlocal = (int)maxX / 32;
-
-                int minYlocal = (int)minY / 32;
-                int maxYlocal = (int)maxY / 32;
 
                 Tile tile = null;
                 for (int x = 0; x < Configuration.MapWidth; x++)

@@ -64,7 +64,7 @@ namespace Fenvivel.Entities
         /// </summary>
         private byte GetColorBrightness(Color c)
         {
-            return (byte)((double)c.R * 0.2126 + (double)c.G * 0.7152 + (double)c.B * 0.0722);
+            return (byte)(c.R * 0.2126 + c.G * 0.7152 + c.B * 0.0722);
         }
 
         internal void Update(float TimeHour, float seconds)
@@ -86,7 +86,6 @@ namespace Fenvivel.Entities
                 // previous sun light value.
                 GetSunAndSkyColor(TimeHour);
                 updateSkyTimer = 1;
-                var DarkestSkyColor = new CCColor4B(SkyColor.R, SkyColor.G, SkyColor.B, 255);
                 var lightestColor = new Color(Sun.SunColor.R, Sun.SunColor.G, Sun.SunColor.B);
                 var sunBrightness = GetColorBrightness(lightestColor);
 

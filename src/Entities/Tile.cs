@@ -277,7 +277,7 @@ namespace Fenvivel.Entities
 					else if (resources.Count == 2)
 					{
 						x = 0;
-						y = 6; ;
+						y = 6;
 						py = 19.2f / 1.5f;
 					}
 					else if (resources.Count == 3)
@@ -744,9 +744,6 @@ namespace Fenvivel.Entities
 					}
 
 
-					int cursorX = MC.Curr.World.GameCursor.LocationX;
-					int cursorY = MC.Curr.World.GameCursor.LocationY;
-
 					if (Node != null)
 						Node.PositionY = (worldY * 32) - visualNode.MaxPositionY + visualNode.PositionY;
 
@@ -1077,7 +1074,7 @@ namespace Fenvivel.Entities
 					IsFlammable = false;
 					HitSound = "Shoveling 3";
 					SpriteFileName = "sand.png";
-					HP = 4; ;
+					HP = 4;
 					IsPassable = true;
 					CanCreateBackgroundTile = true;
 
@@ -1305,10 +1302,10 @@ namespace Fenvivel.Entities
 			// Each side is 1 when the neighbour's fog value is 0 or 1 or the neighbour lies
 			// outside the 64x42 grid, and 0 otherwise; bits are packed the same way as in
 			// GetMaskId.
-			var top = (LocalY + 1 < 42) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != (byte)0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != (byte)1) ? 0 : 1;
-			var right = (LocalX + 1 < 64) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != (byte)0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != (byte)1) ? 0 : 1;
-			var bottom = (LocalY - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != (byte)0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != (byte)1) ? 0 : 1;
-			var left = (LocalX - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != (byte)0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != (byte)1) ? 0 : 1;
+			var top = (LocalY + 1 < 42) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != 1) ? 0 : 1;
+			var right = (LocalX + 1 < 64) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != 1) ? 0 : 1;
+			var bottom = (LocalY - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != 1) ? 0 : 1;
+			var left = (LocalX - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != 1) ? 0 : 1;
 
 			// This writes into the shared maskId field, which is also the id DrawFOW uses to fetch
 			// the fog frame.
@@ -1500,7 +1497,6 @@ namespace Fenvivel.Entities
 						else if (TileType == Blocks.Void)
 						{ //este caso no se entra nunca
 							zOrder = -70;
-							zOrder = -70;
 						}
 						else
 						{
@@ -1683,7 +1679,6 @@ namespace Fenvivel.Entities
 
 			try
 			{
-				var entitiesToDetatch = new List<GameEntity>();
 				try
 				{
 					// The loop walks backwards because Detatch may remove the entity from this
@@ -1745,8 +1740,6 @@ namespace Fenvivel.Entities
 			CCColor3B newSpriteColor;
 			if (TileType == Blocks.Water && MC.Curr.World != null && MC.Curr.World.Sky != null)
 			{
-				var skyColor = MC.Curr.World.Sky.SkyColor;
-				var a = new Light(MC.Curr.World.Sky.SkyColor, (int)(light.LightValue * 0.7f));
 				newSpriteColor = light.GetColor();
 
 				Sprite.BlendFunc = CCBlendFunc.AlphaBlend;
@@ -2440,7 +2433,7 @@ namespace Fenvivel.Entities
 			if (enemyUnit != null)
 				return (UnitEntity)enemyUnit;
 			if (HasCity)
-				return (City)City;
+				return City;
 			return null;
 		}
 

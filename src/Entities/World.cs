@@ -1113,7 +1113,6 @@ namespace Fenvivel.Entities
 
                 if (entity.Sprite != null && Sky != null)
                 {
-                    var skyCol = Sky.SkyColor;
                     entity.ApplyLight(new Light(Sky.SkyColor, 255));
                 }
 
@@ -1321,7 +1320,6 @@ namespace Fenvivel.Entities
                 {
                     if (usedInventoryItem != null && usedInventoryItem.Entity is Tool)
                     {
-                        var tool = ((usedInventoryItem.Entity as Tool));
                         tile.HitWithTool(usedInventoryItem.Entity);
                         livingEntity.Inventory.UseCurrentItem();
                     }
@@ -1650,7 +1648,7 @@ namespace Fenvivel.Entities
             try
             {
                 foreach (var chunk in ActiveChunks)
-                    chunk.FillFluids(); ;
+                    chunk.FillFluids();
             }
             catch (Exception ex)
             {
@@ -2673,7 +2671,6 @@ namespace Fenvivel.Entities
             float xx = x * Consts.TileSize;
             float yy = y * Consts.TileSize;
 
-            var chunk = GetChunkAt(x);
             foreach (var ch in ActiveChunks)
             {
                 var currEntities = GetEntitiesAt(xx, yy, distance, ch).ToList();

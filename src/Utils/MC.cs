@@ -58,7 +58,7 @@ namespace Fenvivel.Utils
                 try
                 {
                     if (String.IsNullOrEmpty(soundFileName) == false)
-                        CCAudioEngine.SharedEngine.PlayEffect(Convert.ToString("Sounds/" + soundFileName + ".wav"), false);
+                        CCAudioEngine.SharedEngine.PlayEffect("Sounds/" + soundFileName + ".wav", false);
                 }
                 catch
                 {
