@@ -173,11 +173,11 @@ namespace Fenvivel.Entities
                 InitialTreasuresAdded = true;
                 // Runs at most once per chunk; only 33% of chunks get a dungeon, and the first
                 // noise hit in rows 30 down to 0 is used.
-                if (CCRandom.GetRandomInt(0, 100) < 33)
+                if (CCRandom.GetRandomInt(0, 100) < GConst.DungeonProbability)
                 {
                     for (int x = 0; x < Configuration.MapWidth; x++)
                     {
-                        for (int y = 30; y >= 0; y--)
+                        for (int y = GConst.DungeonsLevel; y >= 0; y--)
                         {
                             var noise = GetNoise2D(x, y, 0.05f);
 
@@ -216,7 +216,7 @@ namespace Fenvivel.Entities
             {
                 // Only the bottom six rows are filled; every non-passable or empty cell becomes
                 // full lava.
-                for (int y = 5; y >= 0; y--)
+                for (int y = GConst.LavaLevel; y >= 0; y--)
                 {
                     try
                     {
@@ -250,7 +250,7 @@ namespace Fenvivel.Entities
             {
                 // Each column is filled from row 45 downward until the first passable tile; that
                 // tile can get algae above it and then the column stops.
-                for (int y = 45; y >= 0; y--)
+                for (int y = GConst.SeaLevel; y >= 0; y--)
                 {
                     try
                     {
@@ -289,7 +289,7 @@ namespace Fenvivel.Entities
         {
             int xx = GetWorldX(x);
             Tile t;
-            int height = CCRandom.GetRandomInt(1, 7);
+            int height = CCRandom.GetRandomInt(1, GConst.MaxVinesHeight);
 
             // Vines cover the background tiles of this column from y up to y+height.
             for (int yy = y; yy < Math.Min(y + height, Configuration.MapHeight); yy++)
@@ -304,7 +304,7 @@ namespace Fenvivel.Entities
         {
             int xx = GetWorldX(x);
             Tile t;
-            int height = CCRandom.GetRandomInt(1, 7);
+            int height = CCRandom.GetRandomInt(1, GConst.MaxAlgaeHeight);
 
             // Algae grow upward from y and stop at the first tile that is not water.
             for (int yy = y; yy < Math.Min(y + height, Configuration.MapHeight); yy++)
@@ -1254,7 +1254,7 @@ namespace Fenvivel.Entities
             {
                 // Diamonds are placed only in rows 15 down to 0 and only on stone faces that touch
                 // open background; one is attached per exposed side.
-                for (int y = 15; y >= 0; y--)
+                for (int y = GConst.DiamondsLevel; y >= 0; y--)
                 {
 
                     int xx = GetWorldX(x);
@@ -1631,9 +1631,7 @@ namespace Fenvivel.Entities
         {
             Initialize();
 
-            // Tiles are reloaded only for 64 columns regardless of MapWidth.
-            int width = 64;
-            for (int x = 0; x < width; x++)
+            for (int x = 0; x < Configuration.MapWidth; x++)
             {
                 for (int y = 0; y < Configuration.MapHeight; y++)
                 {
@@ -1708,9 +1706,7 @@ namespace Fenvivel.Entities
             if (initialized == false)
             {
                 Collisions = new MapCollisions();
-                // The light and byte maps use 42 rows and TileMap uses MapHeight; the two sizes
-                // must agree for the index math to hold.
-                lightMap = new Light[Configuration.MapWidth * 42];
+                lightMap = new Light[Configuration.MapWidth * Configuration.MapHeight];
                 ResetLight();
 
                 TileYieldsNode = new CCNode();
@@ -1788,7 +1784,7 @@ namespace Fenvivel.Entities
             {
                 // Scans down from row 41 and returns the first passable or fluid row. Returns 0 if
                 // none is found and -1 for x outside the chunk.
-                for (int height = 41; height >= 0; height--)
+                for (int height = Configuration.MapHeight - 1; height >= 0; height--)
                 {
                     int tile = this.map[height * Configuration.MapWidth + localX];
 
@@ -1808,12 +1804,12 @@ namespace Fenvivel.Entities
         /// </summary>
         public async void GenerateChunk(int seed, bool async = true)
         {
-            this.groundLevel = 35;
+            this.groundLevel = GConst.GroundLevel;
             scale = 0.02f;
             StandardWorldGenerator worldGenerator = new StandardWorldGenerator(this, seed);
 
             // The byte map is allocated before generation, because the generator writes into it.
-            map = new byte[Configuration.MapWidth * 42];
+            map = new byte[Configuration.MapWidth * Configuration.MapHeight];
 
             try
             {
@@ -1836,7 +1832,7 @@ namespace Fenvivel.Entities
 		{
 			// Tiles are 32 pixels wide, so one chunk spans 32 * MapWidth pixels; Floor keeps
 			// negative positions in the chunk to the left (for example -1 gives -1, not 0).
-			return Convert.ToInt32(Math.Floor(x / (32 * Configuration.MapWidth)));
+			return Convert.ToInt32(Math.Floor(x / (GConst.TileWidth * Configuration.MapWidth)));
 		}
 
 		// ----------------------------------
@@ -1847,11 +1843,11 @@ namespace Fenvivel.Entities
 			// recreate the original number
 			while (positionX < 0)
 			{
-				positionX += 32 * Configuration.MapWidth;
+				positionX += GConst.TileWidth * Configuration.MapWidth;
 			};
 
 			// Example with width 64 (2048 pixels per chunk): 3072 gives 150, and % 100 leaves 50.
-			return ((positionX / (32 * Configuration.MapWidth)) * 100) % 100;
+			return ((positionX / (GConst.TileWidth * Configuration.MapWidth)) * 100) % 100;
 		}
 
         public Light GetLight(int x, int y, Chunk checkFromChunk)

@@ -84,7 +84,7 @@ namespace Fenvivel.Entities
             // timers.
             AssignAnimation(0);
             // HP is set from InitialHP, so every spawn restores full health at 10.
-            InitialHP = 10;
+            InitialHP = GConst.InitialPlayerHP;
             HP = InitialHP;
             Stop();
             Chunk chunk = null;

@@ -91,8 +91,8 @@ namespace Fenvivel.Entities
 
                 // Clamped to at least 40 so night is never fully black. Black gives 0, which
                 // becomes 40.
-                if (sunBrightness < 40)
-                    sunBrightness = 40;
+                if (sunBrightness < GConst.MinSunLightValue)
+                    sunBrightness = GConst.MinSunLightValue;
 
                 Fenvivel.Utils.MC.Curr.World.SunLightValue = sunBrightness;
 

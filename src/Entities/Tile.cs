@@ -745,7 +745,7 @@ namespace Fenvivel.Entities
 
 
 					if (Node != null)
-						Node.PositionY = (worldY * 32) - visualNode.MaxPositionY + visualNode.PositionY;
+						Node.PositionY = (worldY * GConst.TileHeight) - visualNode.MaxPositionY + visualNode.PositionY;
 
 				}
 
@@ -1283,10 +1283,10 @@ namespace Fenvivel.Entities
 
 				// The chunk map is a flat array with 64 tiles per row, so +64 is the tile above
 				// and -64 the tile below; the bounds checks keep each index inside the array.
-				var top = (index + 64 < CurrentChunk.Map.Length) && IsSimilar(CurrentChunk.Map[index + 64]) ? 1 : 0;
+				var top = (index + GConst.ChunkWidth < CurrentChunk.Map.Length) && IsSimilar(CurrentChunk.Map[index + GConst.ChunkWidth]) ? 1 : 0;
 				// Index 0 is treated as out of range here because the test is "> 0", not ">= 0".
 				var left = (index - 1 > 0) && IsSimilar(CurrentChunk.Map[index - 1]) ? 1 : 0;
-				var bottom = (index - 64 > 0) && IsSimilar(CurrentChunk.Map[index - 64]) ? 1 : 0;
+				var bottom = (index - GConst.ChunkWidth > 0) && IsSimilar(CurrentChunk.Map[index - GConst.ChunkWidth]) ? 1 : 0;
 				var right = (index + 1 < CurrentChunk.Map.Length) && IsSimilar(CurrentChunk.Map[index + 1]) ? 1 : 0;
 				// Bitmask of same-kind neighbours: left=8, bottom=4, right=2, top=1, so 0..15.
 				// Example: left and right similar gives 8+2=10; 15 means all four sides match and
@@ -1302,8 +1302,8 @@ namespace Fenvivel.Entities
 			// Each side is 1 when the neighbour's fog value is 0 or 1 or the neighbour lies
 			// outside the 64x42 grid, and 0 otherwise; bits are packed the same way as in
 			// GetMaskId.
-			var top = (LocalY + 1 < 42) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != 1) ? 0 : 1;
-			var right = (LocalX + 1 < 64) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != 1) ? 0 : 1;
+			var top = (LocalY + 1 < GConst.ChunkHeight) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != 1) ? 0 : 1;
+			var right = (LocalX + 1 < GConst.ChunkWidth) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != 1) ? 0 : 1;
 			var bottom = (LocalY - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != 1) ? 0 : 1;
 			var left = (LocalX - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != 1) ? 0 : 1;
 
@@ -1319,8 +1319,8 @@ namespace Fenvivel.Entities
 		{
 			// A side bit is 1 when the neighbour has the same owner or lies outside the 64x42
 			// grid, so the border is drawn only where ownership changes.
-			var top = (LocalY + 1 < 42) && (MC.Curr.World.CurrentChunk.TileMap[LocalX, LocalY + 1].CivilizationOwner != CivilizationOwner) ? 0 : 1;
-			var right = (LocalX + 1 < 64) && (MC.Curr.World.CurrentChunk.TileMap[LocalX + 1, LocalY].CivilizationOwner != CivilizationOwner) ? 0 : 1;
+			var top = (LocalY + 1 < GConst.ChunkHeight) && (MC.Curr.World.CurrentChunk.TileMap[LocalX, LocalY + 1].CivilizationOwner != CivilizationOwner) ? 0 : 1;
+			var right = (LocalX + 1 < GConst.ChunkWidth) && (MC.Curr.World.CurrentChunk.TileMap[LocalX + 1, LocalY].CivilizationOwner != CivilizationOwner) ? 0 : 1;
 			var bottom = (LocalY - 1 >= 0) && (MC.Curr.World.CurrentChunk.TileMap[LocalX, LocalY - 1].CivilizationOwner != CivilizationOwner) ? 0 : 1;
 			var left = (LocalX - 1 >= 0) && (MC.Curr.World.CurrentChunk.TileMap[LocalX - 1, LocalY].CivilizationOwner != CivilizationOwner) ? 0 : 1;
 
@@ -1876,7 +1876,7 @@ namespace Fenvivel.Entities
 
 		public float PositionX
 		{
-			get { return worldX * 32; }
+			get { return worldX * GConst.TileWidth; }
 		}
 
 		public float PositionY
@@ -1887,9 +1887,9 @@ namespace Fenvivel.Entities
 					if (VisualNodes != null)
 					{
 						VisualNode mainNode = VisualNodes[0];
-						return (worldY * 32) - mainNode.MaxPositionY + mainNode.PositionY;
+						return (worldY * GConst.TileHeight) - mainNode.MaxPositionY + mainNode.PositionY;
 					}
-				return worldY * 32;
+				return worldY * GConst.TileHeight;
 			}
 		}
 
@@ -1954,7 +1954,7 @@ namespace Fenvivel.Entities
 			// Spread strength falls off with distance in tiles from the city, plus one so the city
 			// tile gets full strength. Example: two tiles away gives 1/3 of a quarter of this
 			// civ's influence.
-			var dist = CCPoint.Distance(city.Node.Position, Position) / 32 + 1;
+			var dist = CCPoint.Distance(city.Node.Position, Position) / GConst.TileWidth + 1;
 
 			if (dist == 0)
 				dist = 1;
@@ -2017,7 +2017,7 @@ namespace Fenvivel.Entities
 		{
 			var realTotal = TotalInfluence;
 			var civTotal = CivInfluences.Where(ci => ci.CivID == civ.ID).Sum(ci => ci.Influence);
-			var dist = CCPoint.Distance(city.Node.Position, Position) / 32;
+			var dist = CCPoint.Distance(city.Node.Position, Position) / GConst.TileWidth;
 
 			// The influence needed grows with the square of the distance and with the terrain
 			// modifier, so far or harsh tiles are harder to take. The civ must hold more than half

@@ -769,7 +769,7 @@ namespace Fenvivel.Entities
 
                 MC.Curr.World.GameCursor.Save();
 
-                GameController.SaveObject(MC.Curr.World, "world1.sav");
+                GameController.SaveObject(MC.Curr.World, GConst.SavegameFile);
             }
             catch (Exception ex)
             {
@@ -1277,7 +1277,7 @@ namespace Fenvivel.Entities
             var result = new ActionResult();
 
 
-            if (distance > 80)
+            if (distance > GConst.ActionMaxRange)
                 return result;
 
             var point = new Location(p);
@@ -1680,7 +1680,7 @@ namespace Fenvivel.Entities
         /// </summary>
         private void DoDamageToNearbyEnemies(UnitEntity livingEntity, Location actionPoint, InventoryItem usedItem)
         {
-            var entities = GetEntitiesAt(actionPoint.X, actionPoint.Y, 64);
+            var entities = GetEntitiesAt(actionPoint.X, actionPoint.Y, GConst.AttackMaxRange);
 
             foreach (var entity in entities)
             {
@@ -2086,7 +2086,7 @@ namespace Fenvivel.Entities
                 if (!trunkFound)
                 {
                     PhysicsEntity newLeafe = null;
-                    if (CCRandom.GetRandomInt(0, 100) < 2)
+                    if (CCRandom.GetRandomInt(0, 100) < GConst.SaplingProbability)
                         newLeafe = new TreeSapling();
                     else
                         newLeafe = new Leaf();
@@ -2139,7 +2139,7 @@ namespace Fenvivel.Entities
                 if (!trunkFound)
                 {
                     PhysicsEntity newLeafe = null;
-                    if (CCRandom.GetRandomInt(0, 100) < 2)
+                    if (CCRandom.GetRandomInt(0, 100) < GConst.SaplingProbability)
                         newLeafe = new TreeSapling();
                     else
                         newLeafe = new Leaf();
@@ -2431,13 +2431,13 @@ namespace Fenvivel.Entities
 
             foreach (var chunk in chunks.Values.ToList())
             {
-                MaxAnimalCount += 3;
+                MaxAnimalCount += GConst.MaxAnimalsPerChunk;
 
                 MaxCitizenCount += chunk.Entities.Where(e => e is Door && e.IsAttached).Count();
 
                 MaxShipsCount += 1;
-                if (MaxShipsCount >= 1)
-                    MaxShipsCount = 1;
+                if (MaxShipsCount >= GConst.MaxShipsPerWorld)
+                    MaxShipsCount = GConst.MaxShipsPerWorld;
             }
         }
 
@@ -2447,7 +2447,7 @@ namespace Fenvivel.Entities
         /// </summary>
         private void SpawnEnemies(Chunk chunk)
         {
-            if (chunk.Enemies.Count < 8)
+            if (chunk.Enemies.Count < GConst.MaxEnemiesPerChunk)
                 for (int x = 0; x < Consts.MapW; x++)
                     for (int y = 0; y < Consts.MapH; y++)
                     {
@@ -2455,7 +2455,7 @@ namespace Fenvivel.Entities
                         if (chunk.lightMap != null)
                             if (chunk.lightMap[index] != null)
                                 if (chunk.lightMap[index].LightValue > 1 || y <= 35)
-                                    if (chunk.lightMap[index].LightValue < 70)
+                                    if (chunk.lightMap[index].LightValue < GConst.EnemySpawnMaxLightValue)
                                         if (chunk.LightmapAtLeastOnceCalculated)
                                         {
                                             int xx = x + chunk.X * Consts.MapW;
@@ -2470,7 +2470,7 @@ namespace Fenvivel.Entities
 
                                                         if (tile == null || (tile != null && !tile.IsFluid && !tile.IsPassable))
                                                         {
-                                                            if (Enemies.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < 100)) continue;
+                                                            if (Enemies.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < GConst.EnemyMinimumSpawnDistance)) continue;
 
                                                             if (CCRandom.GetRandomInt(0, 100) < 50)
                                                                 SpawnEntity(typeof(Zombie), xx, y);
@@ -2478,7 +2478,7 @@ namespace Fenvivel.Entities
                                                                 SpawnEntity(typeof(Skeleton), xx, y);
 
 
-                                                            if (chunk.Enemies.Count >= 8)
+                                                            if (chunk.Enemies.Count >= GConst.MaxEnemiesPerChunk)
                                                                 return;
                                                         }
                                                     }
@@ -2517,7 +2517,7 @@ namespace Fenvivel.Entities
                                 isInWater = true;
 
 
-                            if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y - 1)) < 100))
+                            if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y - 1)) < GConst.AnimalMinimumSpawnDistance))
                             {
                                 GameEntity entity = null;
 
@@ -2535,7 +2535,7 @@ namespace Fenvivel.Entities
                             }
                         }
 
-                    if (animals.Count >= 3 || allAnimals.Count >= MaxAnimalCount)
+                    if (animals.Count >= GConst.MaxAnimalsPerChunk || allAnimals.Count >= MaxAnimalCount)
                         return;
                 }
         }
@@ -2585,7 +2585,7 @@ namespace Fenvivel.Entities
 
                         }
 
-                    if (ships.Count >= 1 || allShips.Count >= MaxShipsCount)
+                    if (ships.Count >= GConst.MaxShipsPerChunk || allShips.Count >= MaxShipsCount)
                         return;
                 }
         }
@@ -2648,14 +2648,14 @@ namespace Fenvivel.Entities
                                 if (tileUpper.IsPassable)
                                     continue;
 
-                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < 100))
+                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < GConst.CitizenMinimumSpawnDistance))
                             {
                                 var c = new Settler();
                                 AddEntity(c, xx, y);
                             }
                         }
 
-                    if (chunk.Citizens.Count >= 2 || Citizens.Count >= MaxCitizenCount)
+                    if (chunk.Citizens.Count >= GConst.MaxCitizensPerChunk || Citizens.Count >= MaxCitizenCount)
                         return;
                 }
         }
@@ -2729,7 +2729,7 @@ namespace Fenvivel.Entities
         /// </summary>
         public bool CanSpawn(int x, int y)
         {
-            if (CCPoint.Distance(GameCursor.Node.Position, new CCPoint(x * Consts.TileSize, y * Consts.TileSize)) > Consts.TileSize*10)
+            if (CCPoint.Distance(GameCursor.Node.Position, new CCPoint(x * Consts.TileSize, y * Consts.TileSize)) > Consts.TileSize * GConst.MinTileDistanceSpawn)
             {
                 var chunk = GetChunkAt(x);
                 if (chunk != null)

@@ -38,7 +38,7 @@ namespace Fenvivel.Utils
 		{
 			if (Options.Music) {
 				CCAudioEngine.SharedEngine.BackgroundMusicVolume = volume;
-				CCAudioEngine.SharedEngine.PlayBackgroundMusic ("Music/" + musicFileName, loop);
+				CCAudioEngine.SharedEngine.PlayBackgroundMusic (GConst.MusicPath + musicFileName, loop);
 			}
 		}
 
@@ -58,7 +58,7 @@ namespace Fenvivel.Utils
                 try
                 {
                     if (String.IsNullOrEmpty(soundFileName) == false)
-                        CCAudioEngine.SharedEngine.PlayEffect("Sounds/" + soundFileName + ".wav", false);
+                        CCAudioEngine.SharedEngine.PlayEffect(GConst.SoundsPath + soundFileName + ".wav", false);
                 }
                 catch
                 {
@@ -82,7 +82,7 @@ namespace Fenvivel.Utils
 		internal CCLabel GetLabel(string text, int size, string font = "CloisterBlack")
 		{
 			size = size - 7;
-			return new CCLabel(getReplaceStr(text), "Fonts/" + font + ".ttf", size, CCLabelFormat.SystemFont) { IsAntialiased = true};
+			return new CCLabel(getReplaceStr(text), GConst.FontsPath + font + ".ttf", size, CCLabelFormat.SystemFont) { IsAntialiased = true};
 		}
 
 		public void LogException(Exception ex)
