@@ -1238,7 +1238,7 @@ namespace Fenvivel.Entities
 
         public  bool InitialFlowersGrowthDone { get; private set; }
 
-        internal void AddUnderegroundStuff()
+        internal void AddUndergroundStuff()
         {
             if (!InitialUndergroundStuffAdded)
             {
@@ -1452,7 +1452,7 @@ namespace Fenvivel.Entities
 
                             // update light emiting
                             ApplySunLight();
-                            ApplyLightEmiters(entities);
+                            ApplyLightEmitters(entities);
 
                             // Create the ray trace
                             // -----------------------------------
@@ -1570,7 +1570,7 @@ namespace Fenvivel.Entities
                 }
         }
 
-        private void ApplyLightEmiters(List<GameEntity> entities)
+        private void ApplyLightEmitters(List<GameEntity> entities)
         {
             foreach (GameEntity entity in entities)
             {

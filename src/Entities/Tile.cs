@@ -122,7 +122,7 @@ namespace Fenvivel.Entities
 		[NonSerialized]
 		private Dictionary<Direction, Tile> adjacentTiles = new Dictionary<Direction, Tile>();
 		[NonSerialized]
-		private string adjecentTilesKey = "";
+		private string adjacentTilesKey = "";
 		[NonSerialized]
 		public bool PeriodSet;
 		[NonSerialized]
@@ -424,7 +424,7 @@ namespace Fenvivel.Entities
 					if (Node != null && Node.Visible)
 					{
 						PerformFluidAnimation(seconds);
-						PerfromFluidLogic();
+						PerformFluidLogic();
 
 						if (Node != null && Node.Visible)
 							if (TileType == Blocks.Lava)
@@ -438,7 +438,7 @@ namespace Fenvivel.Entities
 			}
 		}
 
-		public void PerfromFluidLogic()
+		public void PerformFluidLogic()
 		{
 			try
 			{
@@ -761,7 +761,7 @@ namespace Fenvivel.Entities
 				fluidAnimationLogicFrameskip2++;
 				if (fluidAnimationLogicFrameskip2 > 16)
 				{
-					UpdatePeriodFromAdjacendFluid();
+					UpdatePeriodFromAdjacentFluid();
 					fluidAnimationLogicFrameskip2 = 0;
 				}
 			}
@@ -770,7 +770,7 @@ namespace Fenvivel.Entities
 		/// <summary>
 		/// Analises nearby tiles and corrects period of the animation.
 		/// </summary>
-		private void UpdatePeriodFromAdjacendFluid()
+		private void UpdatePeriodFromAdjacentFluid()
 		{
 			if (IsTopFluid)
 			{
@@ -1230,13 +1230,13 @@ namespace Fenvivel.Entities
 				var top = MC.Curr.World.GetTileAt(LocalX, LocalY + 1);
 				var bottom = MC.Curr.World.GetTileAt(LocalX, LocalY - 1);
 				if (left != null)
-					adjecentTilesKey += left.TileType + "_";
+					adjacentTilesKey += left.TileType + "_";
 				if (right != null)
-					adjecentTilesKey += right.TileType + "_";
+					adjacentTilesKey += right.TileType + "_";
 				if (top != null)
-					adjecentTilesKey += top.TileType + "_";
+					adjacentTilesKey += top.TileType + "_";
 				if (bottom != null)
-					adjecentTilesKey += bottom.TileType + "_";
+					adjacentTilesKey += bottom.TileType + "_";
 
 				adjacentTiles.Add(Direction.Left, left);
 				adjacentTiles.Add(Direction.Right, right);
@@ -1265,7 +1265,7 @@ namespace Fenvivel.Entities
 
 					GetAdjacentTiles();
 					Tiles.CreateOrGetMaskFrame(maskId);
-					var texture = Tiles.CreateOrGetMaskedSprite(Sprite, SpriteFileName, maskId, adjacentTiles, adjecentTilesKey, this); //Lo creo si no existe
+					var texture = Tiles.CreateOrGetMaskedSprite(Sprite, SpriteFileName, maskId, adjacentTiles, adjacentTilesKey, this); //Lo creo si no existe
 					Node.AddChild(texture, 999999999);
 					maskAdded = true;
 				}
@@ -1976,7 +1976,7 @@ namespace Fenvivel.Entities
 					// Each neighbour ends up with a net 10% of the strength it was given. The full
 					// amount is added first so the ownership check sees it, then 90% is taken
 					// back.
-					surroundingTile.SubstractInfluence(civ, strengthPerTile*0.9f );
+					surroundingTile.SubtractInfluence(civ, strengthPerTile*0.9f );
 				}
 
 			tile.SurroundingTilesCultureProcessed = true;
@@ -1990,7 +1990,7 @@ namespace Fenvivel.Entities
 				}
         }
 
-		private void SubstractInfluence(Civilization civ, float strength)
+		private void SubtractInfluence(Civilization civ, float strength)
 		{ 
 			if (CivInfluences == null)
 				CivInfluences = new List<CivInfluence>();

@@ -940,7 +940,7 @@ namespace Fenvivel.Entities
 
 
 
-            ReloadOnlyNeccesaryChunks(CurrentChunk);
+            ReloadOnlyNecessaryChunks(CurrentChunk);
 
             var camFound = false;
             foreach (var entity in CurrentEntities)
@@ -1021,7 +1021,7 @@ namespace Fenvivel.Entities
         /// The IsInitialized flag is cleared on every chunk, but only the current chunk and its
         /// direct neighbours are reloaded and attached.
         /// </summary>
-        internal void ReloadOnlyNeccesaryChunks(Chunk chunk)
+        internal void ReloadOnlyNecessaryChunks(Chunk chunk)
         {
             if (chunk != null)
             {
@@ -1640,7 +1640,7 @@ namespace Fenvivel.Entities
         internal void AddUndergroundStuff()
         {
             foreach (var chunk in ActiveChunks)
-                chunk.AddUnderegroundStuff();
+                chunk.AddUndergroundStuff();
         }
 
         internal void FillFluids()
@@ -2113,7 +2113,7 @@ namespace Fenvivel.Entities
         /// This looks for a trunk in the 3x3 block around the tile. If a trunk is found, the search
         /// recurses into the neighbouring leaves.
         /// </summary>
-        private void IsLeaveStillAlive(Chunk chunk, Tile tile)
+        private void IsLeafStillAlive(Chunk chunk, Tile tile)
         {
             if (tile != null)
             {
@@ -2165,7 +2165,7 @@ namespace Fenvivel.Entities
                             {
                                 var t = MC.Curr.World.GetTileAt(x, y);
                                 if (t != null && t.TileType == Blocks.Leafes)
-                                    IsLeaveStillAlive(chunk, t);
+                                    IsLeafStillAlive(chunk, t);
                             }
                         }
                     }
