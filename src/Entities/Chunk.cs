@@ -221,12 +221,12 @@ namespace Fenvivel.Entities
                     try
                     {
                         int xW = GetWorldX(x);
-                        Tile lvl = GetTileAt(xW, y);
+                        Tile tile = GetTileAt(xW, y);
 
-                        if (lvl == null || !lvl.IsPassable)
+                        if (tile == null || !tile.IsPassable)
                         {
-                            if (lvl != null)
-                                RemoveTile(lvl, true);
+                            if (tile != null)
+                                RemoveTile(tile, true);
 
                             AddTile(Blocks.Lava, xW, y).FilledState = 1;
                         }
@@ -255,12 +255,12 @@ namespace Fenvivel.Entities
                     try
                     {
                         int xW = GetWorldX(x);
-                        Tile lvl = GetTileAt(xW, y);
+                        Tile tile = GetTileAt(xW, y);
 
-                        if (lvl == null || !lvl.IsPassable)
+                        if (tile == null || !tile.IsPassable)
                         {
-                            if (lvl != null)
-                                RemoveTile(lvl, true);
+                            if (tile != null)
+                                RemoveTile(tile, true);
 
                             // The area around each water tile is painted desert, limited to the
                             // mountain and grassland types listed above.

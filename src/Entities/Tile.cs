@@ -774,32 +774,32 @@ namespace Fenvivel.Entities
 		{
 			if (IsTopFluid)
 			{
-				Tile left = MC.Curr.World.GetTileAt(worldX - 1, worldY);
-				if (left == null || left.TileType != TileType)
+				Tile neighbour = MC.Curr.World.GetTileAt(worldX - 1, worldY);
+				if (neighbour == null || neighbour.TileType != TileType)
 				{
-					left = MC.Curr.World.GetTileAt(worldX + 1, worldY);
+					neighbour = MC.Curr.World.GetTileAt(worldX + 1, worldY);
 				}
 
-				if (left != null)
-					if (left.VisualNodes != null)
-						if (left.VisualNodes.Count > 0)
-							if (left.TileType == TileType)
+				if (neighbour != null)
+					if (neighbour.VisualNodes != null)
+						if (neighbour.VisualNodes.Count > 0)
+							if (neighbour.TileType == TileType)
 							{
-								VisualNode leftNode = left.VisualNodes[0];
+								VisualNode neighbourNode = neighbour.VisualNodes[0];
 
 								// A phase drift of more than 2 units from the neighbour is halved,
 								// pulling adjacent waves back into step.
-								if (Math.Abs(leftNode.PositionY - VisualNodes[0].PositionY) > 2)
+								if (Math.Abs(neighbourNode.PositionY - VisualNodes[0].PositionY) > 2)
 								{
-									if (leftNode.PositionY < leftNode.MaxPositionY)
+									if (neighbourNode.PositionY < neighbourNode.MaxPositionY)
 									{
-										VisualNodes[0].PositionY = (leftNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
-										VisualNodes[0].MoveYDir = leftNode.MoveYDir;
+										VisualNodes[0].PositionY = (neighbourNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
+										VisualNodes[0].MoveYDir = neighbourNode.MoveYDir;
 									}
 									else
 									{
-										VisualNodes[0].PositionY = (leftNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
-										VisualNodes[0].MoveYDir = -leftNode.MoveYDir;
+										VisualNodes[0].PositionY = (neighbourNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
+										VisualNodes[0].MoveYDir = -neighbourNode.MoveYDir;
 									}
 								}
 							}
