@@ -93,9 +93,7 @@ namespace Fenvivel.Entities
                 chunk = MC.Curr.World.GetChunkAt(32);
                 if (chunk != null && chunk.ChunkLoaded)
                 {
-                    var x = 21;
-                    var y = 21;
-                    SetLoc(x, y);
+                    SetLoc(21, 21);
                     break;
                 }
                 else

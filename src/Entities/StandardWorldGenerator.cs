@@ -124,7 +124,6 @@ namespace Fenvivel.Entities
         {
             int i = 0;
             int j = 0;
-            j = 0;
             for (; j < World.Columns; j++)
             {
                 chunk.Map[i * World.Columns + j] = (byte)Blocks.DeepWater;

@@ -1333,9 +1333,9 @@ namespace Fenvivel.Entities
                         if (usedInventoryItem != null && usedInventoryItem.Entity is GameEntities.Torch)
                             new Fire().Attach(tile);
 
-                    var randomColor = tile.PunchColor;
+                    var punchColor = tile.PunchColor;
 
-                    new Particles(tile.Node.Position, randomColor, randomColor, CCRandom.GetRandomInt(3, 10), new CCPoint(0, 150), 1, 4, 50, 0.2f, true).Start();
+                    new Particles(tile.Node.Position, punchColor, punchColor, CCRandom.GetRandomInt(3, 10), new CCPoint(0, 150), 1, 4, 50, 0.2f, true).Start();
 
 
                     // Once the tile's HP reaches 0 it breaks. Trunks go to CutTree. Other blocks
@@ -2297,7 +2297,7 @@ namespace Fenvivel.Entities
 
                 ToggleFeaturesImproved(candidates, false);
 
-                var listToSpawn = new List<Civilization>();
+                var spawnedCivs = new List<Civilization>();
 
                 int ind = 0;
 
@@ -2319,7 +2319,7 @@ namespace Fenvivel.Entities
                                 if (!possibleTile.HasMountain && possibleTile.IsPassable)
 
                                     if (CCRandom.GetRandomInt(0, 100) < 5)
-                                        if (IsAtMinimalDistanceFromOtherCiv(listToSpawn, possibleTile, 5))
+                                        if (IsAtMinimalDistanceFromOtherCiv(spawnedCivs, possibleTile, 5))
                                         {
                                             Settler sSettler;
                                             Cog cog = null;
@@ -2355,7 +2355,7 @@ namespace Fenvivel.Entities
 
                                             civ.IsSpawned = true;
                                             civ.SpawnedTile = possibleTile;
-                                            listToSpawn.Add(civ);
+                                            spawnedCivs.Add(civ);
 
                                             if (civ.PlayerType == PlayerType.Player)
                                             {
