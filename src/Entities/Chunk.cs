@@ -94,7 +94,7 @@ namespace Fenvivel.Entities
         /// currently visible. The circle within radius becomes 2, then a ring one tile wider is
         /// lifted from 0 to 1 only, which never downgrades a 2.
         /// </summary>
-        public void RevealForOfWar(int x, int y, int radius, Fenvivel.Shared.Entities.GameEntities.Civilization civ)
+        public void RevealFogOfWar(int x, int y, int radius, Fenvivel.Shared.Entities.GameEntities.Civilization civ)
         {
             for (int xx = x - radius; xx <= x + radius; xx++)
             {
@@ -173,11 +173,11 @@ namespace Fenvivel.Entities
                 InitialTreasuresAdded = true;
                 // Runs at most once per chunk; only 33% of chunks get a dungeon, and the first
                 // noise hit in rows 30 down to 0 is used.
-                if (CCRandom.GetRandomInt(0, 100) < 33)
+                if (CCRandom.GetRandomInt(0, 100) < GConst.DungeonProbability)
                 {
                     for (int x = 0; x < Configuration.MapWidth; x++)
                     {
-                        for (int y = 30; y >= 0; y--)
+                        for (int y = GConst.DungeonsLevel; y >= 0; y--)
                         {
                             var noise = GetNoise2D(x, y, 0.05f);
 
@@ -216,17 +216,17 @@ namespace Fenvivel.Entities
             {
                 // Only the bottom six rows are filled; every non-passable or empty cell becomes
                 // full lava.
-                for (int y = 5; y >= 0; y--)
+                for (int y = GConst.LavaLevel; y >= 0; y--)
                 {
                     try
                     {
                         int xW = GetWorldX(x);
-                        Tile lvl = GetTileAt(xW, y);
+                        Tile tile = GetTileAt(xW, y);
 
-                        if (lvl == null || !lvl.IsPassable)
+                        if (tile == null || !tile.IsPassable)
                         {
-                            if (lvl != null)
-                                RemoveTile(lvl, true);
+                            if (tile != null)
+                                RemoveTile(tile, true);
 
                             AddTile(Blocks.Lava, xW, y).FilledState = 1;
                         }
@@ -250,17 +250,17 @@ namespace Fenvivel.Entities
             {
                 // Each column is filled from row 45 downward until the first passable tile; that
                 // tile can get algae above it and then the column stops.
-                for (int y = 45; y >= 0; y--)
+                for (int y = GConst.SeaLevel; y >= 0; y--)
                 {
                     try
                     {
                         int xW = GetWorldX(x);
-                        Tile lvl = GetTileAt(xW, y);
+                        Tile tile = GetTileAt(xW, y);
 
-                        if (lvl == null || !lvl.IsPassable)
+                        if (tile == null || !tile.IsPassable)
                         {
-                            if (lvl != null)
-                                RemoveTile(lvl, true);
+                            if (tile != null)
+                                RemoveTile(tile, true);
 
                             // The area around each water tile is painted desert, limited to the
                             // mountain and grassland types listed above.
@@ -289,7 +289,7 @@ namespace Fenvivel.Entities
         {
             int xx = GetWorldX(x);
             Tile t;
-            int height = CCRandom.GetRandomInt(1, 7);
+            int height = CCRandom.GetRandomInt(1, GConst.MaxVinesHeight);
 
             // Vines cover the background tiles of this column from y up to y+height.
             for (int yy = y; yy < Math.Min(y + height, Configuration.MapHeight); yy++)
@@ -304,7 +304,7 @@ namespace Fenvivel.Entities
         {
             int xx = GetWorldX(x);
             Tile t;
-            int height = CCRandom.GetRandomInt(1, 7);
+            int height = CCRandom.GetRandomInt(1, GConst.MaxAlgaeHeight);
 
             // Algae grow upward from y and stop at the first tile that is not water.
             for (int yy = y; yy < Math.Min(y + height, Configuration.MapHeight); yy++)
@@ -454,7 +454,7 @@ namespace Fenvivel.Entities
             // together or GetTileAt would rebuild the removed tile from the stale byte.
             int index = tile.LocalY * Configuration.MapWidth + tile.LocalX;
             if (index >= 0 && index < map.Length)
-                map[index] = (byte)0;
+                map[index] = 0;
 
             MakeVoid(tile.LocalX, tile.LocalY);
             tile.IsPassable = false;
@@ -589,9 +589,9 @@ namespace Fenvivel.Entities
         public Blocks GetBlockType(int x, int y)
         {
             int xx = GetWorldX(x);
-            Tile tmxTile = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y);
-            if (tmxTile != null)
-                return tmxTile.TileType;
+            Tile tile = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y);
+            if (tile != null)
+                return tile.TileType;
             return Blocks.Bounds;
         }
 
@@ -1238,7 +1238,7 @@ namespace Fenvivel.Entities
 
         public  bool InitialFlowersGrowthDone { get; private set; }
 
-        internal void AddUnderegroundStuff()
+        internal void AddUndergroundStuff()
         {
             if (!InitialUndergroundStuffAdded)
             {
@@ -1254,7 +1254,7 @@ namespace Fenvivel.Entities
             {
                 // Diamonds are placed only in rows 15 down to 0 and only on stone faces that touch
                 // open background; one is attached per exposed side.
-                for (int y = 15; y >= 0; y--)
+                for (int y = GConst.DiamondsLevel; y >= 0; y--)
                 {
 
                     int xx = GetWorldX(x);
@@ -1265,15 +1265,15 @@ namespace Fenvivel.Entities
                         float noise = GetNoise2D(x, y, 0.1f);
                         if (noise > 0 && noise < 30)
                         {
-                            Tile neightbours;
-                            neightbours = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx - 1, y);
-                            if (neightbours != null && neightbours.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Left, false);
-                            neightbours = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx + 1, y);
-                            if (neightbours != null && neightbours.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Right, false);
-                            neightbours = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y + 1);
-                            if (neightbours != null && neightbours.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Top, false);
-                            neightbours = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y - 1);
-                            if (neightbours != null && neightbours.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Bottom, false);
+                            Tile neighbour;
+                            neighbour = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx - 1, y);
+                            if (neighbour != null && neighbour.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Left, false);
+                            neighbour = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx + 1, y);
+                            if (neighbour != null && neighbour.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Right, false);
+                            neighbour = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y + 1);
+                            if (neighbour != null && neighbour.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Top, false);
+                            neighbour = Fenvivel.Utils.MC.Curr.World.GetTileAt(xx, y - 1);
+                            if (neighbour != null && neighbour.TileType == Blocks.Background) new Diamond().Attach(tile, Direction.Bottom, false);
                         }
                     }
                 }
@@ -1428,8 +1428,8 @@ namespace Fenvivel.Entities
 
                 // The timed refresh runs at most once a second and only for a loaded chunk; force
                 // skips both checks.
-                var update1 = (ChunkLoaded && ((now - LastTimeLightMapUpdate).TotalSeconds >= 1));
-                if (update1 || force)
+                var timedUpdate = (ChunkLoaded && ((now - LastTimeLightMapUpdate).TotalSeconds >= 1));
+                if (timedUpdate || force)
                 {
                     if (lockObj == null)
                         lockObj = new object();
@@ -1452,7 +1452,7 @@ namespace Fenvivel.Entities
 
                             // update light emiting
                             ApplySunLight();
-                            ApplyLightEmiters(entities);
+                            ApplyLightEmitters(entities);
 
                             // Create the ray trace
                             // -----------------------------------
@@ -1570,7 +1570,7 @@ namespace Fenvivel.Entities
                 }
         }
 
-        private void ApplyLightEmiters(List<GameEntity> entities)
+        private void ApplyLightEmitters(List<GameEntity> entities)
         {
             foreach (GameEntity entity in entities)
             {
@@ -1631,9 +1631,7 @@ namespace Fenvivel.Entities
         {
             Initialize();
 
-            // Tiles are reloaded only for 64 columns regardless of MapWidth.
-            int width = 64;
-            for (int x = 0; x < width; x++)
+            for (int x = 0; x < Configuration.MapWidth; x++)
             {
                 for (int y = 0; y < Configuration.MapHeight; y++)
                 {
@@ -1708,9 +1706,7 @@ namespace Fenvivel.Entities
             if (initialized == false)
             {
                 Collisions = new MapCollisions();
-                // The light and byte maps use 42 rows and TileMap uses MapHeight; the two sizes
-                // must agree for the index math to hold.
-                lightMap = new Light[Configuration.MapWidth * 42];
+                lightMap = new Light[Configuration.MapWidth * Configuration.MapHeight];
                 ResetLight();
 
                 TileYieldsNode = new CCNode();
@@ -1788,7 +1784,7 @@ namespace Fenvivel.Entities
             {
                 // Scans down from row 41 and returns the first passable or fluid row. Returns 0 if
                 // none is found and -1 for x outside the chunk.
-                for (int height = 41; height >= 0; height--)
+                for (int height = Configuration.MapHeight - 1; height >= 0; height--)
                 {
                     int tile = this.map[height * Configuration.MapWidth + localX];
 
@@ -1808,12 +1804,12 @@ namespace Fenvivel.Entities
         /// </summary>
         public async void GenerateChunk(int seed, bool async = true)
         {
-            this.groundLevel = 35;
+            this.groundLevel = GConst.GroundLevel;
             scale = 0.02f;
             StandardWorldGenerator worldGenerator = new StandardWorldGenerator(this, seed);
 
             // The byte map is allocated before generation, because the generator writes into it.
-            map = new byte[Configuration.MapWidth * 42];
+            map = new byte[Configuration.MapWidth * Configuration.MapHeight];
 
             try
             {
@@ -1836,7 +1832,7 @@ namespace Fenvivel.Entities
 		{
 			// Tiles are 32 pixels wide, so one chunk spans 32 * MapWidth pixels; Floor keeps
 			// negative positions in the chunk to the left (for example -1 gives -1, not 0).
-			return Convert.ToInt32(Math.Floor(x / (32 * Configuration.MapWidth)));
+			return Convert.ToInt32(Math.Floor(x / (GConst.TileWidth * Configuration.MapWidth)));
 		}
 
 		// ----------------------------------
@@ -1847,11 +1843,11 @@ namespace Fenvivel.Entities
 			// recreate the original number
 			while (positionX < 0)
 			{
-				positionX += 32 * Configuration.MapWidth;
+				positionX += GConst.TileWidth * Configuration.MapWidth;
 			};
 
 			// Example with width 64 (2048 pixels per chunk): 3072 gives 150, and % 100 leaves 50.
-			return ((positionX / (32 * Configuration.MapWidth)) * 100) % 100;
+			return ((positionX / (GConst.TileWidth * Configuration.MapWidth)) * 100) % 100;
 		}
 
         public Light GetLight(int x, int y, Chunk checkFromChunk)
@@ -2056,7 +2052,7 @@ namespace Fenvivel.Entities
             // height falls here.
             if (idx >= 0 && idx < this.map.Length)
             {
-                int blockTypeId = (int)this.map[idx];
+                int blockTypeId = this.map[idx];
 
                 tile = TileMap[localX, localY];
 
@@ -2129,7 +2125,6 @@ namespace Fenvivel.Entities
                 // The render window scales with zoom; at zoom 400 it is 600 pixels plus a margin
                 // of 256 on each side.
                 float renderSize = 600 * (MC.Curr.TouchScreen.CurrentZoom / 400);
-                float mod = MC.Curr.TouchScreen.CurrentZoom / 400;
 
 				float minX = -curMoveX + camera.CenterInWorldspace.X - (renderSize / 2) - 256;
 				float maxX = -curMoveX + camera.CenterInWorldspace.X + (renderSize / 2) + 256;
@@ -2157,12 +2152,6 @@ namespace Fenvivel.Entities
                             e.Node.Visible = false;
                     }
                 }
-
-                int minXlocal = (int)minX / 32;
-                int maxXlocal = (int)maxX / 32;
-
-                int minYlocal = (int)minY / 32;
-                int maxYlocal = (int)maxY / 32;
 
                 Tile tile = null;
                 for (int x = 0; x < Configuration.MapWidth; x++)

@@ -84,7 +84,7 @@ namespace Fenvivel.Entities
             // timers.
             AssignAnimation(0);
             // HP is set from InitialHP, so every spawn restores full health at 10.
-            InitialHP = 10;
+            InitialHP = GConst.InitialPlayerHP;
             HP = InitialHP;
             Stop();
             Chunk chunk = null;
@@ -93,9 +93,7 @@ namespace Fenvivel.Entities
                 chunk = MC.Curr.World.GetChunkAt(32);
                 if (chunk != null && chunk.ChunkLoaded)
                 {
-                    var x = 21;
-                    var y = 21;
-                    SetLoc(x, y);
+                    SetLoc(21, 21);
                     break;
                 }
                 else

@@ -64,7 +64,7 @@ namespace Fenvivel.Entities
         /// </summary>
         private byte GetColorBrightness(Color c)
         {
-            return (byte)((double)c.R * 0.2126 + (double)c.G * 0.7152 + (double)c.B * 0.0722);
+            return (byte)(c.R * 0.2126 + c.G * 0.7152 + c.B * 0.0722);
         }
 
         internal void Update(float TimeHour, float seconds)
@@ -86,14 +86,13 @@ namespace Fenvivel.Entities
                 // previous sun light value.
                 GetSunAndSkyColor(TimeHour);
                 updateSkyTimer = 1;
-                var DarkestSkyColor = new CCColor4B(SkyColor.R, SkyColor.G, SkyColor.B, 255);
                 var lightestColor = new Color(Sun.SunColor.R, Sun.SunColor.G, Sun.SunColor.B);
                 var sunBrightness = GetColorBrightness(lightestColor);
 
                 // Clamped to at least 40 so night is never fully black. Black gives 0, which
                 // becomes 40.
-                if (sunBrightness < 40)
-                    sunBrightness = 40;
+                if (sunBrightness < GConst.MinSunLightValue)
+                    sunBrightness = GConst.MinSunLightValue;
 
                 Fenvivel.Utils.MC.Curr.World.SunLightValue = sunBrightness;
 

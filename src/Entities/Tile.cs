@@ -122,7 +122,7 @@ namespace Fenvivel.Entities
 		[NonSerialized]
 		private Dictionary<Direction, Tile> adjacentTiles = new Dictionary<Direction, Tile>();
 		[NonSerialized]
-		private string adjecentTilesKey = "";
+		private string adjacentTilesKey = "";
 		[NonSerialized]
 		public bool PeriodSet;
 		[NonSerialized]
@@ -246,22 +246,22 @@ namespace Fenvivel.Entities
 
 					MC.Curr.World.CurrentChunk.TileYieldsNode.AddChild(TileYields, 999999999);
 
-					var ResourceYield = Yield;
+					var resourceYield = Yield;
 
 					if (City != null)
 					{
 						// With a Granary in the city on this tile, the granary yield is added and
 						// 2 food is taken off the combined total.
-						var ci = City.Buildings.FirstOrDefault(y => y is Granary);
-						if (ci != null)
+						var granary = City.Buildings.FirstOrDefault(y => y is Granary);
+						if (granary != null)
 						{
-							ResourceYield += ci.Yield;
-							ResourceYield.Food.Count -= 2;
+							resourceYield += granary.Yield;
+							resourceYield.Food.Count -= 2;
 						}
 					}
 
 
-					var resources = ResourceYield.GetAll();
+					var resources = resourceYield.GetAll();
 
 					float x = -10;
 					float y = 8;
@@ -277,7 +277,7 @@ namespace Fenvivel.Entities
 					else if (resources.Count == 2)
 					{
 						x = 0;
-						y = 6; ;
+						y = 6;
 						py = 19.2f / 1.5f;
 					}
 					else if (resources.Count == 3)
@@ -298,17 +298,17 @@ namespace Fenvivel.Entities
 
 					int renglon = 0;
 
-					foreach (var graney in resources)
+					foreach (var resource in resources)
 					{
-						var node = GetResourceYieldSprite(graney); // un node con sprites de los recursos dentro.
+						var node = GetResourceYieldSprite(resource); // un node con sprites de los recursos dentro.
 						if (linearAlignment)
 							node.PositionX = 0;
-						else if (graney.Count < 5)
+						else if (resource.Count < 5)
 						{
 							// Icons for one resource are spaced 6 apart, so each row is shifted
 							// left by (count-1)*px*0.15 to keep it roughly centred. Example: 3
 							// food with px 16 shifts it 4.8 left.
-							node.PositionX = (float)(x - ((graney.Count - 1) * (px * 0.15)));
+							node.PositionX = (float)(x - ((resource.Count - 1) * (px * 0.15)));
 						}
 						else
 							node.PositionX = 0;
@@ -424,7 +424,7 @@ namespace Fenvivel.Entities
 					if (Node != null && Node.Visible)
 					{
 						PerformFluidAnimation(seconds);
-						PerfromFluidLogic();
+						PerformFluidLogic();
 
 						if (Node != null && Node.Visible)
 							if (TileType == Blocks.Lava)
@@ -438,7 +438,7 @@ namespace Fenvivel.Entities
 			}
 		}
 
-		public void PerfromFluidLogic()
+		public void PerformFluidLogic()
 		{
 			try
 			{
@@ -516,7 +516,7 @@ namespace Fenvivel.Entities
 						// After falling, the remaining level is averaged with same-fluid left and
 						// right neighbours. Example: 0.3, 0.9 and 0 give 1.2/3 = 0.4 for each
 						// tile.
-						var agvLevel = FilledState;
+						var avgLevel = FilledState;
 						float tilesCount = 1;
 
 
@@ -536,7 +536,7 @@ namespace Fenvivel.Entities
 
 							if (left != null && left.TileType == TileType)
 							{
-								agvLevel += left.FilledState;
+								avgLevel += left.FilledState;
 								tilesCount++;
 								leftTileActive = true;
 							}
@@ -554,7 +554,7 @@ namespace Fenvivel.Entities
 
 							if (right != null && right.TileType == TileType)
 							{
-								agvLevel += right.FilledState;
+								avgLevel += right.FilledState;
 								tilesCount++;
 								rightTileActive = true;
 							}
@@ -568,23 +568,23 @@ namespace Fenvivel.Entities
 							}
 						}
 
-						agvLevel /= tilesCount;
+						avgLevel /= tilesCount;
 
-						SetFluidFillLevel(agvLevel, top);
+						SetFluidFillLevel(avgLevel, top);
 						// Neighbours are only rewritten when they differ from the average by more
 						// than 0.01, which stops endless tiny updates.
 						if (leftTileActive)
 							if (left != null)
-								if (Math.Abs(left.FilledState - agvLevel) > 0.01f)
+								if (Math.Abs(left.FilledState - avgLevel) > 0.01f)
 								{
-									left.SetFluidFillLevel(agvLevel, top);
+									left.SetFluidFillLevel(avgLevel, top);
 									maxFluidFrameskip = 2;
 								}
 						if (rightTileActive)
 							if (right != null)
-								if (Math.Abs(right.FilledState - agvLevel) > 0.01f)
+								if (Math.Abs(right.FilledState - avgLevel) > 0.01f)
 								{
-									right.SetFluidFillLevel(agvLevel, top);
+									right.SetFluidFillLevel(avgLevel, top);
 									maxFluidFrameskip = 2;
 								}
 					}
@@ -744,11 +744,8 @@ namespace Fenvivel.Entities
 					}
 
 
-					int cursorX = MC.Curr.World.GameCursor.LocationX;
-					int cursorY = MC.Curr.World.GameCursor.LocationY;
-
 					if (Node != null)
-						Node.PositionY = (worldY * 32) - visualNode.MaxPositionY + visualNode.PositionY;
+						Node.PositionY = (worldY * GConst.TileHeight) - visualNode.MaxPositionY + visualNode.PositionY;
 
 				}
 
@@ -764,7 +761,7 @@ namespace Fenvivel.Entities
 				fluidAnimationLogicFrameskip2++;
 				if (fluidAnimationLogicFrameskip2 > 16)
 				{
-					UpdatePeriodFromAdjacendFluid();
+					UpdatePeriodFromAdjacentFluid();
 					fluidAnimationLogicFrameskip2 = 0;
 				}
 			}
@@ -773,36 +770,36 @@ namespace Fenvivel.Entities
 		/// <summary>
 		/// Analises nearby tiles and corrects period of the animation.
 		/// </summary>
-		private void UpdatePeriodFromAdjacendFluid()
+		private void UpdatePeriodFromAdjacentFluid()
 		{
 			if (IsTopFluid)
 			{
-				Tile left = MC.Curr.World.GetTileAt(worldX - 1, worldY);
-				if (left == null || left.TileType != TileType)
+				Tile neighbour = MC.Curr.World.GetTileAt(worldX - 1, worldY);
+				if (neighbour == null || neighbour.TileType != TileType)
 				{
-					left = MC.Curr.World.GetTileAt(worldX + 1, worldY);
+					neighbour = MC.Curr.World.GetTileAt(worldX + 1, worldY);
 				}
 
-				if (left != null)
-					if (left.VisualNodes != null)
-						if (left.VisualNodes.Count > 0)
-							if (left.TileType == TileType)
+				if (neighbour != null)
+					if (neighbour.VisualNodes != null)
+						if (neighbour.VisualNodes.Count > 0)
+							if (neighbour.TileType == TileType)
 							{
-								VisualNode leftNode = left.VisualNodes[0];
+								VisualNode neighbourNode = neighbour.VisualNodes[0];
 
 								// A phase drift of more than 2 units from the neighbour is halved,
 								// pulling adjacent waves back into step.
-								if (Math.Abs(leftNode.PositionY - VisualNodes[0].PositionY) > 2)
+								if (Math.Abs(neighbourNode.PositionY - VisualNodes[0].PositionY) > 2)
 								{
-									if (leftNode.PositionY < leftNode.MaxPositionY)
+									if (neighbourNode.PositionY < neighbourNode.MaxPositionY)
 									{
-										VisualNodes[0].PositionY = (leftNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
-										VisualNodes[0].MoveYDir = leftNode.MoveYDir;
+										VisualNodes[0].PositionY = (neighbourNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
+										VisualNodes[0].MoveYDir = neighbourNode.MoveYDir;
 									}
 									else
 									{
-										VisualNodes[0].PositionY = (leftNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
-										VisualNodes[0].MoveYDir = -leftNode.MoveYDir;
+										VisualNodes[0].PositionY = (neighbourNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
+										VisualNodes[0].MoveYDir = -neighbourNode.MoveYDir;
 									}
 								}
 							}
@@ -827,8 +824,8 @@ namespace Fenvivel.Entities
 						int depth = GetDepth(offsetXi);
 						if (depth > max)
 							max = depth;
-						Tile offseten = MC.Curr.World.GetTileAt(offsetXi, worldY);
-						if (offseten == null || offseten.TileType != Blocks.Water)
+						Tile tile = MC.Curr.World.GetTileAt(offsetXi, worldY);
+						if (tile == null || tile.TileType != Blocks.Water)
 						{
 							break;
 						}
@@ -841,8 +838,8 @@ namespace Fenvivel.Entities
 						int depth = GetDepth(offsetXi);
 						if (depth > max)
 							max = depth;
-						Tile offseten = MC.Curr.World.GetTileAt(offsetXi, worldY);
-						if (offseten == null || offseten.TileType != Blocks.Water)
+						Tile tile = MC.Curr.World.GetTileAt(offsetXi, worldY);
+						if (tile == null || tile.TileType != Blocks.Water)
 						{
 							break;
 						}
@@ -1077,7 +1074,7 @@ namespace Fenvivel.Entities
 					IsFlammable = false;
 					HitSound = "Shoveling 3";
 					SpriteFileName = "sand.png";
-					HP = 4; ;
+					HP = 4;
 					IsPassable = true;
 					CanCreateBackgroundTile = true;
 
@@ -1233,13 +1230,13 @@ namespace Fenvivel.Entities
 				var top = MC.Curr.World.GetTileAt(LocalX, LocalY + 1);
 				var bottom = MC.Curr.World.GetTileAt(LocalX, LocalY - 1);
 				if (left != null)
-					adjecentTilesKey += left.TileType + "_";
+					adjacentTilesKey += left.TileType + "_";
 				if (right != null)
-					adjecentTilesKey += right.TileType + "_";
+					adjacentTilesKey += right.TileType + "_";
 				if (top != null)
-					adjecentTilesKey += top.TileType + "_";
+					adjacentTilesKey += top.TileType + "_";
 				if (bottom != null)
-					adjecentTilesKey += bottom.TileType + "_";
+					adjacentTilesKey += bottom.TileType + "_";
 
 				adjacentTiles.Add(Direction.Left, left);
 				adjacentTiles.Add(Direction.Right, right);
@@ -1268,7 +1265,7 @@ namespace Fenvivel.Entities
 
 					GetAdjacentTiles();
 					Tiles.CreateOrGetMaskFrame(maskId);
-					var texture = Tiles.CreateOrGetMaskedSprite(Sprite, SpriteFileName, maskId, adjacentTiles, adjecentTilesKey, this); //Lo creo si no existe
+					var texture = Tiles.CreateOrGetMaskedSprite(Sprite, SpriteFileName, maskId, adjacentTiles, adjacentTilesKey, this); //Lo creo si no existe
 					Node.AddChild(texture, 999999999);
 					maskAdded = true;
 				}
@@ -1286,10 +1283,10 @@ namespace Fenvivel.Entities
 
 				// The chunk map is a flat array with 64 tiles per row, so +64 is the tile above
 				// and -64 the tile below; the bounds checks keep each index inside the array.
-				var top = (index + 64 < CurrentChunk.Map.Length) && IsSimilar(CurrentChunk.Map[index + 64]) ? 1 : 0;
+				var top = (index + GConst.ChunkWidth < CurrentChunk.Map.Length) && IsSimilar(CurrentChunk.Map[index + GConst.ChunkWidth]) ? 1 : 0;
 				// Index 0 is treated as out of range here because the test is "> 0", not ">= 0".
 				var left = (index - 1 > 0) && IsSimilar(CurrentChunk.Map[index - 1]) ? 1 : 0;
-				var bottom = (index - 64 > 0) && IsSimilar(CurrentChunk.Map[index - 64]) ? 1 : 0;
+				var bottom = (index - GConst.ChunkWidth > 0) && IsSimilar(CurrentChunk.Map[index - GConst.ChunkWidth]) ? 1 : 0;
 				var right = (index + 1 < CurrentChunk.Map.Length) && IsSimilar(CurrentChunk.Map[index + 1]) ? 1 : 0;
 				// Bitmask of same-kind neighbours: left=8, bottom=4, right=2, top=1, so 0..15.
 				// Example: left and right similar gives 8+2=10; 15 means all four sides match and
@@ -1305,10 +1302,10 @@ namespace Fenvivel.Entities
 			// Each side is 1 when the neighbour's fog value is 0 or 1 or the neighbour lies
 			// outside the 64x42 grid, and 0 otherwise; bits are packed the same way as in
 			// GetMaskId.
-			var top = (LocalY + 1 < 42) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != (byte)0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != (byte)1) ? 0 : 1;
-			var right = (LocalX + 1 < 64) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != (byte)0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != (byte)1) ? 0 : 1;
-			var bottom = (LocalY - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != (byte)0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != (byte)1) ? 0 : 1;
-			var left = (LocalX - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != (byte)0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != (byte)1) ? 0 : 1;
+			var top = (LocalY + 1 < GConst.ChunkHeight) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY + 1] != 1) ? 0 : 1;
+			var right = (LocalX + 1 < GConst.ChunkWidth) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX + 1, LocalY] != 1) ? 0 : 1;
+			var bottom = (LocalY - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX, LocalY - 1] != 1) ? 0 : 1;
+			var left = (LocalX - 1 >= 0) && (MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != 0 && MC.Curr.World.PlayerCiv.FogOfWar[LocalX - 1, LocalY] != 1) ? 0 : 1;
 
 			// This writes into the shared maskId field, which is also the id DrawFOW uses to fetch
 			// the fog frame.
@@ -1322,8 +1319,8 @@ namespace Fenvivel.Entities
 		{
 			// A side bit is 1 when the neighbour has the same owner or lies outside the 64x42
 			// grid, so the border is drawn only where ownership changes.
-			var top = (LocalY + 1 < 42) && (MC.Curr.World.CurrentChunk.TileMap[LocalX, LocalY + 1].CivilizationOwner != CivilizationOwner) ? 0 : 1;
-			var right = (LocalX + 1 < 64) && (MC.Curr.World.CurrentChunk.TileMap[LocalX + 1, LocalY].CivilizationOwner != CivilizationOwner) ? 0 : 1;
+			var top = (LocalY + 1 < GConst.ChunkHeight) && (MC.Curr.World.CurrentChunk.TileMap[LocalX, LocalY + 1].CivilizationOwner != CivilizationOwner) ? 0 : 1;
+			var right = (LocalX + 1 < GConst.ChunkWidth) && (MC.Curr.World.CurrentChunk.TileMap[LocalX + 1, LocalY].CivilizationOwner != CivilizationOwner) ? 0 : 1;
 			var bottom = (LocalY - 1 >= 0) && (MC.Curr.World.CurrentChunk.TileMap[LocalX, LocalY - 1].CivilizationOwner != CivilizationOwner) ? 0 : 1;
 			var left = (LocalX - 1 >= 0) && (MC.Curr.World.CurrentChunk.TileMap[LocalX - 1, LocalY].CivilizationOwner != CivilizationOwner) ? 0 : 1;
 
@@ -1500,7 +1497,6 @@ namespace Fenvivel.Entities
 						else if (TileType == Blocks.Void)
 						{ //este caso no se entra nunca
 							zOrder = -70;
-							zOrder = -70;
 						}
 						else
 						{
@@ -1583,11 +1579,11 @@ namespace Fenvivel.Entities
 
 		internal void HitWithTool(GameEntity usedTool)
 		{
-			var newHp = 1;
+			var damage = 1;
 			if (usedTool != null)
 				if (usedTool is Tool)
-					newHp = ((Tool)usedTool).GetStengthAgainst(this);
-			HP -= newHp;
+					damage = ((Tool)usedTool).GetStengthAgainst(this);
+			HP -= damage;
 			UpdateDestroyingImage();
 			Highlight();
 		}
@@ -1683,7 +1679,6 @@ namespace Fenvivel.Entities
 
 			try
 			{
-				var entitiesToDetatch = new List<GameEntity>();
 				try
 				{
 					// The loop walks backwards because Detatch may remove the entity from this
@@ -1745,8 +1740,6 @@ namespace Fenvivel.Entities
 			CCColor3B newSpriteColor;
 			if (TileType == Blocks.Water && MC.Curr.World != null && MC.Curr.World.Sky != null)
 			{
-				var skyColor = MC.Curr.World.Sky.SkyColor;
-				var a = new Light(MC.Curr.World.Sky.SkyColor, (int)(light.LightValue * 0.7f));
 				newSpriteColor = light.GetColor();
 
 				Sprite.BlendFunc = CCBlendFunc.AlphaBlend;
@@ -1883,7 +1876,7 @@ namespace Fenvivel.Entities
 
 		public float PositionX
 		{
-			get { return worldX * 32; }
+			get { return worldX * GConst.TileWidth; }
 		}
 
 		public float PositionY
@@ -1894,9 +1887,9 @@ namespace Fenvivel.Entities
 					if (VisualNodes != null)
 					{
 						VisualNode mainNode = VisualNodes[0];
-						return (worldY * 32) - mainNode.MaxPositionY + mainNode.PositionY;
+						return (worldY * GConst.TileHeight) - mainNode.MaxPositionY + mainNode.PositionY;
 					}
-				return worldY * 32;
+				return worldY * GConst.TileHeight;
 			}
 		}
 
@@ -1961,7 +1954,7 @@ namespace Fenvivel.Entities
 			// Spread strength falls off with distance in tiles from the city, plus one so the city
 			// tile gets full strength. Example: two tiles away gives 1/3 of a quarter of this
 			// civ's influence.
-			var dist = CCPoint.Distance(city.Node.Position, Position) / 32 + 1;
+			var dist = CCPoint.Distance(city.Node.Position, Position) / GConst.TileWidth + 1;
 
 			if (dist == 0)
 				dist = 1;
@@ -1983,7 +1976,7 @@ namespace Fenvivel.Entities
 					// Each neighbour ends up with a net 10% of the strength it was given. The full
 					// amount is added first so the ownership check sees it, then 90% is taken
 					// back.
-					surroundingTile.SubstractInfluence(civ, strengthPerTile*0.9f );
+					surroundingTile.SubtractInfluence(civ, strengthPerTile*0.9f );
 				}
 
 			tile.SurroundingTilesCultureProcessed = true;
@@ -1997,7 +1990,7 @@ namespace Fenvivel.Entities
 				}
         }
 
-		private void SubstractInfluence(Civilization civ, float strength)
+		private void SubtractInfluence(Civilization civ, float strength)
 		{ 
 			if (CivInfluences == null)
 				CivInfluences = new List<CivInfluence>();
@@ -2024,7 +2017,7 @@ namespace Fenvivel.Entities
 		{
 			var realTotal = TotalInfluence;
 			var civTotal = CivInfluences.Where(ci => ci.CivID == civ.ID).Sum(ci => ci.Influence);
-			var dist = CCPoint.Distance(city.Node.Position, Position) / 32;
+			var dist = CCPoint.Distance(city.Node.Position, Position) / GConst.TileWidth;
 
 			// The influence needed grows with the square of the distance and with the terrain
 			// modifier, so far or harsh tiles are harder to take. The civ must hold more than half
@@ -2086,7 +2079,7 @@ namespace Fenvivel.Entities
 
 			// Taking a tile reveals fog one tile around it for the new owner and redraws all
 			// borders.
-			CurrentChunk.RevealForOfWar(LocalX, LocalY, 1, CivilizationOwner);
+			CurrentChunk.RevealFogOfWar(LocalX, LocalY, 1, CivilizationOwner);
 			MC.Curr.World.CurrentChunk.DrawCivBorders();
 		}
 
@@ -2334,9 +2327,9 @@ namespace Fenvivel.Entities
 		{
 			get
 			{
-				var surrondingTiles = MC.Curr.World.GetSurroundingTilesDiagonal(LocalX, LocalY, 3, true, false);
+				var surroundingTiles = MC.Curr.World.GetSurroundingTilesDiagonal(LocalX, LocalY, 3, true, false);
 
-				if (surrondingTiles.Any(t => t == null ? false : t.HasCity))
+				if (surroundingTiles.Any(t => t == null ? false : t.HasCity))
 					return false;
 
 				return true;
@@ -2440,7 +2433,7 @@ namespace Fenvivel.Entities
 			if (enemyUnit != null)
 				return (UnitEntity)enemyUnit;
 			if (HasCity)
-				return (City)City;
+				return City;
 			return null;
 		}
 

@@ -358,9 +358,9 @@ namespace Fenvivel.Entities
             // read. ElementAt makes the loop quadratic in the number of chunks.
             for (int i = chunks.Count - 1; i >= 0; i--)
             {
-                var chunkKvP = chunks.Values.ElementAt(i);
-                if (chunkKvP.X < CurrentChunk.X - 2 || chunkKvP.X > CurrentChunk.X + 2)
-                    chunkKvP.ChunkLoaded = false;
+                var chunk = chunks.Values.ElementAt(i);
+                if (chunk.X < CurrentChunk.X - 2 || chunk.X > CurrentChunk.X + 2)
+                    chunk.ChunkLoaded = false;
             }
         }
 
@@ -769,7 +769,7 @@ namespace Fenvivel.Entities
 
                 MC.Curr.World.GameCursor.Save();
 
-                GameController.SaveObject(MC.Curr.World, "world1.sav");
+                GameController.SaveObject(MC.Curr.World, GConst.SavegameFile);
             }
             catch (Exception ex)
             {
@@ -940,7 +940,7 @@ namespace Fenvivel.Entities
 
 
 
-            ReloadOnlyNeccesaryChunks(CurrentChunk);
+            ReloadOnlyNecessaryChunks(CurrentChunk);
 
             var camFound = false;
             foreach (var entity in CurrentEntities)
@@ -1021,14 +1021,14 @@ namespace Fenvivel.Entities
         /// The IsInitialized flag is cleared on every chunk, but only the current chunk and its
         /// direct neighbours are reloaded and attached.
         /// </summary>
-        internal void ReloadOnlyNeccesaryChunks(Chunk chunk)
+        internal void ReloadOnlyNecessaryChunks(Chunk chunk)
         {
             if (chunk != null)
             {
                 for (int i = chunks.Values.Count - 1; i >= 0; i--)
                 {
-                    var chunkKvP = chunks.Values.ElementAt(i);
-                    chunkKvP.IsInitialized = false;
+                    var storedChunk = chunks.Values.ElementAt(i);
+                    storedChunk.IsInitialized = false;
                 }
                 foreach (var c in ActiveChunks)
                 {
@@ -1113,7 +1113,6 @@ namespace Fenvivel.Entities
 
                 if (entity.Sprite != null && Sky != null)
                 {
-                    var skyCol = Sky.SkyColor;
                     entity.ApplyLight(new Light(Sky.SkyColor, 255));
                 }
 
@@ -1261,12 +1260,11 @@ namespace Fenvivel.Entities
             if (livingEntity is GameCursor)
             {
                 // For Place by the cursor, the target is shifted by how far the cursor node has
-                // moved from its starting position. The variables are named the other way round:
-                // dy holds the X difference and dx holds the Y difference.
-                var dy = (MC.Curr.World.PlayerInitialPositionX - MC.Curr.World.GameCursor.Node.PositionX);
-                var dx = (MC.Curr.World.PlayerInitialPositionY - MC.Curr.World.GameCursor.Node.PositionY);
+                // moved from its starting position.
+                var dx = (MC.Curr.World.PlayerInitialPositionX - MC.Curr.World.GameCursor.Node.PositionX);
+                var dy = (MC.Curr.World.PlayerInitialPositionY - MC.Curr.World.GameCursor.Node.PositionY);
 
-                CCPoint cameraDifference = new CCPoint(dy, dx);
+                CCPoint cameraDifference = new CCPoint(dx, dy);
                 if (currentAction == ActionTypes.Place)
                     p -= cameraDifference;
 
@@ -1279,7 +1277,7 @@ namespace Fenvivel.Entities
             var result = new ActionResult();
 
 
-            if (distance > 80)
+            if (distance > GConst.ActionMaxRange)
                 return result;
 
             var point = new Location(p);
@@ -1322,7 +1320,6 @@ namespace Fenvivel.Entities
                 {
                     if (usedInventoryItem != null && usedInventoryItem.Entity is Tool)
                     {
-                        var tool = ((usedInventoryItem.Entity as Tool));
                         tile.HitWithTool(usedInventoryItem.Entity);
                         livingEntity.Inventory.UseCurrentItem();
                     }
@@ -1336,9 +1333,9 @@ namespace Fenvivel.Entities
                         if (usedInventoryItem != null && usedInventoryItem.Entity is GameEntities.Torch)
                             new Fire().Attach(tile);
 
-                    var randomColor = tile.PunchColor;
+                    var punchColor = tile.PunchColor;
 
-                    new Particles(tile.Node.Position, randomColor, randomColor, CCRandom.GetRandomInt(3, 10), new CCPoint(0, 150), 1, 4, 50, 0.2f, true).Start();
+                    new Particles(tile.Node.Position, punchColor, punchColor, CCRandom.GetRandomInt(3, 10), new CCPoint(0, 150), 1, 4, 50, 0.2f, true).Start();
 
 
                     // Once the tile's HP reaches 0 it breaks. Trunks go to CutTree. Other blocks
@@ -1643,7 +1640,7 @@ namespace Fenvivel.Entities
         internal void AddUndergroundStuff()
         {
             foreach (var chunk in ActiveChunks)
-                chunk.AddUnderegroundStuff();
+                chunk.AddUndergroundStuff();
         }
 
         internal void FillFluids()
@@ -1651,7 +1648,7 @@ namespace Fenvivel.Entities
             try
             {
                 foreach (var chunk in ActiveChunks)
-                    chunk.FillFluids(); ;
+                    chunk.FillFluids();
             }
             catch (Exception ex)
             {
@@ -1683,7 +1680,7 @@ namespace Fenvivel.Entities
         /// </summary>
         private void DoDamageToNearbyEnemies(UnitEntity livingEntity, Location actionPoint, InventoryItem usedItem)
         {
-            var entities = GetEntitiesAt(actionPoint.X, actionPoint.Y, 64);
+            var entities = GetEntitiesAt(actionPoint.X, actionPoint.Y, GConst.AttackMaxRange);
 
             foreach (var entity in entities)
             {
@@ -1910,23 +1907,23 @@ namespace Fenvivel.Entities
         /// </summary>
         public bool CreateBackgroundTile(Chunk chunk, Tile tile, int wX, int wY, bool specifiedType = false, Blocks tileType = Blocks.Background)
         {
-            bool success = false;
-            bool doo = false;
+            bool missing = false;
+            bool write = false;
             var toUpdateTile = chunk.GetTileAt(wX, wY);
             if (toUpdateTile != null && (toUpdateTile.ToRemove || (!toUpdateTile.IsBackground && (toUpdateTile.TileType == Blocks.Void || toUpdateTile.TileType == Blocks.Background))))
-                doo = true;
+                write = true;
             else if (toUpdateTile == tile)
-                doo = true;
+                write = true;
             else if (toUpdateTile == null)
             {
-                success = true;
-                doo = true;
+                missing = true;
+                write = true;
             }
 
-            if (doo)
+            if (write)
             {
 
-                if (success)
+                if (missing)
                     toUpdateTile = chunk.AddTile(Blocks.Void, wX, wY);
 
                 if (toUpdateTile.ToRemove)
@@ -1945,7 +1942,7 @@ namespace Fenvivel.Entities
                 
                 chunk.MakeVoid(toUpdateTile.LocalX, toUpdateTile.LocalY);
             }
-            return doo;
+            return write;
         }
 
 
@@ -1989,12 +1986,12 @@ namespace Fenvivel.Entities
                 }
 
                 var hasNaturalNeighbour = tile.HasNaturalNeighbour();
-                var hasSimilarNeighobur = tile.HasSimilarNeighbour();
+                var hasSimilarNeighbour = tile.HasSimilarNeighbour();
 
 
                 if (!tile.IsBackground)
                 {
-                    if (!tile.IsNatural && hasSimilarNeighobur)
+                    if (!tile.IsNatural && hasSimilarNeighbour)
                     {
                         belowTile = chunk.GetTileAt(tile.worldX, tile.worldY + 1);
                         var ll = chunk.GetTileAt(tile.worldX - 1, tile.worldY);
@@ -2089,7 +2086,7 @@ namespace Fenvivel.Entities
                 if (!trunkFound)
                 {
                     PhysicsEntity newLeafe = null;
-                    if (CCRandom.GetRandomInt(0, 100) < 2)
+                    if (CCRandom.GetRandomInt(0, 100) < GConst.SaplingProbability)
                         newLeafe = new TreeSapling();
                     else
                         newLeafe = new Leaf();
@@ -2116,7 +2113,7 @@ namespace Fenvivel.Entities
         /// This looks for a trunk in the 3x3 block around the tile. If a trunk is found, the search
         /// recurses into the neighbouring leaves.
         /// </summary>
-        private void IsLeaveStillAlive(Chunk chunk, Tile tile)
+        private void IsLeafStillAlive(Chunk chunk, Tile tile)
         {
             if (tile != null)
             {
@@ -2142,7 +2139,7 @@ namespace Fenvivel.Entities
                 if (!trunkFound)
                 {
                     PhysicsEntity newLeafe = null;
-                    if (CCRandom.GetRandomInt(0, 100) < 2)
+                    if (CCRandom.GetRandomInt(0, 100) < GConst.SaplingProbability)
                         newLeafe = new TreeSapling();
                     else
                         newLeafe = new Leaf();
@@ -2168,7 +2165,7 @@ namespace Fenvivel.Entities
                             {
                                 var t = MC.Curr.World.GetTileAt(x, y);
                                 if (t != null && t.TileType == Blocks.Leafes)
-                                    IsLeaveStillAlive(chunk, t);
+                                    IsLeafStillAlive(chunk, t);
                             }
                         }
                     }
@@ -2216,16 +2213,16 @@ namespace Fenvivel.Entities
 
         public List<Tile> GetLeftRightTiles(int x, int y)
         {
-            List<Tile> left = new List<Tile>();
+            List<Tile> tiles = new List<Tile>();
             var l = GetTileAt(x - 1, y);
             if (l != null)
-                left.Add(l);
+                tiles.Add(l);
 
             var r = GetTileAt(x + 1, y);
             if (r != null)
-                left.Add(r);
+                tiles.Add(r);
 
-            return left;
+            return tiles;
         }
 
         /// <summary>
@@ -2300,7 +2297,7 @@ namespace Fenvivel.Entities
 
                 ToggleFeaturesImproved(candidates, false);
 
-                var listToSpawn = new List<Civilization>();
+                var spawnedCivs = new List<Civilization>();
 
                 int ind = 0;
 
@@ -2322,7 +2319,7 @@ namespace Fenvivel.Entities
                                 if (!possibleTile.HasMountain && possibleTile.IsPassable)
 
                                     if (CCRandom.GetRandomInt(0, 100) < 5)
-                                        if (IsAtMinimalDistanceFromOtherCiv(listToSpawn, possibleTile, 5))
+                                        if (IsAtMinimalDistanceFromOtherCiv(spawnedCivs, possibleTile, 5))
                                         {
                                             Settler sSettler;
                                             Cog cog = null;
@@ -2358,7 +2355,7 @@ namespace Fenvivel.Entities
 
                                             civ.IsSpawned = true;
                                             civ.SpawnedTile = possibleTile;
-                                            listToSpawn.Add(civ);
+                                            spawnedCivs.Add(civ);
 
                                             if (civ.PlayerType == PlayerType.Player)
                                             {
@@ -2434,13 +2431,13 @@ namespace Fenvivel.Entities
 
             foreach (var chunk in chunks.Values.ToList())
             {
-                MaxAnimalCount += 3;
+                MaxAnimalCount += GConst.MaxAnimalsPerChunk;
 
                 MaxCitizenCount += chunk.Entities.Where(e => e is Door && e.IsAttached).Count();
 
                 MaxShipsCount += 1;
-                if (MaxShipsCount >= 1)
-                    MaxShipsCount = 1;
+                if (MaxShipsCount >= GConst.MaxShipsPerWorld)
+                    MaxShipsCount = GConst.MaxShipsPerWorld;
             }
         }
 
@@ -2450,7 +2447,7 @@ namespace Fenvivel.Entities
         /// </summary>
         private void SpawnEnemies(Chunk chunk)
         {
-            if (chunk.Enemies.Count < 8)
+            if (chunk.Enemies.Count < GConst.MaxEnemiesPerChunk)
                 for (int x = 0; x < Consts.MapW; x++)
                     for (int y = 0; y < Consts.MapH; y++)
                     {
@@ -2458,7 +2455,7 @@ namespace Fenvivel.Entities
                         if (chunk.lightMap != null)
                             if (chunk.lightMap[index] != null)
                                 if (chunk.lightMap[index].LightValue > 1 || y <= 35)
-                                    if (chunk.lightMap[index].LightValue < 70)
+                                    if (chunk.lightMap[index].LightValue < GConst.EnemySpawnMaxLightValue)
                                         if (chunk.LightmapAtLeastOnceCalculated)
                                         {
                                             int xx = x + chunk.X * Consts.MapW;
@@ -2473,7 +2470,7 @@ namespace Fenvivel.Entities
 
                                                         if (tile == null || (tile != null && !tile.IsFluid && !tile.IsPassable))
                                                         {
-                                                            if (Enemies.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < 100)) continue;
+                                                            if (Enemies.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < GConst.EnemyMinimumSpawnDistance)) continue;
 
                                                             if (CCRandom.GetRandomInt(0, 100) < 50)
                                                                 SpawnEntity(typeof(Zombie), xx, y);
@@ -2481,7 +2478,7 @@ namespace Fenvivel.Entities
                                                                 SpawnEntity(typeof(Skeleton), xx, y);
 
 
-                                                            if (chunk.Enemies.Count >= 8)
+                                                            if (chunk.Enemies.Count >= GConst.MaxEnemiesPerChunk)
                                                                 return;
                                                         }
                                                     }
@@ -2520,7 +2517,7 @@ namespace Fenvivel.Entities
                                 isInWater = true;
 
 
-                            if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y - 1)) < 100))
+                            if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y - 1)) < GConst.AnimalMinimumSpawnDistance))
                             {
                                 GameEntity entity = null;
 
@@ -2538,7 +2535,7 @@ namespace Fenvivel.Entities
                             }
                         }
 
-                    if (animals.Count >= 3 || allAnimals.Count >= MaxAnimalCount)
+                    if (animals.Count >= GConst.MaxAnimalsPerChunk || allAnimals.Count >= MaxAnimalCount)
                         return;
                 }
         }
@@ -2588,7 +2585,7 @@ namespace Fenvivel.Entities
 
                         }
 
-                    if (ships.Count >= 1 || allShips.Count >= MaxShipsCount)
+                    if (ships.Count >= GConst.MaxShipsPerChunk || allShips.Count >= MaxShipsCount)
                         return;
                 }
         }
@@ -2651,14 +2648,14 @@ namespace Fenvivel.Entities
                                 if (tileUpper.IsPassable)
                                     continue;
 
-                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < 100))
+                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(xx, y)) < GConst.CitizenMinimumSpawnDistance))
                             {
                                 var c = new Settler();
                                 AddEntity(c, xx, y);
                             }
                         }
 
-                    if (chunk.Citizens.Count >= 2 || Citizens.Count >= MaxCitizenCount)
+                    if (chunk.Citizens.Count >= GConst.MaxCitizensPerChunk || Citizens.Count >= MaxCitizenCount)
                         return;
                 }
         }
@@ -2674,7 +2671,6 @@ namespace Fenvivel.Entities
             float xx = x * Consts.TileSize;
             float yy = y * Consts.TileSize;
 
-            var chunk = GetChunkAt(x);
             foreach (var ch in ActiveChunks)
             {
                 var currEntities = GetEntitiesAt(xx, yy, distance, ch).ToList();
@@ -2733,7 +2729,7 @@ namespace Fenvivel.Entities
         /// </summary>
         public bool CanSpawn(int x, int y)
         {
-            if (CCPoint.Distance(GameCursor.Node.Position, new CCPoint(x * Consts.TileSize, y * Consts.TileSize)) > Consts.TileSize*10)
+            if (CCPoint.Distance(GameCursor.Node.Position, new CCPoint(x * Consts.TileSize, y * Consts.TileSize)) > Consts.TileSize * GConst.MinTileDistanceSpawn)
             {
                 var chunk = GetChunkAt(x);
                 if (chunk != null)
