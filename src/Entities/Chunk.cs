@@ -2124,7 +2124,7 @@ namespace Fenvivel.Entities
 
                 // The render window scales with zoom; at zoom 400 it is 600 pixels plus a margin
                 // of 256 on each side.
-                float renderSize = 600 * (MC.Curr.TouchScreen.CurrentZoom / 400);
+                float renderSize = GConst.ScreenWidth * (MC.Curr.TouchScreen.CurrentZoom / GConst.InitialZoom);
 
 				float minX = -curMoveX + camera.CenterInWorldspace.X - (renderSize / 2) - 256;
 				float maxX = -curMoveX + camera.CenterInWorldspace.X + (renderSize / 2) + 256;
