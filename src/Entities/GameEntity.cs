@@ -396,7 +396,8 @@ namespace Fenvivel.Entities
             {
                 try
                 {
-                    this.RequiredProduction = new ResourceYield();
+                    if (this.RequiredProduction == null)
+                        this.RequiredProduction = new ResourceYield();
 
                     if (this.IdleSound == null)
                         this.IdleSound = new List<string>();

@@ -190,10 +190,12 @@ namespace Fenvivel.Tests
             {
                 h.StartNewGame();
                 var w = MC.Curr.World;
-                // The AI's settlers found their cities in the first turns.
-                for (int i = 0; i < 3 && !w.Civilizations.Any(c => c.Cities.Any()); i++)
+                // The AI's settlers found their cities in the first turns, and their cities make
+                // progress on what they produce.
+                Func<City, bool> inProgress = x => Produced(x).Any(r => r.CurrentlyProduced > 0);
+                for (int i = 0; i < 8 && !w.Civilizations.Any(c => c.Cities.Any(inProgress)); i++)
                     CityTurnTests.EndTurn(h);
-                Assert.Contains(w.Civilizations, c => c.Cities.Any());
+                Assert.Contains(w.Civilizations, c => c.Cities.Any(inProgress));
 
                 h.Game.Back();
                 string save = Path.Combine(h.Documents, "world1.sav");
@@ -228,10 +230,18 @@ namespace Fenvivel.Tests
             foreach (var c in w.Civilizations)
                 s.Append("\n" + c.Name + " " + c.PlayerType
                     + " units " + string.Join(",", c.Units.Select(u => u.GetType().Name + "@" + u.LocationX + "," + u.LocationY + " hp" + u.HP))
-                    + " cities " + string.Join(",", c.Cities.Select(x => x.Caption + " pop" + x.Population))
+                    + " cities " + string.Join(",", c.Cities.Select(x => x.Caption + " pop" + x.Population + " making "
+                        + x.CurrentlyProducing?.GetType().Name + " " + string.Join("/", Produced(x).Select(r => r.CurrentlyProduced + "\\" + r.RequiredProduction))))
                     + " store " + string.Join(",", c.StorageResources.Cast<StorageResource>().Select(r => r.Count))
                     + " fog " + string.Concat(c.FogOfWar.Cast<int>()));
             return s.ToString();
+        }
+
+        // What the city has produced so far towards its current item, kind by kind.
+        static StorageResource[] Produced(City city)
+        {
+            var y = city.CurrentlyProducing?.RequiredProduction;
+            return y == null ? new StorageResource[0] : new StorageResource[] { y.Timber, y.Stone, y.Food, y.Gold, y.Iron, y.Tools, y.Silver, y.Horse };
         }
 
         static bool InScene(CCNode node)
