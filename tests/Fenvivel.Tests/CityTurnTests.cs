@@ -197,7 +197,9 @@ namespace Fenvivel.Tests
                 city.Population = 0;
                 var food = city.StorageResources.OfType<FoodResource>().Single();
                 food.Count = 0;
-                // The city, which makes nothing, is the next to see to: a granary, made of no food.
+                // With the new worker asleep, the city, which makes nothing, is the next to see to,
+                // whichever of the two the new turn selected: a granary, made of no food.
+                worker.IsSleeping = true;
                 h.Game.Tap(EndTurnX, EndTurnY);
                 Assert.Same(city, world.PlayerCiv.SelectedUnit);
                 h.Game.Tap(TabX, ProductionTabY);
