@@ -62,8 +62,6 @@ namespace Fenvivel.Entities.GameEntities
                 // algae at any fill.
                 if (tile == null || ((tile.TileType != Blocks.Water && tile.TileType != Blocks.Desert) || (tile.TileType == Blocks.Water && tile.FilledState < .5)))
                 {
-                    tile = MC.Curr.World.GetTileAt(LocationX, LocationY);
-
                     Detatch(AttachedToTile);
                 }
             }
